@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no state or behaviour.
+/// </summary>
+public class AnalyticsManager {
+
+	public AnalyticsManager() {
+	}
+}

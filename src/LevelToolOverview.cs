@@ -1,0 +1,10 @@
+using UnityEngine;
+using Zeus.Simulation;
+
+/// <summary>
+/// Empty component with no members.
+/// </summary>
+public class LevelToolOverview : MonoBehaviour
+{
+    
+}

@@ -1,0 +1,20 @@
+using log4net;
+using log4net.Unity;
+using UnityEngine;
+using Zeus.Presentation;
+
+namespace Zeus
+{
+    /// <summary>
+    /// Default radii give the ground area size before ScaleFactor is applied.
+    /// </summary>
+    public class GroundEffectSpell : MonoBehaviour
+    {
+        private static readonly ILog logger = LogManager.GetLogger(typeof(GroundEffectSpell));
+        
+        public const float DefaultXRadius = 2.1f;
+        public const float DefaultYRadius = 1.7f;
+
+        public float ScaleFactor = 1;
+    }
+}

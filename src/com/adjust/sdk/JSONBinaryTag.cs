@@ -1,0 +1,19 @@
+using System;
+
+
+namespace com.adjust.sdk
+{
+    /// <summary>
+    /// Tags for binary JSON serialization. Numbering starts at 1, so 0 is not a valid tag.
+    /// </summary>
+    public enum JSONBinaryTag
+    {
+        Array = 1,
+        Class = 2,
+        Value = 3,
+        IntValue = 4,
+        DoubleValue = 5,
+        BoolValue = 6,
+        FloatValue = 7,
+    }
+}
