@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UI.Screens;
 using Zeus.UI;
-using ZilchServices;
 
 public class TutorialFreePeriod : Tutorial.FrontendTutorialStep
 {

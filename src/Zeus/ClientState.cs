@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.Simulator.Network;
-using JsonFx.Json;
 using log4net;
 using UnityEngine;
 using Zeus;

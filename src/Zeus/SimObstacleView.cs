@@ -1,4 +1,3 @@
-using EpPathFinding.cs;
 using Zeus.Gameplay;
 using Zeus.Gameplay.Simulation;
 using Zeus.Gameplay.Simulation.TdCampaign;

@@ -1,5 +1,4 @@
 using log4net;
-using log4net.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 

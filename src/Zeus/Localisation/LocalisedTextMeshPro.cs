@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using log4net;
-using log4net.Unity;
 using TMPro;
 using UnityEngine;
 

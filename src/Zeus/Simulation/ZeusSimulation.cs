@@ -9,7 +9,6 @@ using Zeus.Simulation.Navigation;
 using ZeusServer.ZeusSimulation.Navigation;
 using ZeusServer.GameServer;
 using ZeusServer.Utils;
-using JsonFx.Json;
 using ZeusServer.GameServer.Sockets;
 
 namespace Zeus.Simulation

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CSFramework.Service;
 using GameState;
 using JetBrains.Annotations;
 using Dravetor.Patterns;
@@ -9,17 +8,14 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System;
-using Log4NetUnityLib;
 using TMPro;
 using Zeus;
 using Zeus.Views;
 using DG.Tweening;
 
-using DeveloperConsole;
 
 using Facebook.Unity;
 using Dravetor;
-using su.levsoft.RTL;
 
 namespace Zeus.UI
 {
