@@ -1,0 +1,133 @@
+// Part of the Unity engine stand-in: how Object.Instantiate copies an object, its children and the
+// serialized fields of its components (public or [SerializeField]); references inside the copied
+// hierarchy point to the copies.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    static class Instantiation
+    {
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        /// <summary>Builds the copy without sending any message; the copy starts outside any parent.</summary>
+        internal static GameObject CopyHierarchy(GameObject source, Dictionary<Object, Object> map)
+        {
+            var copy = new GameObject(source.name);
+            copy.SetActiveQuietly(source.activeSelf);
+            copy.tag = source.tag;
+            copy.layer = source.layer;
+            map[source] = copy;
+            if (source.transform is RectTransform)
+            {
+                copy.transform.ReplaceWith(new RectTransform());
+            }
+            copy.transform.CopyLocal(source.transform);
+            map[source.transform] = copy.transform;
+            foreach (Component c in source.components)
+            {
+                if (c is Transform)
+                {
+                    continue;
+                }
+                var clone = (Component)Activator.CreateInstance(c.GetType(), true);
+                var behaviour = c as Behaviour;
+                if (behaviour != null)
+                {
+                    ((Behaviour)clone).enabledField = behaviour.enabledField;
+                }
+                copy.Attach(clone);
+                map[c] = clone;
+            }
+            foreach (Transform child in source.transform.children)
+            {
+                GameObject childCopy = CopyHierarchy(child.gameObject, map);
+                childCopy.transform.parentTransform = copy.transform;
+                copy.transform.children.Add(childCopy.transform);
+            }
+            return copy;
+        }
+
+        internal static void CopyFields(Dictionary<Object, Object> map)
+        {
+            foreach (KeyValuePair<Object, Object> pair in map)
+            {
+                if (pair.Key is Component && !(pair.Key is Transform))
+                {
+                    bool engineType = pair.Key.GetType().Assembly == typeof(Object).Assembly;
+                    for (Type t = pair.Key.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+                    {
+                        foreach (FieldInfo f in t.GetFields(Fields))
+                        {
+                            if (engineType || IsSerialized(f))
+                            {
+                                f.SetValue(pair.Value, CopyValue(f.GetValue(pair.Key), map));
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        static bool IsSerialized(FieldInfo f)
+        {
+            if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+            {
+                return false;
+            }
+            return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+        }
+
+        static object CopyValue(object value, Dictionary<Object, Object> map)
+        {
+            if (value == null || value is string || value.GetType().IsValueType)
+            {
+                return value;
+            }
+            var obj = value as Object;
+            if (obj != null)
+            {
+                Object mapped;
+                return map.TryGetValue(obj, out mapped) ? mapped : obj;
+            }
+            var array = value as Array;
+            if (array != null)
+            {
+                Array copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
+                for (int i = 0; i < array.Length; i++)
+                {
+                    copy.SetValue(CopyValue(array.GetValue(i), map), i);
+                }
+                return copy;
+            }
+            Type type = value.GetType();
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (object item in (IList)value)
+                {
+                    list.Add(CopyValue(item, map));
+                }
+                return list;
+            }
+            if (type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                object copy = Activator.CreateInstance(type);
+                for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+                {
+                    foreach (FieldInfo f in t.GetFields(Fields))
+                    {
+                        if (IsSerialized(f))
+                        {
+                            f.SetValue(copy, CopyValue(f.GetValue(value), map));
+                        }
+                    }
+                }
+                return copy;
+            }
+            return value;
+        }
+    }
+}
