@@ -23,6 +23,7 @@ namespace UnityEngine
         internal static float realtimeWaitUntil;
         internal static int requestsInFlight;
         internal static bool quitting;
+        static bool quitSent;
         static float fixedTime;
         static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 
@@ -38,13 +39,20 @@ namespace UnityEngine
         {
             if (quitting)
             {
+                SendQuit();
                 return;
             }
             Time.frames++;
             Time.frameDelta = FrameDeltaTime * Time.timeScale;
             Time.gameTime += Time.frameDelta;
             Time.unscaledGameTime += FrameDeltaTime;
-            operations.RemoveAll(o => o.isDone);
+            foreach (AsyncOperation operation in operations.ToArray())
+            {
+                if (operation.isDone)
+                {
+                    operations.Remove(operation);
+                }
+            }
 
             MonoBehaviour[] behaviours = liveObjects.OfType<MonoBehaviour>().ToArray();
             foreach (MonoBehaviour b in behaviours)
@@ -86,10 +94,20 @@ namespace UnityEngine
             }
             if (quitting)
             {
-                foreach (MonoBehaviour b in liveObjects.OfType<MonoBehaviour>().ToArray())
-                {
-                    Send(b, "OnApplicationQuit");
-                }
+                SendQuit();
+            }
+        }
+
+        static void SendQuit()
+        {
+            if (quitSent)
+            {
+                return;
+            }
+            quitSent = true;
+            foreach (MonoBehaviour b in liveObjects.OfType<MonoBehaviour>().ToArray())
+            {
+                Send(b, "OnApplicationQuit");
             }
         }
 
@@ -143,6 +161,7 @@ namespace UnityEngine
             realtimeWaitUntil = 0f;
             fixedTime = 0f;
             quitting = false;
+            quitSent = false;
             Time.Reset();
             SceneManagement.SceneManager.Reset();
             PlayerPrefs.Unload();

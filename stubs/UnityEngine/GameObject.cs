@@ -140,14 +140,9 @@ namespace UnityEngine
             return components.OfType<T>().FirstOrDefault();
         }
 
-        public Component GetComponent(Type type)
+        internal Component GetComponent(Type type)
         {
             return components.FirstOrDefault(type.IsInstanceOfType);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return components.OfType<T>().ToArray();
         }
 
         public T GetComponentInChildren<T>()
@@ -155,17 +150,12 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(false).FirstOrDefault();
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return GetComponentsInChildren<T>(false);
         }
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        internal T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var found = new List<T>();
             CollectInChildren(found, includeInactive);

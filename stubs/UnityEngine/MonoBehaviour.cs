@@ -85,10 +85,5 @@ namespace UnityEngine
         {
             EngineLoop.invokes.RemoveAll(i => i.target == (object)this);
         }
-
-        public void CancelInvoke(string methodName)
-        {
-            EngineLoop.invokes.RemoveAll(i => i.target == (object)this && i.method == methodName);
-        }
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
         public float width;
         public float height;
 
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        internal Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
         public Vector2 size
@@ -32,7 +32,7 @@ namespace UnityEngine
         }
 
         public Vector3 min { get { return center - extents; } }
-        public Vector3 max { get { return center + extents; } }
+        internal Vector3 max { get { return center + extents; } }
 
         public void Encapsulate(Vector3 point)
         {

@@ -35,7 +35,7 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 lossyScale
+        internal Vector3 lossyScale
         {
             get
             {
@@ -54,14 +54,14 @@ namespace UnityEngine
             set { localPositionValue = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
         }
 
-        public Vector3 TransformPoint(Vector3 point)
+        internal Vector3 TransformPoint(Vector3 point)
         {
             point.Scale(localScaleValue);
             point = localRotationValue * point + localPositionValue;
             return parentTransform == null ? point : parentTransform.TransformPoint(point);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 point)
+        internal Vector3 InverseTransformPoint(Vector3 point)
         {
             if (parentTransform != null)
             {
@@ -113,7 +113,7 @@ namespace UnityEngine
             set { SetParent(value); }
         }
 
-        public Transform root
+        internal Transform root
         {
             get
             {
@@ -164,9 +164,9 @@ namespace UnityEngine
             }
         }
 
-        public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
+        internal int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
 
-        public void SetSiblingIndex(int index)
+        internal void SetSiblingIndex(int index)
         {
             if (parentTransform != null)
             {

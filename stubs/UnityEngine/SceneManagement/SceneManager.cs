@@ -38,6 +38,7 @@ namespace UnityEngine.SceneManagement
             scenes.Clear();
             scenes.Add(new Scene { sceneName = StartScene, loaded = true });
             activeSceneName = StartScene;
+            sceneLoaded = null;
         }
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
