@@ -147,7 +147,6 @@ namespace UnityEngine
         }
 
         public bool isDone { get { return doneWhen(); } }
-        public float progress { get { return isDone ? 1f : 0f; } }
 
         /// <summary>An operation that is done from the next frame on.</summary>
         internal static AsyncOperation NextFrame()
