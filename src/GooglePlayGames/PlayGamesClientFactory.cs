@@ -3,10 +3,7 @@ using UnityEngine;
 
 using GooglePlayGames;
 using GooglePlayGames.Native;
-using GooglePlayGames.Native.PInvoke;
 using GooglePlayGames.OurUtils;
-using UnityEngine.SocialPlatforms;
-using UnityEngine.SocialPlatforms.Impl;
 
 namespace GooglePlayGames 
 {
