@@ -1,7 +1,7 @@
 using UnityEngine;
-using Zenrilin.Simulation;
+using Zeus.Simulation;
 
-namespace Zenrilin
+namespace Zeus
 {
 	/// <summary>
 	/// Holds only static map data: the playing field, each side's area, the bridges, the end zones

@@ -1,5 +1,6 @@
 using Zeus.Messaging;
 using Zeus.Simulation;
+using GridVector = Zeus.Simulation.GridVector;
 using UnityEngine;
 
 namespace Zeus.Gameplay

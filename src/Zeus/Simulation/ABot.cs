@@ -2,10 +2,6 @@ using System;
 
 using log4net;
 
-using Zeus.GameModel;
-using Zeus.Gameplay.Ability.TargetedSpell;
-using Zeus.Gameplay.Ability.Tower;
-using Zeus.Gameplay.Ability.Troop;
 using Zeus.Messaging;
 
 namespace Zeus.Simulation {

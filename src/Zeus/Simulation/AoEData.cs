@@ -1,5 +1,4 @@
 using Zeus.Gameplay;
-using Zeus.Gameplay.Model;
 
 namespace Zeus.Simulation
 {

@@ -1,5 +1,4 @@
 using log4net;
-using Zeus.Core.Model;
 using Zeus.Messaging;
 using Zeus.Simulation.Navigation;
 using System;

@@ -1,7 +1,6 @@
 using Dravetor.Simulation;
 using UnityEngine;
 using WyrmTale;
-using Zeus.Core;
 
 namespace Zeus.Simulation
 {
@@ -10,7 +9,7 @@ namespace Zeus.Simulation
     /// are in whole seconds, while card currency values are floats so that growth can add fractions
     /// of a point each tick.
     /// </summary>
-    [RegisterUnityTable(typeof(GameData), "design", sheetFilename: "games")]
+    [RegisterUnityTable(typeof(GameData), "design", tableName: "games")]
     public class GameData : JsonDataConfiguration
     {
         [ShowUnityProperty("startingHealth", "0", "The amount of health that each player starts with.")]

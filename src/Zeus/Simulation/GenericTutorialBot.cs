@@ -1,7 +1,5 @@
 using System;
-using Zeus.MathUtils;
 using Zeus.Messaging;
-using Zeus.Messaging.Entity.Actors;
 
 namespace Zeus.Simulation
 {

@@ -1,9 +1,7 @@
 using System.Linq;
-using Gameplay.Views.Arenas;
 using log4net;
 using Zeus.Gameplay;
 using Zeus.Messaging;
-using GridVariant = Zeus.Plugins.FlatBuffers.Grid;
 
 namespace Zeus.Simulation
 {

@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 using Zeus;
-using Zeus.Core;
 using Zeus.Messaging;
-using ZeusSimulation;
 
 namespace Zeus.Simulation
 {
@@ -130,7 +128,7 @@ namespace Zeus.Simulation
         /// The counts of towers destroyed per player go with the result so the end screen needs no
         /// further lookups.
         /// </summary>
-        void OnGameOver(GameOverState result, int player1TowersDestroyed, int player2TowersDestroyed);
+        void OnGameOver(ZeusSimulation.GameOverState result, int player1TowersDestroyed, int player2TowersDestroyed);
 
         void OnDrawnCard(CardData nextCard, Faction faction, int cardLevel);
 

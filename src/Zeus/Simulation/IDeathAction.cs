@@ -1,5 +1,4 @@
 using Zeus;
-using ZeusSimulation;
 
 namespace Zeus.Simulation
 {

@@ -1,4 +1,3 @@
-using ZeusSimulation;
 
 namespace Zeus.Simulation
 {

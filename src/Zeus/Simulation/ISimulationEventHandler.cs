@@ -1,6 +1,5 @@
 using Zeus;
 using Zeus.Messaging;
-using ZeusSimulation;
 
 namespace Zeus.Simulation
 {
@@ -54,7 +53,7 @@ namespace Zeus.Simulation
         /// Takes a timeout flag in place of the tower counts that ICombatEventListener.OnGameOver
         /// passes.
         /// </summary>
-        void OnGameOver(GameOverState gameOverState, bool wasTimeOut);
+        void OnGameOver(ZeusSimulation.GameOverState gameOverState, bool wasTimeOut);
 
         void OnTowerDeath(int towerId, int plotId);
 
@@ -72,7 +71,7 @@ namespace Zeus.Simulation
         /// <summary>
         /// Reports why a card play was refused for the given card id.
         /// </summary>
-        void OnReportCardError(ActionResponse response, int cardId);
+        void OnReportCardError(ZeusSimulation.ActionResponse response, int cardId);
 
         void OnInteractiveCardChargeUpdate(int accumulatedCharge, int maxCharge, Faction faction);
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zeus;
-using ZeusSimulation;
 
 namespace Zeus.Simulation
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Zeus.Gameplay;
 using Zeus.Messaging;
 using log4net;
-using GridVariant = Zeus.Plugins.FlatBuffers.Grid;
 
 namespace Zeus.Simulation
 {

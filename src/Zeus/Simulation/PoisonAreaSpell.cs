@@ -1,8 +1,6 @@
-using Gameplay.Views.Arenas;
 using log4net;
 using Zeus.Gameplay;
 using Zeus.Messaging;
-using GridVariant = Zeus.Plugins.FlatBuffers.Grid;
 
 namespace Zeus.Simulation
 {

@@ -15,10 +15,10 @@ namespace Zeus.Simulation{
 
 		public enum SpecialFlags { emptyArray }
 
-		public ShowUnityPropertyAttribute(string jsonKey, object defaultValue, string comment = null){
+		public ShowUnityPropertyAttribute(string jsonKey, object defaultValue = null, string description = null){
 			this.jsonKey = jsonKey;
 			this.defaultValue = defaultValue;
-			this.comment = comment;
+			this.comment = description;
 		}
 
 		public virtual object GetDefaultValue(PropertyInfo property, Type contextType){

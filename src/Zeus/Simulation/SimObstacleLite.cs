@@ -5,7 +5,6 @@ using Zeus.Messaging;
 using Zeus.Simulation.Collision;
 using Zeus.Simulation.Components.Collision;
 using UnityEngine;
-using Zeus.Plugins.FlatBuffers;
 
 namespace Zeus.Simulation
 {

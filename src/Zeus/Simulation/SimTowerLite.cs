@@ -1,6 +1,4 @@
 using Dravetor.Simulation;
-using Zeus.Core.Model;
-using Zeus.Infrastructure;
 using Zeus.Messaging;
 using Zeus.Simulation.Collision;
 using Zeus.Simulation.Components.Collision;
@@ -10,7 +8,7 @@ using Zeus.Gameplay;
 
 namespace Zeus.Simulation
 {
-    public class SimTowerLite : ISimTowerLite
+    public class SimTowerLite : ISimTowerLite, ICollisionEntity
     {
         private readonly ClientState state;
         private readonly TowerData towerData;
@@ -103,7 +101,7 @@ namespace Zeus.Simulation
             // The combat range appears only when there is a ranged filter.
             if (towerData.LevelData[level].Targeting != null)
             {
-                if (towerData.LevelData[level].TargetingData.MovementFilter != CombatFilter.None)
+                if (towerData.LevelData[level].TargetingData.MovementFilter != Targeting.TargetingFilterType.None)
                 {
                     var awareness = towerData.LevelData[level].TargetingData.AwarenessRange;
                     // Example: awareness (3, 3) plus radius (1, 1) draws a grid ellipse of (4, 4),
@@ -114,7 +112,7 @@ namespace Zeus.Simulation
                     DrawCircle(GetWorldPosition(), MapHelper.GridToWorld(new Vector3(awarenessSticky.x + unitX, awarenessSticky.y + unitY)), Color.white, true);
                 }
                 
-                if (towerData.LevelData[level].TargetingData.RangedFilter != CombatFilter.None)
+                if (towerData.LevelData[level].TargetingData.RangedFilter != Targeting.TargetingFilterType.None)
                 {
                     var ranged = towerData.LevelData[level].TargetingData.CombatRange;
                     DrawCircle(GetWorldPosition(), MapHelper.GridToWorld(new Vector3(ranged.x + unitX, ranged.y + unitY)), Color.red, true);

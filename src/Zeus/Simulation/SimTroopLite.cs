@@ -1,9 +1,6 @@
 using System;
 using log4net;
 using Dravetor.Simulation;
-using Zeus.Core.Model;
-using Zeus.Gameplay.Simulation.Movement;
-using Zeus.Infrastructure;
 using Zeus.Messaging;
 using Zeus.Simulation.Collision;
 using Zeus.Simulation.Components.Collision;
@@ -18,7 +15,7 @@ namespace Zeus.Simulation
     /// simulation ticks from the time elapsed since cacheUpdate, and every server position
     /// overwrites the prediction.
     /// </summary>
-    public class SimTroopLite : ISimCombatant
+    public class SimTroopLite : ISimCombatant, ICollisionEntity
     {
         private DateTime lastServerUpdate;
         private DateTime cacheUpdate;
@@ -344,7 +341,7 @@ namespace Zeus.Simulation
             var targeting = unitData.LevelData[level].Targeting;
             if (targeting != null)
             {
-                if (unitData.LevelData[level].TargetingData.MovementFilter != CombatFilter.None)
+                if (unitData.LevelData[level].TargetingData.MovementFilter != Targeting.TargetingFilterType.None)
                 {
                     var awareness = unitData.LevelData[level].TargetingData.AwarenessRange;
                     DrawCircle(GetWorldPosition(), MapHelper.GridToWorld(new Vector3(awareness.x + unitX, awareness.y + unitY)), Color.yellow, true);
@@ -353,7 +350,7 @@ namespace Zeus.Simulation
                     DrawCircle(GetWorldPosition(), MapHelper.GridToWorld(new Vector3(awarenessSticky.x + unitX, awarenessSticky.y + unitY)), Color.white, true);
                 }
                 
-                if (unitData.LevelData[level].TargetingData.RangedFilter != CombatFilter.None)
+                if (unitData.LevelData[level].TargetingData.RangedFilter != Targeting.TargetingFilterType.None)
                 {
                     var ranged = unitData.LevelData[level].TargetingData.CombatRange;
                     DrawCircle(GetWorldPosition(), MapHelper.GridToWorld(new Vector3(ranged.x + unitX, ranged.y + unitY)), Color.red, true);

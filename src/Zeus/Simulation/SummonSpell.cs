@@ -1,6 +1,5 @@
 using Zeus.Gameplay;
 using Zeus.Messaging;
-using GridVariant = Zeus.Plugins.FlatBuffers.Grid;
 
 namespace Zeus.Simulation {
 	/// <summary>

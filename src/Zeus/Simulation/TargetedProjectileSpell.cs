@@ -2,7 +2,6 @@ using System;
 using log4net;
 using Zeus.Gameplay;
 using Zeus.Messaging;
-using GridVariant = Zeus.Plugins.FlatBuffers.Grid;
 
 namespace Zeus.Simulation
 {

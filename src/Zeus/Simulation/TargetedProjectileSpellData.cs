@@ -1,5 +1,4 @@
 using Zeus.Messaging;
-using Zeus.Core;
 
 namespace Zeus.Simulation {
   /// <summary>

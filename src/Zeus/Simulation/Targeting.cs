@@ -2,7 +2,6 @@ using System;
 using Zeus.Gameplay;
 using Zeus.Messaging;
 using log4net;
-using GridVariant = Zeus.Plugins.FlatBuffers.Grid;
 
 namespace Zeus.Simulation {
     /// <summary>

@@ -1,4 +1,3 @@
-using Zeus.Core;
 
 namespace Zeus.Simulation {
   /// <summary>

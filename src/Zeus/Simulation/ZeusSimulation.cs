@@ -8,7 +8,6 @@ using Zeus.Simulation.Data;
 using Zeus.Simulation.Navigation;
 using ZeusServer.ZeusSimulation.Navigation;
 using ZeusServer.GameServer;
-using ZeusServer.Utils;
 using ZeusServer.GameServer.Sockets;
 
 namespace Zeus.Simulation
@@ -118,10 +117,10 @@ namespace Zeus.Simulation
             GameData gameData = designData.GetDatabaseEntry<GameData>(gameDataID);
 
             state = new ZeusGameState(
-                nextCommandToExecute: 0,
-                queuedActions: new List<ActionCommand>(),
-                nextCommandToQueueUp: 0,
-                gameData: gameData
+                timeCode: 0,
+                commands: new List<ActionCommand>(),
+                commandIndex: 0,
+                gameSetup: gameData
                 );
 
             // Hack
@@ -385,7 +384,7 @@ namespace Zeus.Simulation
                 return;
             }
 
-            if (card.data.CardType != CardData.Type.UnitSpawn)
+            if (card.data.CardType != CardData.Type.Troop)
             {
                 logger.ErrorFormat("Broken Action command. Tried to spawn card via spawn troop that is not a troop");
                 return;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using log4net;
 
-using Zeus.GameModel;
 
 namespace Zeus.Simulation.Collision {
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zeus;
-using ZeusSimulation;
 using Zeus.Simulation.Components.Collision;
 
 namespace Zeus.Simulation.Collision

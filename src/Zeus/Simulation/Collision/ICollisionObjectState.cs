@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Zeus;
-using ZeusSimulation;
 
 namespace Zeus.Simulation.Collision
 {

@@ -2,10 +2,6 @@ using System.Linq;
 using Zeus.Messaging;
 using log4net;
 using log4net.Core;
-using ZeusServer.GameServer.SPELLS;
-using ZeusServer.GameServer.Cards;
-using ZeusServer.Messaging;
-using ZeusServer.Towers;
 
 namespace ZeusServer.GameServer.Sockets
 {

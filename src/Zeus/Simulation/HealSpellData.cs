@@ -1,0 +1,35 @@
+using Zeus.Messaging;
+
+namespace Zeus.Simulation {
+  /// <summary>
+  /// Heals friends in the area; lengths and frequencies are in ticks.
+  /// </summary>
+  public class HealSpellData : JsonData {
+    [ShowUnityProperty("summonLength", "0")]
+    public int SummonLength { get; protected set; }
+
+    [ShowUnityProperty("effectLength", "0")]
+    public int EffectLength { get; protected set; }
+
+    [ShowUnityProperty("effectFrequency", "1")]
+    public int EffectFrequency { get; protected set; }
+
+    [ShowUnityProperty("rangeEllipse", "100,100")]
+    public GridVector RangeEllipse { get; protected set; }
+
+    [ShowUnityProperty("effectVisual", "HealSpell")]
+    public GroundEffectType EffectVisual { get; protected set; }
+
+    [ShowUnityProperty("filterTags", "", "Only units with at least one of these tags are affected")]
+    public TagSet Whitelist { get; protected set; }
+
+    [ShowUnityProperty("filterTagsBlacklist", "", "No units with at least one of these tags are affected")]
+    public TagSet Blacklist { get; protected set; }
+
+    [ShowUnityProperty("hitpointsAdditive", "0")]
+    public int HitpointsAdditive { get; protected set; }
+
+    [ShowUnityProperty("hitpointsPercent", "0")]
+    public int HitpointsPercent { get; protected set; }
+  }
+}
