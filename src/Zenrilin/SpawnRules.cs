@@ -71,6 +71,7 @@ namespace Zeus
 		/// None leaves the position as it is and Anywhere keeps it on the field. SpawnAnywhere also
 		/// keeps it off the buildings and out of the gap regions; SpawnInTerritory moreover keeps it
 		/// on the player's side, the enemy's lanes already gained, and out of the enemy's end zone.
+		/// The territory areas come first, so that their pull wins over that of a gap region.
 		/// </summary>
 		public GridVector GetValidPosition(GridVector worldPosition, PlacementType placement, Faction faction)
 		{
@@ -81,12 +82,6 @@ namespace Zeus
 
 			GridRect allowed = PlayingField;
 			var areas = new List<CorrectionArea>();
-			if (placement != PlacementType.Anywhere)
-			{
-				areas.AddRange(BuildingAreas);
-				areas.AddRange(GapRegions);
-			}
-
 			if (placement == PlacementType.SpawnInTerritory)
 			{
 				bool isPlayer1 = faction == Faction.Player1;
@@ -108,6 +103,12 @@ namespace Zeus
 				{
 					areas.Add(isPlayer1 ? Player1GainedTerritoryLower : Player2GainedTerritoryLower);
 				}
+			}
+
+			if (placement != PlacementType.Anywhere)
+			{
+				areas.AddRange(BuildingAreas);
+				areas.AddRange(GapRegions);
 			}
 
 			GridVector position = Clamp(worldPosition, allowed);
