@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
-using Faction = Zeus.Messaging.Faction;
 using Zeus.Simulation;
+using Faction = Zeus.Messaging.Faction;
 
 namespace Zeus.Tests.Simulation
 {
@@ -24,7 +24,7 @@ namespace Zeus.Tests.Simulation
             Assert.Equal(2, state.AllCastles.Count);
             Assert.Equal(new[] { 1, 50, 2, 3 }, state.GetFaction(Faction.Player1).Hand.Select(c => c.Id));
 
-            Assert.True(match.PlayCard(Faction.Player1, 1, new GridVector(250, 100)));
+            match.PlayCard(Faction.Player1, 1, new GridVector(250, 100), 0);
             Assert.Equal(7f, state.GetFaction(Faction.Player1).CardCurrency);
             match.Run(1);
             SimTroop knight = state.AllTroops.Values.Single();
@@ -37,24 +37,25 @@ namespace Zeus.Tests.Simulation
 
             // At the enemy's lower tower the knight strikes it and is shot down by its arrows.
             match.Run(60);
-            SimTower tower = state.AllTowers.Values.Single(t => t.faction == Faction.Player2 && t.IdOfPlot == state.GetFaction(Faction.Player2).Plots.First(p => p.ObstacleDefinition.ObstacleType == ObstacleData.Type.TowerPlotFrontBottom).id);
+            SimTower tower = state.AllTowers.Values.Single(t => t.faction == Faction.Player2 && state.AllPlots[t.IdOfPlot].ObstacleDefinition.ObstacleType == ObstacleData.Type.TowerPlotFrontBottom);
             Assert.True(tower.Hitpoints.GetCurrentHealth() < tower.Hitpoints.GetMaxHealth());
-            Assert.Contains(match.Events.Of("OnMissileLaunched"), call => ((AMissile)call[0]).TargetId() == knight.id);
-            Assert.Contains(match.Events.Of("OnTroopDeath"), call => (int)call[0] == knight.id);
+            Assert.Contains(EventCode.MissileLaunched, match.Messages);
+            Assert.Contains(EventCode.TroopDeath, match.Messages);
             Assert.Empty(state.AllTroops);
 
-            // The hero power is charged; casting it spends the charge.
-            Assert.True(match.Simulation.TryCastHeroAbility(Faction.Player2));
-            Assert.False(match.Simulation.TryCastHeroAbility(Faction.Player2));
+            // The hero power is charged; using it casts the hero's spell and spends the charge.
+            Assert.True(match.RequestHeroPower(Faction.Player2, new GridVector(300, 100)));
+            Assert.False(match.RequestHeroPower(Faction.Player2, new GridVector(300, 100)));
+            match.Run(1);
+            Assert.Single(state.GetFaction(Faction.Player2).ActiveTargetedSpells);
 
-            Assert.True(match.PlayCard(Faction.Player1, 50, new GridVector(875, 240)));
-            for (int i = 0; i < 100 && !match.Events.Of("OnGameOver").Any(); i++)
+            match.PlayCard(Faction.Player1, 50, new GridVector(875, 240), 0);
+            for (int i = 0; i < 100 && match.Results.Count == 0; i++)
             {
                 match.Run(1);
             }
 
-            object[] gameOver = match.Events.Of("OnGameOver").First();
-            Assert.Equal(ZeusSimulation.GameOverState.Faction1Wins, gameOver[0]);
+            Assert.Equal(ZeusSimulation.GameOverState.Faction1Wins, match.Results.First());
             Assert.Equal(0, state.GetFaction(Faction.Player2).Health);
             Assert.Single(state.AllCastles);
         }
