@@ -128,5 +128,31 @@ namespace Zeus.Tests.Simulation
             match.Run(30);
             Assert.True(leech.Health() > before - 30, leech.ToString());
         }
+
+        [Fact]
+        public void AurasFreezeAndBarracksPayAndSpawnOnceActive()
+        {
+            var json = Tweak.Unarmed(ShippedData.Json(), "towers", 10);
+            var match = new Match(Tweak.Unarmed(json, "obstacles", 200, 201));
+            FactionData player1 = match.State.GetFaction(Faction.Player1);
+
+            SimTroop frostImp = match.Spawn(Faction.Player1, 5, 300, 240);
+            SimTroop ogre = match.Spawn(Faction.Player2, 2, 345, 240);
+            match.Run(1);
+            // Both barracks pay a card on the first tick, on top of the timer's growth.
+            Assert.Equal(5f + 0.02f + 2f, player1.CardCurrency, 3);
+            match.Run(13);
+            // The imp's aura has cast on the ogre beside it: it is hurt and shown frozen.
+            Assert.Equal(590, ogre.Health());
+            Assert.Contains(EventCode.FreezeSpellMessage, match.Messages);
+
+            // A barracks stays idle while the front tower of its lane stands.
+            Assert.DoesNotContain(match.State.AllTroops.Values, t => t.faction == Faction.Player1 && t != frostImp && t.unitData.Id == 5);
+            match.Tower(Faction.Player1, ObstacleData.Type.TowerPlotFrontTop).Hitpoints.Kill(match.State, null);
+            match.Run(20);
+            SimTower barracks = match.Tower(Faction.Player1, ObstacleData.Type.TowerPlotBackTop);
+            Assert.Contains(match.Messages, code => code == EventCode.TowerSpawnedTroops);
+            Assert.Contains(match.State.AllTroops.Values, t => t.faction == Faction.Player1 && t != frostImp && t.unitData.Id == 5 && t.position.Distance(barracks.position) < 80);
+        }
     }
 }

@@ -30,7 +30,7 @@ namespace Zeus.Tests.Simulation
             SimTroop wizard = match.Spawn(Faction.Player1, 3, 420, 240);
             wizard.Hitpoints.Kill(state, null);
             match.Run(1);
-            Assert.Empty(state.AllTroops.Values.Where(t => t.faction == Faction.Player2));
+            Assert.DoesNotContain(state.AllTroops.Values, t => t.faction == Faction.Player2);
 
             SimTower tower = match.Tower(Faction.Player2, ObstacleData.Type.TowerPlotFrontTop);
             Assert.False(match.Simulation.GetSpawnRules().IsEnemyTopLaneAvailable(Faction.Player1));
