@@ -8,7 +8,7 @@ using Zeus.Gameplay;
 
 namespace Zeus.Simulation
 {
-    public class SimTowerLite : ISimTowerLite, ICollisionEntity
+    public class SimTowerLite : ISimTowerLite, ISimCombatant, ICollisionEntity
     {
         private readonly ClientState state;
         private readonly TowerData towerData;
