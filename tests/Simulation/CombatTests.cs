@@ -35,6 +35,14 @@ namespace Zeus.Tests.Simulation
             return json;
         }
 
+        /// <summary>
+        /// Bow towers and castles that do not shoot.
+        /// </summary>
+        public static WyrmTale.JSON Quiet(WyrmTale.JSON json)
+        {
+            return Unarmed(Unarmed(json, "towers", 10), "obstacles", 200, 201);
+        }
+
         public static SimTroop Spawn(this Match match, Faction faction, int troopId, float x, float y)
         {
             var before = new HashSet<int>(match.State.AllTroops.Keys);
@@ -58,8 +66,7 @@ namespace Zeus.Tests.Simulation
         [Fact]
         public void MeleeStrikesHitOneVictimOrAllAroundItAndHarderAfterACharge()
         {
-            var json = Tweak.Unarmed(Tweak.Dummies(ShippedData.Json()), "towers", 10);
-            json = Tweak.Unarmed(json, "obstacles", 200, 201);
+            var json = Tweak.Quiet(Tweak.Dummies(ShippedData.Json()));
             var match = new Match(json);
             SimTroop dummy1 = match.Spawn(Faction.Player1, 5, 350, 225);
             SimTroop dummy2 = match.Spawn(Faction.Player1, 5, 350, 255);
@@ -106,9 +113,9 @@ namespace Zeus.Tests.Simulation
         [Fact]
         public void BeamsGrowInDamageAndTheDrainBeamHealsItsCaster()
         {
-            var json = Tweak.Unarmed(Tweak.Dummies(ShippedData.Json()), "towers", 10);
+            var json = Tweak.Quiet(Tweak.Dummies(ShippedData.Json()));
             Tweak.Level(json, "troops", 5).ToJSON("hitpointsData")["hitpoints"] = 10000;
-            var match = new Match(Tweak.Unarmed(json, "obstacles", 200, 201));
+            var match = new Match(json);
             SimTroop target = match.Spawn(Faction.Player2, 5, 350, 300);
             match.Spawn(Faction.Player1, 3, 250, 300);
             var hits = new List<int>();
@@ -132,8 +139,7 @@ namespace Zeus.Tests.Simulation
         [Fact]
         public void AurasFreezeAndBarracksPayAndSpawnOnceActive()
         {
-            var json = Tweak.Unarmed(ShippedData.Json(), "towers", 10);
-            var match = new Match(Tweak.Unarmed(json, "obstacles", 200, 201));
+            var match = new Match(Tweak.Quiet(ShippedData.Json()));
             FactionData player1 = match.State.GetFaction(Faction.Player1);
 
             SimTroop frostImp = match.Spawn(Faction.Player1, 5, 300, 240);

@@ -9,8 +9,7 @@ namespace Zeus.Tests.Simulation
     {
         static Match QuietMatch()
         {
-            var json = Tweak.Unarmed(Tweak.Dummies(ShippedData.Json()), "towers", 10);
-            return new Match(Tweak.Unarmed(json, "obstacles", 200, 201));
+            return new Match(Tweak.Quiet(Tweak.Dummies(ShippedData.Json())));
         }
 
         [Fact]

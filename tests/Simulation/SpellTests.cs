@@ -11,9 +11,9 @@ namespace Zeus.Tests.Simulation
     {
         static Match QuietMatch(int dummyHitpoints)
         {
-            var json = Tweak.Unarmed(Tweak.Dummies(ShippedData.Json()), "towers", 10);
+            var json = Tweak.Quiet(Tweak.Dummies(ShippedData.Json()));
             Tweak.Level(json, "troops", 5).ToJSON("hitpointsData")["hitpoints"] = dummyHitpoints;
-            return new Match(Tweak.Unarmed(json, "obstacles", 200, 201));
+            return new Match(json);
         }
 
         /// <summary>

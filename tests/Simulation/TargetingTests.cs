@@ -10,8 +10,7 @@ namespace Zeus.Tests.Simulation
         [Fact]
         public void FiltersPickTargetsByZoneAndTags()
         {
-            var json = Tweak.Unarmed(Tweak.Dummies(ShippedData.Json()), "towers", 10);
-            json = Tweak.Unarmed(json, "obstacles", 200, 201);
+            var json = Tweak.Quiet(Tweak.Dummies(ShippedData.Json()));
             Tweak.Level(json, "troops", 1).ToJSON("targetingData")["filterTagsBlacklist"] = "air";
             var match = new Match(json);
 
