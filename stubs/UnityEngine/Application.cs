@@ -29,9 +29,14 @@ namespace UnityEngine
         Unknown = 43
     }
 
+    public delegate void LowMemoryCallback();
+
     public static partial class Application
     {
         static string dataPath;
+
+        /// <summary>Raised when the OS warns of low memory; nothing here is short of memory, so it is never raised.</summary>
+        public static event LowMemoryCallback lowMemory;
 
         /// <summary>A folder of the run (beside the program unless set); PlayerPrefs keeps its file there.</summary>
         public static string persistentDataPath
@@ -53,7 +58,7 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string version { get { return "1.0"; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
         public static void Quit()
         {

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.WWW, AssetBundle and Caching (Unity engine): WWW downloads for real through
-// HttpClient. Asset bundles are engine assets that this build cannot load, so a download's assetBundle is
-// null and nothing is ever cached.
+// HttpClient. A bundle downloaded through LoadFromCacheOrDownload is kept in a cache folder under
+// persistentDataPath by URL and version; its assets are engine assets that this build cannot load, so the
+// bundle is a blank placeholder.
+using System.IO;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
@@ -12,9 +14,23 @@ namespace UnityEngine
     {
         readonly Task task;
         byte[] body;
+        readonly bool isBundle;
+        AssetBundle bundle;
 
-        public WWW(string url)
+        WWW(byte[] cached)
         {
+            task = Task.CompletedTask;
+            body = cached;
+            isBundle = true;
+        }
+
+        public WWW(string url) : this(url, null)
+        {
+        }
+
+        WWW(string url, string cacheFile)
+        {
+            isBundle = cacheFile != null;
             task = UnityWebRequest.Fetch(url, "GET", null, new List<KeyValuePair<string, string>>(), (code, data) =>
             {
                 body = data;
@@ -22,18 +38,28 @@ namespace UnityEngine
                 {
                     error = code + " " + (System.Net.HttpStatusCode)code;
                 }
+                else if (isBundle)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(cacheFile));
+                    File.WriteAllBytes(cacheFile, data);
+                }
             }, message => error = message);
         }
 
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc)
         {
-            return new WWW(url);
+            string file = Caching.FilePath(url, version);
+            if (File.Exists(file))
+            {
+                return new WWW(File.ReadAllBytes(file));
+            }
+            return new WWW(url, file);
         }
 
         public bool isDone { get { return task.IsCompleted; } }
         public string error { get; private set; }
         public string text { get { return body == null ? "" : Encoding.UTF8.GetString(body); } }
-        public AssetBundle assetBundle { get { return null; } }
+        public AssetBundle assetBundle { get { return isBundle && isDone && error == null ? bundle ?? (bundle = new AssetBundle()) : null; } }
 
         public override bool keepWaiting { get { return !isDone; } }
     }
@@ -46,6 +72,11 @@ namespace UnityEngine
 
     public static partial class Caching
     {
-        public static bool IsVersionCached(string url, int version) { return false; }
+        public static bool IsVersionCached(string url, int version) { return File.Exists(FilePath(url, version)); }
+
+        internal static string FilePath(string url, int version)
+        {
+            return Path.Combine(Application.persistentDataPath, "Caching", System.Uri.EscapeDataString(url) + "." + version);
+        }
     }
 }

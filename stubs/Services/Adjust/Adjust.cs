@@ -18,7 +18,7 @@ namespace com.adjust.sdk
         public static string DeviceToken { get; private set; }
         public static string Referrer { get; private set; }
         public static bool OfflineMode { get; private set; }
-        private static bool enabled = true;
+        private static bool sdkEnabled = true;
 
         void Awake()
         {
@@ -36,13 +36,13 @@ namespace com.adjust.sdk
 
         public static void trackEvent(AdjustEvent adjustEvent)
         {
-            if (!enabled) return;
+            if (!sdkEnabled) return;
             TrackedEvents.Add(adjustEvent);
             Debug.Log("Adjust: event " + adjustEvent.eventToken + (adjustEvent.currency != null ? " revenue " + adjustEvent.revenue + " " + adjustEvent.currency : string.Empty));
         }
 
-        public static void setEnabled(bool value) { enabled = value; }
-        public static bool isEnabled() { return enabled; }
+        public static void setEnabled(bool value) { sdkEnabled = value; }
+        public static bool isEnabled() { return sdkEnabled; }
         public static void setOfflineMode(bool value) { OfflineMode = value; }
         public static void sendFirstPackages() { Debug.Log("Adjust: first packages sent"); }
         public static void addSessionCallbackParameter(string key, string value) { SessionCallbackParameters[key] = value; }
