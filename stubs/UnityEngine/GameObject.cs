@@ -127,6 +127,7 @@ namespace UnityEngine
                 return transformComponent;
             }
             var component = (Component)Activator.CreateInstance(componentType, true);
+            Instantiation.InitSerialized(component, 0);
             Attach(component);
             if (activeInHierarchy)
             {

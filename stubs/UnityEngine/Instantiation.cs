@@ -1,6 +1,7 @@
 // Part of the Unity engine stand-in: how Object.Instantiate copies an object, its children and the
 // serialized fields of its components (public or [SerializeField]); references inside the copied
-// hierarchy point to the copies.
+// hierarchy point to the copies. Like Unity's serializer, a new component's serialized fields are never
+// null: strings are "", arrays and lists empty, serializable classes new instances.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,6 +34,7 @@ namespace UnityEngine
                     continue;
                 }
                 var clone = (Component)Activator.CreateInstance(c.GetType(), true);
+                InitSerialized(clone, 0);
                 var behaviour = c as Behaviour;
                 if (behaviour != null)
                 {
@@ -48,6 +50,47 @@ namespace UnityEngine
                 copy.transform.children.Add(childCopy.transform);
             }
             return copy;
+        }
+
+        internal static void InitSerialized(object target, int depth)
+        {
+            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Fields))
+                {
+                    if (IsSerialized(f) && f.GetValue(target) == null)
+                    {
+                        object value = DefaultFor(f.FieldType, depth);
+                        if (value != null)
+                        {
+                            f.SetValue(target, value);
+                        }
+                    }
+                }
+            }
+        }
+
+        static object DefaultFor(Type type, int depth)
+        {
+            if (type == typeof(string))
+            {
+                return "";
+            }
+            if (type.IsArray)
+            {
+                return Array.CreateInstance(type.GetElementType(), 0);
+            }
+            if (type.IsGenericType)
+            {
+                return type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type) : null;
+            }
+            if (depth < 7 && type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                object value = Activator.CreateInstance(type);
+                InitSerialized(value, depth + 1);
+                return value;
+            }
+            return null;
         }
 
         internal static void CopyFields(Dictionary<Object, Object> map)
@@ -73,7 +116,7 @@ namespace UnityEngine
 
         static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+            if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType))
             {
                 return false;
             }
@@ -112,7 +155,7 @@ namespace UnityEngine
                 }
                 return list;
             }
-            if (type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null)
+            if (type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
             {
                 object copy = Activator.CreateInstance(type);
                 for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
