@@ -12,7 +12,8 @@ namespace UnityEngine
         public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 
-    /// <summary>Evaluated linearly between keys and held constant outside them.</summary>
+    /// <summary>Keys have flat tangents (as new Keyframe(time, value) makes them): between two keys the value follows
+    /// the Hermite curve, 3s^2 - 2s^3 of the way; outside the keys it holds the end value.</summary>
     [System.Serializable]
     public partial class AnimationCurve
     {
@@ -35,7 +36,8 @@ namespace UnityEngine
                 if (time <= keys[i].time)
                 {
                     Keyframe a = keys[i - 1], b = keys[i];
-                    return Mathf.Lerp(a.value, b.value, (time - a.time) / (b.time - a.time));
+                    float s = (time - a.time) / (b.time - a.time);
+                    return a.value + (b.value - a.value) * s * s * (3f - 2f * s);
                 }
             }
             return keys[keys.Length - 1].value;
