@@ -11,7 +11,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner == null ? null : owner.transform; } }
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
 
         internal override string GetName() { return owner == null ? "" : owner.name; }
         internal override void SetName(string value) { owner.name = value; }

@@ -34,7 +34,6 @@ namespace UnityEngine
         public Transform transform { get { return transformComponent; } }
         public GameObject gameObject { get { return this; } }
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public bool activeSelf { get { return active; } }
 
@@ -109,7 +108,7 @@ namespace UnityEngine
             return (T)AddComponent(typeof(T));
         }
 
-        public Component AddComponent(Type componentType)
+        internal Component AddComponent(Type componentType)
         {
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
@@ -192,30 +191,10 @@ namespace UnityEngine
             return default(T);
         }
 
-        /// <summary>An active object by name, or by a path of names from a root object ("a/b/c").</summary>
+        /// <summary>The first active object with the name.</summary>
         public static GameObject Find(string name)
         {
-            string[] path = name.Split('/');
-            foreach (GameObject go in EngineLoop.liveObjects.OfType<GameObject>().ToArray())
-            {
-                if (go.destroyed || !go.activeInHierarchy)
-                {
-                    continue;
-                }
-                if (path.Length == 1 && go.name == name)
-                {
-                    return go;
-                }
-                if (path.Length > 1 && go.transform.parent == null && go.name == path[0])
-                {
-                    Transform t = go.transform.Find(string.Join("/", path.Skip(1)));
-                    if (t != null && t.gameObject.activeInHierarchy)
-                    {
-                        return t.gameObject;
-                    }
-                }
-            }
-            return null;
+            return EngineLoop.liveObjects.OfType<GameObject>().FirstOrDefault(go => !go.destroyed && go.activeInHierarchy && go.name == name);
         }
     }
 }

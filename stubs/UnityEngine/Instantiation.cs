@@ -19,7 +19,6 @@ namespace UnityEngine
             var copy = new GameObject(source.name);
             copy.SetActiveQuietly(source.activeSelf);
             copy.tag = source.tag;
-            copy.layer = source.layer;
             map[source] = copy;
             if (source.transform is RectTransform)
             {

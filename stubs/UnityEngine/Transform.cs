@@ -179,7 +179,7 @@ namespace UnityEngine
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
         /// <summary>A child by name, or by a path of names ("a/b"); inactive children are found too.</summary>
-        public Transform Find(string n)
+        public Transform FindChild(string n)
         {
             Transform t = this;
             foreach (string part in n.Split('/'))
@@ -192,8 +192,6 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public Transform FindChild(string n) { return Find(n); }
 
         /// <summary>Puts another transform in this one's place in the hierarchy and on the object.</summary>
         internal void ReplaceWith(Transform other)
