@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Tutorial;
 using Zeus;
-using Zeus.Cards;
 using Zeus.Core;
 using Zeus.Messaging;
 using Zeus.Simulation;

@@ -8,7 +8,7 @@ using Zeus.Messaging;
 using Zeus.Simulation;
 using Zeus.Simulation.Collision;
 using Zeus.Simulation.Data;
-using Zeus.Simulation.Interfaces;
+using GridVector = Zeus.Simulation.GridVector;
 using Zeus.Simulation.Navigation;
 using ZeusServer.ZeusSimulation.Navigation;
 

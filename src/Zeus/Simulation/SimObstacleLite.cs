@@ -1,4 +1,3 @@
-using Gameplay.Views.Teams;
 using log4net;
 using Zeus.Gameplay;
 using Zeus.Messaging;
