@@ -144,11 +144,14 @@ namespace MetaServer
 			listener.Close();
 		}
 
-		public void Ban(string uid, DateTime until)
+		/// <summary>
+		/// The account of a UID, for an operator to look at or change (a ban, say) between requests.
+		/// </summary>
+		public Account FindAccount(string uid)
 		{
 			lock (gate)
 			{
-				accounts[uid].BannedUntil = new DateTimeOffset(until, TimeSpan.Zero).ToUnixTimeSeconds();
+				return accounts[uid];
 			}
 		}
 

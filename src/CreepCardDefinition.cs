@@ -1,0 +1,4 @@
+public class CreepCardDefinition : GameCardDefinition
+{
+	public int cardsForUpgrade;
+}

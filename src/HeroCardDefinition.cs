@@ -1,0 +1,6 @@
+public class HeroCardDefinition : GameCardDefinition
+{
+	public string localisedAbilityName;
+	public string localisedabilityDesc;
+	public string iconName;
+}

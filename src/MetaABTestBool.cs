@@ -1,0 +1,9 @@
+public class MetaABTestBool : MetaABTest
+{
+	public bool[] values;
+
+	public override string ToString()
+	{
+		return values[variant].ToString();
+	}
+}

@@ -1,0 +1,9 @@
+public class MetaABTestString : MetaABTest
+{
+	public string[] values;
+
+	public override string ToString()
+	{
+		return values[variant].ToString();
+	}
+}

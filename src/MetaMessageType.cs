@@ -1,0 +1,13 @@
+public enum MetaMessageType
+{
+	MsgTypeCartelInvite,
+	MsgTypeCartelJoinAccept,
+	MsgTypeCartelJoinDeny,
+	MsgTypePrivateChatInvite,
+	MsgTypeRequestedCard,
+	MsgTypeAdvertCard,
+	MsgTypeNewCard,
+	MsgTypeNewText,
+	MsgTypeRBaseTakeOver,
+	MsgTypeLostRBase,
+}
