@@ -63,15 +63,18 @@ namespace Zeus.Tests.Messaging
             UpdateUntil(connection, () => faction == Faction.Player2);
             Assert.InRange(connection.ServerClientDelta.TotalMinutes, 59, 61);
 
-            // Two frames, one of them empty, arrive in one read.
+            // Three frames arrive in one read: a broken one is logged and skipped, an empty one
+            // still counts.
             builder = new FlatBufferBuilder(1);
             ConnectionQualityResponse.FinishConnectionQualityResponseBuffer(builder, ConnectionQualityResponse.CreateConnectionQualityResponse(builder, 1234, 5678));
             var stream = new MemoryStream();
+            stream.Write(Frame(1, new byte[] { 9, 9 }));
             stream.Write(Frame(56, builder.SizedByteArray()));
             stream.Write(Frame(25, new byte[0]));
             server.Send(stream.ToArray());
             UpdateUntil(connection, () => synchronised == 1);
             Assert.Equal(1234, requestTicks);
+            Assert.Equal(Faction.Player2, faction);
 
             // A request is only queued; the next Update sends it.
             connection.RequestPlayCard(7, new Zeus.Simulation.GridVector(120, 340), 3);
