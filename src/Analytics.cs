@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using CardTD;
-using Zeus.Core;
 using Zeus.UI;
 using JsonData = LitJson.JsonData;
 using EPS;
 using UnityEngine;
-using EnhancedScroller = Zeus.Core.EnhancedScroller;
 using System.Collections;
 
 public class Analytics : MonoSingletonAuto<Analytics>

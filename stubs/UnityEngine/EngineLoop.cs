@@ -98,6 +98,18 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The player's window gains or loses focus: each running behaviour gets OnApplicationFocus.</summary>
+        public static void SetFocus(bool focused)
+        {
+            foreach (MonoBehaviour b in liveObjects.OfType<MonoBehaviour>().ToArray())
+            {
+                if (b.started && !b.destroyed && b.isActiveAndEnabled)
+                {
+                    Send(b, "OnApplicationFocus", focused);
+                }
+            }
+        }
+
         static void SendQuit()
         {
             if (quitSent)
