@@ -58,7 +58,7 @@ public class Analytics : MonoSingletonAuto<Analytics>
     public TimeSpan GetInAppTime(bool cache = true)
     {
         // Pull the last cached InApp time
-        TimeSpan time = PlayerPrefsHelper.ReadTimeSpan(InAppTimeKey);
+        TimeSpan time = PlayerPrefsHelper.ReadTimeSpan(InAppTimeKey, TimeSpan.Zero);
 
         // We need to increment that cached time for the time spent in-app
         float t2 = this.SessionTime;

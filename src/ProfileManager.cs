@@ -41,6 +41,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
 			() => MonoSingletonAuto<CardDefinitionManager>.Instance.LoadData(),
 			() => DataStore.Instance.LoadData(),
 			() => StoreContentManager.Instance.LoadData(),
+			() => ZeusAssetManifestManager.Instance.LoadData(),
 		} },
 	};
 

@@ -62,12 +62,11 @@ public class ZeusAssetManifestManager
             {
                 CurrentProgress = progress;
 
-                // Failed and Complete are set independently, so a later progress call for a bundle
-                // can follow a Failed state, and the final finished call always sets Complete.
+                // A failed bundle keeps the state Failed through the final finished call.
                 if (hasFailed)
                     CurrentState = DownloadState.Failed;
 
-                if (hasFinished)
+                if (hasFinished && CurrentState != DownloadState.Failed)
                     CurrentState = DownloadState.Complete;
 
                 UpdateDownloadMessage(bundle);
