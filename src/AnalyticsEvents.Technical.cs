@@ -37,7 +37,7 @@ public partial class AnalyticsEvents {
             // an earlier failed login stays on the shared instance.
             _PostLogin.UserProperties["login_status"] = loginStatus;
             var errorType = MonoSingletonAuto<ServerDataManager>.Instance.GetErrorType();
-            if (errorType != ServerErrorType.NONE)
+            if (errorType != ServerDataManager.ServerErrorType.NONE)
             {
                 _PostLogin.UserProperties["server_error"] = errorType.ToString();
             }
