@@ -167,6 +167,16 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
 		Send("Profile", new JsonData(), null, callback);
 	}
 
+	/// <summary>
+	/// Stores the tutorial stage the player has reached.
+	/// </summary>
+	public void RequestUpdateTutorialStage(int stage, Action<bool> callback)
+	{
+		var args = new JsonData();
+		args["Stage"] = stage;
+		Send("TutorialStage", args, null, callback);
+	}
+
 	public Profile GetProfile()
 	{
 		return profile;

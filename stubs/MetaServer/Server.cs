@@ -115,6 +115,7 @@ namespace MetaServer
 			}
 			operations = new Dictionary<string, Func<Account, JsonObject, JsonObject>> {
 				{ "Profile", (account, args) => new JsonObject() },
+				{ "TutorialStage", TutorialStage },
 			};
 		}
 
@@ -312,6 +313,12 @@ namespace MetaServer
 				throw ServerError.Refused("nonce");
 			}
 			return account;
+		}
+
+		JsonObject TutorialStage(Account account, JsonObject args)
+		{
+			account.Profile.TutorialStage = (int)args["Stage"];
+			return new JsonObject();
 		}
 
 		/// <summary>
