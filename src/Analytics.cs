@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using CardTD;
-using Zeus.Core;
 using Zeus.UI;
 using JsonData = LitJson.JsonData;
 using EPS;
 using UnityEngine;
-using EnhancedScroller = Zeus.Core.EnhancedScroller;
 using System.Collections;
 
 public class Analytics : MonoSingletonAuto<Analytics>
@@ -61,7 +58,7 @@ public class Analytics : MonoSingletonAuto<Analytics>
     public TimeSpan GetInAppTime(bool cache = true)
     {
         // Pull the last cached InApp time
-        TimeSpan time = PlayerPrefsHelper.ReadTimeSpan(InAppTimeKey);
+        TimeSpan time = PlayerPrefsHelper.ReadTimeSpan(InAppTimeKey, TimeSpan.Zero);
 
         // We need to increment that cached time for the time spent in-app
         float t2 = this.SessionTime;

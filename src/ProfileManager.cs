@@ -41,6 +41,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
 			() => MonoSingletonAuto<CardDefinitionManager>.Instance.LoadData(),
 			() => DataStore.Instance.LoadData(),
 			() => StoreContentManager.Instance.LoadData(),
+			() => ZeusAssetManifestManager.Instance.LoadData(),
 		} },
 	};
 
@@ -165,6 +166,16 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
 	public void RequestProfile(Action<bool> callback)
 	{
 		Send("Profile", new JsonData(), null, callback);
+	}
+
+	/// <summary>
+	/// Stores the tutorial stage the player has reached.
+	/// </summary>
+	public void RequestUpdateTutorialStage(int stage, Action<bool> callback)
+	{
+		var args = new JsonData();
+		args["Stage"] = stage;
+		Send("TutorialStage", args, null, callback);
 	}
 
 	public Profile GetProfile()
