@@ -115,6 +115,7 @@ namespace MetaServer
 			}
 			operations = new Dictionary<string, Func<Account, JsonObject, JsonObject>> {
 				{ "Profile", (account, args) => new JsonObject() },
+				{ "TutorialStage", TutorialStage },
 			};
 		}
 
@@ -144,11 +145,14 @@ namespace MetaServer
 			listener.Close();
 		}
 
-		public void Ban(string uid, DateTime until)
+		/// <summary>
+		/// The account of a UID, for an operator to look at or change (a ban, say) between requests.
+		/// </summary>
+		public Account FindAccount(string uid)
 		{
 			lock (gate)
 			{
-				accounts[uid].BannedUntil = new DateTimeOffset(until, TimeSpan.Zero).ToUnixTimeSeconds();
+				return accounts[uid];
 			}
 		}
 
@@ -309,6 +313,12 @@ namespace MetaServer
 				throw ServerError.Refused("nonce");
 			}
 			return account;
+		}
+
+		JsonObject TutorialStage(Account account, JsonObject args)
+		{
+			account.Profile.TutorialStage = (int)args["Stage"];
+			return new JsonObject();
 		}
 
 		/// <summary>
