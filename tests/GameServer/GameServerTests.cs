@@ -22,10 +22,7 @@ namespace Zeus.Tests.GameServer
 
         protected override object Invoke(MethodInfo targetMethod, object[] args)
         {
-            lock (Calls)
-            {
-                Calls.Add(new KeyValuePair<string, object[]>(targetMethod.Name, args));
-            }
+            Calls.Add(new KeyValuePair<string, object[]>(targetMethod.Name, args));
             return null;
         }
 
