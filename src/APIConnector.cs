@@ -11,6 +11,10 @@ public class APIConnector
     private string clientSecret;
     
     private APIHelper gobj;
+    /// <summary>
+    /// The user API server; it runs on this machine.
+    /// </summary>
+    public string serverURL = "http://127.0.0.1:8090";
     
     public delegate void OnAccountCreation(WyrmTale.JSON p, string clientSecret);
     public delegate void OnSuccess(WyrmTale.JSON p);
@@ -77,7 +81,7 @@ public class APIConnector
                 break;
         }
         RequestResponse response = null;
-        yield return PerformWebRequest("http://localhost:3000/user", "POST", (RequestResponse w) => { 
+        yield return PerformWebRequest(serverURL + "/user", "POST", (RequestResponse w) => { 
             response = w;
         }, body.serialized);
         
@@ -100,7 +104,7 @@ public class APIConnector
     private IEnumerator fetchUser(OnSuccess successCallback, OnFailure failureCallback)
     {
         RequestResponse response = null;
-        yield return PerformWebRequest("http://localhost:3000/user/" + userid, "GET", (RequestResponse w) => { 
+        yield return PerformWebRequest(serverURL + "/user/" + userid, "GET", (RequestResponse w) => { 
             response = w;
         });
         
@@ -127,7 +131,7 @@ public class APIConnector
         body["library"] = library;
         
         RequestResponse response = null;
-        yield return PerformWebRequest("http://localhost:3000/user/" + userid + "/cards", "POST", (RequestResponse w) => { 
+        yield return PerformWebRequest(serverURL + "/user/" + userid + "/cards", "POST", (RequestResponse w) => { 
             response = w;
         }, body.serialized);
         
@@ -150,7 +154,7 @@ public class APIConnector
     private IEnumerator upgradeCard(int card, OnSuccess successCallback, OnFailure failureCallback)
     {
         RequestResponse response = null;
-        yield return PerformWebRequest("http://localhost:3000/user/" + userid + "/cards/" + card, "POST",
+        yield return PerformWebRequest(serverURL + "/user/" + userid + "/cards/" + card, "POST",
             (RequestResponse w) => { response = w; }, "{}");
 
         if (response == null)

@@ -12,7 +12,7 @@ using Data;
 /// The player's state on the metagame server: logs in, loads the boot files, and keeps the profile and
 /// cards that every reply of the server carries.
 /// </summary>
-public class ProfileManager : MonoSingletonAuto<ProfileManager>
+public partial class ProfileManager : MonoSingletonAuto<ProfileManager>
 {
 	private static readonly ILog Logger = LogManager.GetLogger(typeof(ProfileManager));
 
@@ -41,6 +41,8 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
 			() => MonoSingletonAuto<CardDefinitionManager>.Instance.LoadData(),
 			() => DataStore.Instance.LoadData(),
 			() => StoreContentManager.Instance.LoadData(),
+			() => MonoSingletonAuto<MetaPurchaseManager>.Instance.LoadData(),
+			() => MonoSingletonAuto<OfferManager>.Instance.LoadData(),
 		} },
 	};
 
@@ -150,7 +152,7 @@ public class ProfileManager : MonoSingletonAuto<ProfileManager>
 		{
 			serverTimeOffset = new ServerTime(long.Parse(reply["Time"].ToJson())).Time() - DateTime.UtcNow;
 			profile = JsonMapper.ToObject<Profile>(reply["Profile"].ToJson());
-			cards = JsonMapper.ToObject<List<MetaCard>>(reply["Cards"].ToJson());
+			cards = TrackCards(cards, JsonMapper.ToObject<List<MetaCard>>(reply["Cards"].ToJson()));
 			if (onReply != null)
 			{
 				onReply(reply);

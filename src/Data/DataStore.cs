@@ -9,7 +9,7 @@ namespace Data
 	/// The design data the game plays from, loaded from the server's DesignData.JSON, with its cards by
 	/// design id, and the debug settings of the match launch.
 	/// </summary>
-	public class DataStore
+	public partial class DataStore
 	{
 		private static DataStore instance;
 

@@ -68,7 +68,7 @@ namespace MetaServer
 		public ProfileStats Stats = new ProfileStats();
 	}
 
-	public class Account
+	public partial class Account
 	{
 		public string UID;
 		public string AnalID;
@@ -82,7 +82,7 @@ namespace MetaServer
 		public List<Card> Cards = new List<Card>();
 	}
 
-	public class Server
+	public partial class Server
 	{
 		static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { IncludeFields = true };
 
@@ -116,6 +116,7 @@ namespace MetaServer
 			operations = new Dictionary<string, Func<Account, JsonObject, JsonObject>> {
 				{ "Profile", (account, args) => new JsonObject() },
 			};
+			AddOperations();
 		}
 
 		/// <summary>
@@ -198,7 +199,7 @@ namespace MetaServer
 			else
 			{
 				string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-				bytes = Encoding.UTF8.GetBytes(Post(path, body).ToJsonString());
+				bytes = Encoding.UTF8.GetBytes((path == "user" || path.StartsWith("user/") ? UserApi(context.Request.HttpMethod, path, body) : Post(path, body)).ToJsonString());
 				context.Response.ContentType = "application/json";
 			}
 			Console.WriteLine("{0} {1} {2}", context.Request.HttpMethod, path, status);

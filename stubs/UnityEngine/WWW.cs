@@ -34,6 +34,8 @@ namespace UnityEngine
         public string error { get; private set; }
         public string text { get { return body == null ? "" : Encoding.UTF8.GetString(body); } }
         public AssetBundle assetBundle { get { return null; } }
+        /// <summary>Image data is not decoded here: a downloaded image gives a blank texture.</summary>
+        public Texture2D texture { get { return body == null || error != null ? null : new Texture2D(1, 1, TextureFormat.RGBA32, false); } }
 
         public override bool keepWaiting { get { return !isDone; } }
     }
