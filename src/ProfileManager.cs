@@ -41,8 +41,12 @@ public partial class ProfileManager : MonoSingletonAuto<ProfileManager>
 			() => MonoSingletonAuto<CardDefinitionManager>.Instance.LoadData(),
 			() => DataStore.Instance.LoadData(),
 			() => StoreContentManager.Instance.LoadData(),
+<<<<<<< HEAD
 			() => MonoSingletonAuto<MetaPurchaseManager>.Instance.LoadData(),
 			() => MonoSingletonAuto<OfferManager>.Instance.LoadData(),
+=======
+			() => ZeusAssetManifestManager.Instance.LoadData(),
+>>>>>>> w/meta
 		} },
 	};
 
@@ -167,6 +171,16 @@ public partial class ProfileManager : MonoSingletonAuto<ProfileManager>
 	public void RequestProfile(Action<bool> callback)
 	{
 		Send("Profile", new JsonData(), null, callback);
+	}
+
+	/// <summary>
+	/// Stores the tutorial stage the player has reached.
+	/// </summary>
+	public void RequestUpdateTutorialStage(int stage, Action<bool> callback)
+	{
+		var args = new JsonData();
+		args["Stage"] = stage;
+		Send("TutorialStage", args, null, callback);
 	}
 
 	public Profile GetProfile()
