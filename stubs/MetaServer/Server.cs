@@ -68,7 +68,7 @@ namespace MetaServer
 		public ProfileStats Stats = new ProfileStats();
 	}
 
-	public class Account
+	public partial class Account
 	{
 		public string UID;
 		public string AnalID;
@@ -82,7 +82,7 @@ namespace MetaServer
 		public List<Card> Cards = new List<Card>();
 	}
 
-	public class Server
+	public partial class Server
 	{
 		static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { IncludeFields = true };
 
@@ -115,7 +115,9 @@ namespace MetaServer
 			}
 			operations = new Dictionary<string, Func<Account, JsonObject, JsonObject>> {
 				{ "Profile", (account, args) => new JsonObject() },
+				{ "TutorialStage", TutorialStage },
 			};
+			AddOperations();
 		}
 
 		/// <summary>
@@ -144,11 +146,14 @@ namespace MetaServer
 			listener.Close();
 		}
 
-		public void Ban(string uid, DateTime until)
+		/// <summary>
+		/// The account of a UID, for an operator to look at or change (a ban, say) between requests.
+		/// </summary>
+		public Account FindAccount(string uid)
 		{
 			lock (gate)
 			{
-				accounts[uid].BannedUntil = new DateTimeOffset(until, TimeSpan.Zero).ToUnixTimeSeconds();
+				return accounts[uid];
 			}
 		}
 
@@ -195,7 +200,7 @@ namespace MetaServer
 			else
 			{
 				string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-				bytes = Encoding.UTF8.GetBytes(Post(path, body).ToJsonString());
+				bytes = Encoding.UTF8.GetBytes((path == "user" || path.StartsWith("user/") ? UserApi(context.Request.HttpMethod, path, body) : Post(path, body)).ToJsonString());
 				context.Response.ContentType = "application/json";
 			}
 			Console.WriteLine("{0} {1} {2}", context.Request.HttpMethod, path, status);
@@ -309,6 +314,12 @@ namespace MetaServer
 				throw ServerError.Refused("nonce");
 			}
 			return account;
+		}
+
+		JsonObject TutorialStage(Account account, JsonObject args)
+		{
+			account.Profile.TutorialStage = (int)args["Stage"];
+			return new JsonObject();
 		}
 
 		/// <summary>
