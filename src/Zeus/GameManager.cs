@@ -16,6 +16,8 @@ using UnityEngine.SceneManagement;
 using Zeus.Gameplay;
 using Zeus.Messaging;
 using Zeus.Simulation;
+using GridVector = Zeus.Simulation.GridVector;
+using CardData = Zeus.Simulation.CardData;
 using Zeus.Simulation.Collision;
 using Zeus.Simulation.Data;
 using Zeus.Simulation.Debugging;

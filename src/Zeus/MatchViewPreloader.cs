@@ -4,6 +4,7 @@ using System.Linq;
 using Dravetor.Patterns;
 using UnityEngine;
 using Zeus.Simulation;
+using CardData = Zeus.Simulation.CardData;
 using Zeus.Simulation.Data;
 using Zeus.Messaging;
 using System;

@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Zeus.Messaging;
 using Zeus.Simulation;
+using GridVector = Zeus.Simulation.GridVector;
 using Zeus.Simulation.Data;
 using Zeus.Gameplay;
 using Zeus.Particles;

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Zeus.Messaging;
 using Zeus.Simulation;
+using GridVector = Zeus.Simulation.GridVector;
+using CardData = Zeus.Simulation.CardData;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -11,6 +11,8 @@ using UnityEngine.UI;
 using Zeus.Gameplay;
 using Zeus.Messaging;
 using Zeus.Simulation;
+using GridVector = Zeus.Simulation.GridVector;
+using CardData = Zeus.Simulation.CardData;
 using Zeus.Simulation.Data;
 using Zeus.Views;
 
