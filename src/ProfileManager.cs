@@ -41,12 +41,9 @@ public partial class ProfileManager : MonoSingletonAuto<ProfileManager>
 			() => MonoSingletonAuto<CardDefinitionManager>.Instance.LoadData(),
 			() => DataStore.Instance.LoadData(),
 			() => StoreContentManager.Instance.LoadData(),
-<<<<<<< HEAD
+			() => ZeusAssetManifestManager.Instance.LoadData(),
 			() => MonoSingletonAuto<MetaPurchaseManager>.Instance.LoadData(),
 			() => MonoSingletonAuto<OfferManager>.Instance.LoadData(),
-=======
-			() => ZeusAssetManifestManager.Instance.LoadData(),
->>>>>>> w/meta
 		} },
 	};
 
