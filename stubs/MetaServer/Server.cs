@@ -118,6 +118,7 @@ namespace MetaServer
 				{ "TutorialStage", TutorialStage },
 			};
 			AddOperations();
+			AddPurchaseOperations();
 		}
 
 		/// <summary>
