@@ -92,8 +92,6 @@ namespace UnityEngine.Purchasing
     {
         private static readonly HashSet<string> paidFor = new HashSet<string>();
 
-        public static readonly List<Product> PendingPurchases = new List<Product>();
-
         // What the user does in the store's payment sheet; only a test calls it.
         public static void PayForNextPurchase(string productId) { paidFor.Add(productId); }
 
@@ -135,16 +133,11 @@ namespace UnityEngine.Purchasing
                 string payload = LitJson.JsonMapper.ToJson(new Dictionary<string, string> { { "json", purchase }, { "signature", string.Empty } });
                 product.receipt = LitJson.JsonMapper.ToJson(new Dictionary<string, string> { { "Store", "GooglePlay" }, { "TransactionID", product.transactionID }, { "Payload", payload } });
                 Debug.Log("Billing: " + productId + " paid, transaction " + product.transactionID);
-                PendingPurchases.Add(product);
-                if (listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product }) == PurchaseProcessingResult.Complete)
-                {
-                    PendingPurchases.Remove(product);
-                }
+                listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product });
             }
 
             public void ConfirmPendingPurchase(Product product)
             {
-                PendingPurchases.Remove(product);
                 Debug.Log("Billing: confirmed " + product.definition.id);
             }
         }
