@@ -176,6 +176,14 @@ namespace Zeus.Tests.Meta
 			Assert.Equal(regular.Select(c => c.IID), profileManager.GetActiveRegularCards().Select(c => c.IID));
 			profileManager.SetActiveDeck(0);
 			Assert.Equal(front.IID, profileManager.GetActiveFrontTower().IID);
+
+			// A creep can't lead a deck: the server refuses and keeps the saved one.
+			profileManager.SetActiveDeck(1);
+			profileManager.UpdateActiveDeck(regular[0], rear, front, regular.Skip(1).ToArray());
+			profileManager.SaveDecks();
+			Assert.True(EngineLoop.RunUntil(() => ServerData.RequestsInQueue() == 0, 2000));
+			Assert.Equal("ServerRefused:deck", ServerData.GetErrorString());
+			Assert.Equal(hero.IID.ToString(), server.FindAccount((string)profileManager.GetUID()).Cards.First(c => c.FID == "deck_1").AssignedIIDs[0]);
 		}
 
 		[Fact]
@@ -189,6 +197,13 @@ namespace Zeus.Tests.Meta
 			Assert.Equal(MetaMessageType.MsgTypeNewCard, gift.MsgType);
 			MetaMessage news = profileManager.GetMessages(MetaMessage.InBoxGroup.News).Single();
 			Assert.StartsWith(server.Url, news.Strs[1]);
+			NewsManager newsManager = MonoSingletonAuto<NewsManager>.Instance;
+			newsManager.StartCoroutine(newsManager.SetupImageCache(0, 1));
+			var image = new GameObject("news").AddComponent<UnityEngine.UI.RawImage>();
+			newsManager.StartCoroutine(newsManager.LoadImage(image, news.Strs[1]));
+			Assert.True(EngineLoop.RunUntil(() => image.texture != null, 2000));
+			Assert.True(newsManager.NewNewsWaiting());
+			Assert.Equal(news.TimeStamp.Time(), newsManager.GetLatestNewsTime());
 
 			Assert.False(Request(cb => profileManager.RequestActionPost(new[] { gift.InternalID }, cb)));
 			Assert.Equal(600, profileManager.Gold());
