@@ -195,7 +195,7 @@ public class APIConnector
         if (clientSecret != null && clientSecret != "")
         {
             MD5 md5 = MD5.Create();
-            www.SetRequestHeader("Authorisation", Encoding.UTF8.GetString(
+            www.SetRequestHeader("Authorisation", Convert.ToBase64String(
                 md5.ComputeHash(Encoding.UTF8.GetBytes(url + method + body + clientSecret))));
         }
 

@@ -122,7 +122,7 @@ public partial class ProfileManager
 
 	public string GetActiveHeroName()
 	{
-		return MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(GetActiveHeroCard().FID).friendlyName;
+		return MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<GameCardDefinition>(GetActiveHeroCard().FID).GetBaseCard().friendlyName;
 	}
 
 	/// <summary>

@@ -1,6 +1,10 @@
 // The user API of the metagame server stand-in (the routes APIConnector calls): a user is a profile of
 // this server, its cards named by their design ids. Replies are {"success", "error"?, "playerData"?}.
+using System;
 using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json.Nodes;
 
 namespace MetaServer
@@ -14,10 +18,12 @@ namespace MetaServer
 	{
 		/// <summary>
 		/// POST user makes a user; GET user/{id} fetches it; POST user/{id}/cards sets its deck's creeps;
-		/// POST user/{id}/cards/{cardId} levels up its card of that design id.
+		/// POST user/{id}/cards/{cardId} levels up its card of that design id. A request for a user is signed
+		/// with its secret: Authorisation is the Base64 MD5 of the URL, the method, the body and the secret.
 		/// </summary>
-		JsonObject UserApi(string method, string path, string body)
+		JsonObject UserApi(HttpListenerRequest request, string path, string body)
 		{
+			string method = request.HttpMethod;
 			string[] parts = path.Split('/');
 			lock (gate)
 			{
@@ -36,6 +42,11 @@ namespace MetaServer
 					else if (!accounts.TryGetValue(parts[1], out account) || account.ClientSecret == null)
 					{
 						throw ServerError.Refused("unknown user");
+					}
+					else if (request.Headers["Authorisation"] != Convert.ToBase64String(MD5.HashData(Encoding.UTF8.GetBytes(
+						request.Url.AbsoluteUri + method + body + account.ClientSecret))))
+					{
+						throw ServerError.Refused("signature");
 					}
 					if (parts.Length == 3)
 					{

@@ -200,7 +200,7 @@ namespace MetaServer
 			else
 			{
 				string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-				bytes = Encoding.UTF8.GetBytes((path == "user" || path.StartsWith("user/") ? UserApi(context.Request.HttpMethod, path, body) : Post(path, body)).ToJsonString());
+				bytes = Encoding.UTF8.GetBytes((path == "user" || path.StartsWith("user/") ? UserApi(context.Request, path, body) : Post(path, body)).ToJsonString());
 				context.Response.ContentType = "application/json";
 			}
 			Console.WriteLine("{0} {1} {2}", context.Request.HttpMethod, path, status);
