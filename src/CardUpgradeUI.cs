@@ -2,7 +2,6 @@ using System.Collections;
 using DG.Tweening;
 using log4net;
 using Zeus.Core;
-using Zeus.Core.FileLoading;
 using UnityEngine;
 using UnityEngine.UI;
 using Zeus.UI;

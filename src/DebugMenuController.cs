@@ -142,7 +142,7 @@ public class DebugMenuController : MonoBehaviour
 
         // Only OtherAddresses is searched, by display key. Any other host throws.
         var otherAddressIndex =
-            OtherAddresses.FindIndex(0, kvp => kvp.Key == host);
+            Array.FindIndex(OtherAddresses, 0, kvp => kvp.Key == host);
 
         if (otherAddressIndex != -1)
         {

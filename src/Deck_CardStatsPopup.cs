@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using Frontend;
 using JetBrains.Annotations;
 using log4net;
 using TMPro;

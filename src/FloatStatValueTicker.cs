@@ -1,4 +1,3 @@
-using Zeus.Meta;
 using Zeus.UI;
 using UnityEngine.UI;
 using UnityEngine;

@@ -34,7 +34,7 @@ public class FreeChestController : ChestController {
     protected override void UpdateSubView() {
 
 
-        if (State == ChestState.None)
+        if (State == ChestState.Empty)
         {
             this.gameObject.SetActive(false);
             return;

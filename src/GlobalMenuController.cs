@@ -3,8 +3,8 @@ using DG.Tweening;
 using UnityEngine.UI;
 using TMPro;
 using Zeus.UI;
-using Zeus.Core.FSM;
 using Zeus.Localisation;
+using Zenrilin.UI;
 
 
 public class GlobalMenuController : MonoSingleton<GlobalMenuController> {

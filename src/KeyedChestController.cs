@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Zenrilin.Localisation;
+using Zeus.Localisation;
 
 public class KeyedChestController : ChestController 
 {
@@ -29,7 +29,7 @@ public class KeyedChestController : ChestController
 	protected override void UpdateSubView()
 	{
 		//If there's no chest, we don't need to do anything below.
-		if (State == ChestState.None)
+		if (State == ChestState.Empty)
 		{
 			gameObject.SetActive(false);
 			return;

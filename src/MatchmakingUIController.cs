@@ -2,8 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using Zenrilin.UI;
-using Zenrilin.Localisation;
+using Zeus.UI;
 using TMPro;
 
 public class MatchmakingUIController : ScreenBase

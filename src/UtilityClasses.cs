@@ -30,6 +30,17 @@ internal static class ListPool<T>
 public static class Utils
 {
     /// <summary>
+    /// Adds the item unless the list already holds it.
+    /// </summary>
+    public static void AddUnique<T>(this List<T> list, T item)
+    {
+        if (!list.Contains(item))
+        {
+            list.Add(item);
+        }
+    }
+
+    /// <summary>
     /// Local bounds for RectTransform (for UI element).
     /// </summary>
     /// <param name="pContent"></param>

@@ -130,6 +130,8 @@ namespace UnityEngine
 
         public Transform GetChild(int index) { return children[index]; }
 
+        public System.Collections.IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
+
         public void SetParent(Transform parent) { SetParent(parent, true); }
 
         public void SetParent(Transform parent, bool worldPositionStays)

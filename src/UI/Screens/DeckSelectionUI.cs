@@ -7,12 +7,8 @@ using DG.Tweening;
 using EPS;
 using JetBrains.Annotations;
 using TMPro;
-using UI.Animations;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Assertions;
-using Zeus.Core.FileManagement;
-using Game;
 using Zeus.UI;
 
 namespace UI.Screens

@@ -530,7 +530,7 @@ namespace UI.Screens
         {
             //wrap all the elements into an easy to refer group
             //turn off interactability when the game is waiting for a webrequest, for example
-            if (state.CurrentState != UIState.State.idle)
+            if (state.CurrentState != Zeus.GameManager.FlowState.Startup)
             {
                 if (ErrorText)
                 {
@@ -770,9 +770,9 @@ namespace UI.Screens
             }
 
             Analytics.Instance.Send(AnalyticsEvents.Metagame.ChestOpened(
-                    gatchaType: type,
-                    cardsRecieved: rewardAndQuantityCards,
-                    isTutorial: false
+                    type: type,
+                    reward: rewardAndQuantityCards,
+                    hurried: false
                 ), null);
 
             BringInGacha(cards, chestview);

@@ -5,7 +5,7 @@ using Tutorial;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Zenrilin.UI;
+using Zeus.UI;
 using Enumerable = System.Linq.Enumerable;
 
 
@@ -53,11 +53,11 @@ namespace Zenrilin.UI {
       var anyMenu = false; //the person is going to the deck or play menu
 
       // Searching locks every button; Ready locks only the buttons outside play and deck.
-      if ((flags & TutorialController.StateFlags.NavFlagSearching) > 0) {
+      if ((flags & TutorialController.StateFlags.DisableNavBar) > 0) {
         anySearch = true; 
         anyMenu = true;
       }
-      else if ((flags & TutorialController.StateFlags.NavFlagReady) > 0) {
+      else if ((flags & TutorialController.StateFlags.DisableNavBarExceptDeckAndHome) > 0) {
         //READY - make the search disabled while leave play and deck buttons should be enabled
         anyMenu = true; 
       }

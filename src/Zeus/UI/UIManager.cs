@@ -7,6 +7,7 @@ using JetBrains.Annotations;
 
 using UnityEngine;
 using Zeus.Simulation;
+using Zenrilin.UI;
 
 namespace Zeus.UI
 {
