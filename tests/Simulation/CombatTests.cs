@@ -35,6 +35,14 @@ namespace Zeus.Tests.Simulation
             return json;
         }
 
+        /// <summary>
+        /// Bow towers and castles that do not shoot.
+        /// </summary>
+        public static WyrmTale.JSON Quiet(WyrmTale.JSON json)
+        {
+            return Unarmed(Unarmed(json, "towers", 10), "obstacles", 200, 201);
+        }
+
         public static SimTroop Spawn(this Match match, Faction faction, int troopId, float x, float y)
         {
             var before = new HashSet<int>(match.State.AllTroops.Keys);
@@ -58,8 +66,7 @@ namespace Zeus.Tests.Simulation
         [Fact]
         public void MeleeStrikesHitOneVictimOrAllAroundItAndHarderAfterACharge()
         {
-            var json = Tweak.Unarmed(Tweak.Dummies(ShippedData.Json()), "towers", 10);
-            json = Tweak.Unarmed(json, "obstacles", 200, 201);
+            var json = Tweak.Quiet(Tweak.Dummies(ShippedData.Json()));
             var match = new Match(json);
             SimTroop dummy1 = match.Spawn(Faction.Player1, 5, 350, 225);
             SimTroop dummy2 = match.Spawn(Faction.Player1, 5, 350, 255);
@@ -106,9 +113,9 @@ namespace Zeus.Tests.Simulation
         [Fact]
         public void BeamsGrowInDamageAndTheDrainBeamHealsItsCaster()
         {
-            var json = Tweak.Unarmed(Tweak.Dummies(ShippedData.Json()), "towers", 10);
+            var json = Tweak.Quiet(Tweak.Dummies(ShippedData.Json()));
             Tweak.Level(json, "troops", 5).ToJSON("hitpointsData")["hitpoints"] = 10000;
-            var match = new Match(Tweak.Unarmed(json, "obstacles", 200, 201));
+            var match = new Match(json);
             SimTroop target = match.Spawn(Faction.Player2, 5, 350, 300);
             match.Spawn(Faction.Player1, 3, 250, 300);
             var hits = new List<int>();
@@ -127,6 +134,31 @@ namespace Zeus.Tests.Simulation
             int before = leech.Health();
             match.Run(30);
             Assert.True(leech.Health() > before - 30, leech.ToString());
+        }
+
+        [Fact]
+        public void AurasFreezeAndBarracksPayAndSpawnOnceActive()
+        {
+            var match = new Match(Tweak.Quiet(ShippedData.Json()));
+            FactionData player1 = match.State.GetFaction(Faction.Player1);
+
+            SimTroop frostImp = match.Spawn(Faction.Player1, 5, 300, 240);
+            SimTroop ogre = match.Spawn(Faction.Player2, 2, 345, 240);
+            match.Run(1);
+            // Both barracks pay a card on the first tick, on top of the timer's growth.
+            Assert.Equal(5f + 0.02f + 2f, player1.CardCurrency, 3);
+            match.Run(13);
+            // The imp's aura has cast on the ogre beside it: it is hurt and shown frozen.
+            Assert.Equal(590, ogre.Health());
+            Assert.Contains(EventCode.FreezeSpellMessage, match.Messages);
+
+            // A barracks stays idle while the front tower of its lane stands.
+            Assert.DoesNotContain(match.State.AllTroops.Values, t => t.faction == Faction.Player1 && t != frostImp && t.unitData.Id == 5);
+            match.Tower(Faction.Player1, ObstacleData.Type.TowerPlotFrontTop).Hitpoints.Kill(match.State, null);
+            match.Run(20);
+            SimTower barracks = match.Tower(Faction.Player1, ObstacleData.Type.TowerPlotBackTop);
+            Assert.Contains(match.Messages, code => code == EventCode.TowerSpawnedTroops);
+            Assert.Contains(match.State.AllTroops.Values, t => t.faction == Faction.Player1 && t != frostImp && t.unitData.Id == 5 && t.position.Distance(barracks.position) < 80);
         }
     }
 }
