@@ -1,8 +1,8 @@
 using Data;
 using DG.Tweening;
-using EPSEvents;
 using log4net;
 using LitJson;
+using JsonData = LitJson.JsonData;
 using Fabric;
 using Fabric.Crashlytics;
 using System;
@@ -16,7 +16,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Zeus;
 using Zeus.Core;
-using Zeus.Logic;
+using Zeus.Core.Network;
 using Zeus.Messaging;
 using Zeus.Simulation;
 using Zeus.Simulation.Data;

@@ -1,4 +1,3 @@
-using Loading;
 using Dravetor.Patterns;
 using UnityEngine;
 using Zeus;

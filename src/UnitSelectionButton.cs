@@ -3,7 +3,6 @@ using DG.Tweening;
 using log4net;
 using UnityEngine;
 using UnityEngine.UI;
-using Zeus.Audio;
 using Zeus.Simulation;
 using Zeus.Simulation.Data;
 

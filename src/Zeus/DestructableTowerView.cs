@@ -1,11 +1,7 @@
 using UnityEngine;
 using Zeus.Simulation;
-using Zeus.Simulation.Entities;
 using Zeus.Particles;
 using Zeus.Gameplay;
-using Zeus.Model.Gameplay;
-using Zeus.Gameplay.Effects;
-using Zeus.Gameplay.Effects.Triggers.Startings;
 
 namespace Zeus
 {

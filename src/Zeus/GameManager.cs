@@ -3,9 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Analytics;
-using Assets.Scripts.Simulator.Data;
 using Assets.Scripts.Simulator.Network;
-using Assets.Scripts.Simulator.Network.ServerConnectionQuality;
+using static Assets.Scripts.Simulator.Network.ServerConnectionQuality;
 using log4net;
 using log4net.Core;
 using Tutorial;
@@ -797,7 +796,7 @@ namespace Zeus {
                 // tower lists that must not change after this point.
                 this.serverConnection.Disconnect();
                 StoreAnalyticData(content);
-                MonoSingletonAuto<Analytics>.Instance.Send(Assets.Scripts.Analytics.AnalyticsEvents.Gameplay.MatchAccount(MatchAnalyticData), null);
+                MonoSingletonAuto<Analytics>.Instance.Send(AnalyticsEvents.Gameplay.MatchAccount(MatchAnalyticData), null);
                 MonoSingletonAuto<UserAcquisition>.Instance.trackEvent(UserAcquisitionEvent.MatchEnded);
             }
         }
@@ -1101,7 +1100,7 @@ namespace Zeus {
 
             // Only card plays update the hand locally; hero abilities go to the server without
             // touching the hand.
-            if (playableAbilityType == UnitSelectionButton.AbilityType.Card) {
+            if (playableAbilityType == UnitSelectionButton.AbilityType.CardAbility) {
                 this.gameplayUI.UpdateAvailableCards(card.Id);
                 this.serverConnection.RequestPlayCard(card.Id, targetPos, 0);
             }
@@ -1174,7 +1173,7 @@ namespace Zeus {
         /// A tap with no selected card is treated as a hero ability request with card id -1.
         /// </summary>
         private void OnLaneSelected(Vector3 worldPosition) {
-            UnitSelectionButton.AbilityType abilityType = currentlySelectedCard == -1 ? UnitSelectionButton.AbilityType.Hero : UnitSelectionButton.AbilityType.Card;
+            UnitSelectionButton.AbilityType abilityType = currentlySelectedCard == -1 ? UnitSelectionButton.AbilityType.HeroSpellAbility : UnitSelectionButton.AbilityType.CardAbility;
             OnLaneDraggedOnto(worldPosition, currentlySelectedCard, abilityType);
         }
 

@@ -1,6 +1,5 @@
 using log4net;
 using UnityEngine;
-using Zeus.Presentation;
 
 namespace Zeus
 {

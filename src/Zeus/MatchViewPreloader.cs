@@ -1,4 +1,3 @@
-using Loading;
 using System.Collections.Generic;
 using System.Linq;
 using Dravetor.Patterns;

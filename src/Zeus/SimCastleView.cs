@@ -1,5 +1,4 @@
 using UnityEngine;
-using Loading;
 using Dravetor.Patterns;
 using Fabric;
 

@@ -1,6 +1,4 @@
 using Zeus.Gameplay;
-using Zeus.Gameplay.Simulation;
-using Zeus.Gameplay.Simulation.TdCampaign;
 using Zeus.Simulation;
 using UnityEngine;
 

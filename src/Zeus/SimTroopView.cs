@@ -4,7 +4,6 @@ using log4net;
 using Dravetor.Animation2D;
 using Dravetor.Patterns;
 using UnityEngine;
-using Zeus.Core.FlatBuffers;
 using Zeus.Gameplay;
 using Zeus.Particles;
 using Zeus.Simulation;

@@ -905,13 +905,13 @@ namespace Zeus
 			{
 				view.PlayCustomAnimation(view.troop.unitData.IntroAnimation, () =>
 				{
-					if (troopData.SpawnAction == UnitData.SpawnActionType.Move)
+					if (troopData.SpawnAction == UnitData.ActionType.Move)
 					{
 						view.Move(false, true);
 					}
 				});
 			}
-			else if (troopData.SpawnAction == UnitData.SpawnActionType.Move)
+			else if (troopData.SpawnAction == UnitData.ActionType.Move)
 			{
 				view.Move(false, true);
 			}
@@ -1077,15 +1077,7 @@ namespace Zeus
 					effectPrefab,
 					null,
 					effectWorldPosition,
-					baseScale: radiusScale,
-					// It's ok to scale beyond 1, as effect is prescaled with radiusScale value below 1.
-					inheritScale: true,
-					// The half size is required because we have an effect that has a 2x2u (350px -> 3.5u)
-					// bounding box and a gzi-radius of 1u. In order to make it match up, we have to make it 1/2 then
-					halfSize: true,
-					emit: 1,
-					playActive: false,
-					inheritParentTransformation: false);
+					radiusScale);
 				// The sorting order sits just above the backgrounds at -32102, so the ground
 				// effect draws over the arena but under units.
 				instance.SetSortingOrder(-32099);

@@ -14,6 +14,7 @@ namespace UnityEngine
         int maxParticlesValue = 1000;
         MinMaxCurve startLifetimeValue = 5f;
         bool playing;
+        bool loopValue = true;
 
         public partial struct MinMaxCurve
         {
@@ -37,6 +38,7 @@ namespace UnityEngine
             public float duration { get { return system.durationValue; } set { system.durationValue = value; } }
             public int maxParticles { get { return system.maxParticlesValue; } set { system.maxParticlesValue = value; } }
             public MinMaxCurve startLifetime { get { return system.startLifetimeValue; } set { system.startLifetimeValue = value; } }
+            public bool loop { get { return system.loopValue; } set { system.loopValue = value; } }
         }
 
         public MainModule main { get { return new MainModule(this); } }

@@ -137,7 +137,7 @@ namespace Zeus.Gameplay
                 return;
             }
 
-            if (button.CardType == CardData.Type.Unit)
+            if (button.CardType == CardData.Type.Troop)
             {
                 CreateMarkersForSelectedCard(canvas, button, button.TroopCount, playerFaction);
             }

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using GameState;
 using JetBrains.Annotations;
 using Dravetor.Patterns;
 using UnityEngine;

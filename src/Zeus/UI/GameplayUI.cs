@@ -1178,7 +1178,7 @@ namespace Zeus.UI
 
 			healthBars[ id ].SetFill( fillRatio );
 
-			var inWorldHealthBar = healthBars[ id ] as Zeus.UI.InWorldProgressBar;
+			var inWorldHealthBar = healthBars[ id ] as InWorldProgressBar;
 			if ( inWorldHealthBar != null )
 			{
 				inWorldHealthBar.SetCounter( health );

@@ -63,8 +63,7 @@ namespace Zeus.Views
         {
             // The check is on mainVFXOffsetNode but the effect is parented to dustVFXOffsetNode.
             if (dropEffectPrefab != null && mainVFXOffsetNode != null)
-                dropEffectInstance = UnitySingleton<ParticleManager>.Instance.Instantiate(dropEffectPrefab, dustVFXOffsetNode, Vector3.zero, Vector3.one, true, true,
-                    simulationId: 1, shouldPool: false, sortOnZ: false);
+                dropEffectInstance = UnitySingleton<ParticleManager>.Instance.Instantiate(dropEffectPrefab, dustVFXOffsetNode, Vector3.zero, Vector3.one, true, true);
         }
 
         public void PlayOpenEffect()
@@ -74,15 +73,13 @@ namespace Zeus.Views
                 dropEffectInstance.Stop(true);
 
             if (idleEffectPrefab != null && mainVFXOffsetNode != null)
-                idleEffectInstance = UnitySingleton<ParticleManager>.Instance.Instantiate(idleEffectPrefab, mainVFXOffsetNode, Vector3.zero, Vector3.one, true, true,
-                    simulationId: 1, shouldPool: false, sortOnZ: false);
+                idleEffectInstance = UnitySingleton<ParticleManager>.Instance.Instantiate(idleEffectPrefab, mainVFXOffsetNode, Vector3.zero, Vector3.one, true, true);
         }
 
         public void PlayCardSpawnEffect()
         {
             if (cardSpawnEffectPrefab != null && mainVFXOffsetNode != null)
-                cardSpawnEffectInstance = UnitySingleton<ParticleManager>.Instance.Instantiate(cardSpawnEffectPrefab, mainVFXOffsetNode, Vector3.zero, Vector3.one, true, true,
-                    simulationId: 1, shouldPool: false, sortOnZ: true);
+                cardSpawnEffectInstance = UnitySingleton<ParticleManager>.Instance.Instantiate(cardSpawnEffectPrefab, mainVFXOffsetNode, Vector3.zero, Vector3.one, true, true);
         }
 
         public void PlayCloseEffect()
@@ -92,8 +89,7 @@ namespace Zeus.Views
                 idleEffectInstance.Stop(true);
 
             if (closeEffectPrefab != null && mainVFXOffsetNode != null)
-                closeEffectInstance =  UnitySingleton<ParticleManager>.Instance.Instantiate(closeEffectPrefab, dustVFXOffsetNode, Vector3.zero, Vector3.one, true, true,
-                    simulationId: 1, shouldPool: false, sortOnZ: true);
+                closeEffectInstance =  UnitySingleton<ParticleManager>.Instance.Instantiate(closeEffectPrefab, dustVFXOffsetNode, Vector3.zero, Vector3.one, true, true);
         }
 
         private void PlaySound(string soundEventId)
