@@ -376,7 +376,7 @@ public class TutorialPointer : MonoBehaviour
     /// <param name="from">The starting position</param>
     /// <param name="to">The ending position</param>
     /// <param name="lerpTime">The amount of time this 'drag' animation will last</param>
-    public void StartLerpAnimation(Vector3 from, Vector3 to, float lerpTime, bool repeat)
+    public void StartLerpAnimation(Vector3 from, Vector3 to, float lerpTime, bool repeat = true)
     {
         currentAnimationTime = 0;
 

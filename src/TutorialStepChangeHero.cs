@@ -7,7 +7,6 @@ using UI;
 using UI.Screens;
 using UnityEngine;
 using Zeus.Core;
-using Zeus.Gameplay.Model;
 using Zeus.UI;
 
 public class TutorialStepChangeHero : Tutorial.FrontendTutorialStep
@@ -127,7 +126,7 @@ public class TutorialStepChangeHero : Tutorial.FrontendTutorialStep
                     continue;
                 }
 
-                if(deckCardController.cardType == SetCardType.Hero)
+                if(deckCardController.cardType == DeckCardController.Type.Hero)
                 {
                     // Heroes keep drag enabled but have tap disabled; non-hero cards are made
                     // fully non-interactive.

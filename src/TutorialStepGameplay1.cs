@@ -5,11 +5,6 @@ using System.Collections.Generic;
 using Tutorial;
 using UnityEngine;
 using Zeus.Gameplay;
-using Zeus.Gameplay.Model;
-using Zeus.Gameplay.Sim.Model;
-using Zeus.Gameplay.Sim.Projectiles;
-using Zeus.Gameplay.Sim.Units;
-using Zeus.Gameplay.TDTK;
 using Zeus.Simulation;
 using Zeus.UI;
 
@@ -210,7 +205,7 @@ public class TutorialStepGameplay1 : GameplayTutorialStep
 
         // The drag ends at grid cell (400, 100), converted to world space.
         var endGridPos = new GridVector(400, 100);
-        Vector3 endPosition = MapHelper.GridToWorldPosition(endGridPos);
+        Vector3 endPosition = MapHelper.GridToWorldPosition(endGridPos, false);
 
         pointer.DraggedCard = cardDraggedMarker;
         pointer.StartLerpAnimation(startPosition, endPosition, 1.5f);
@@ -228,7 +223,7 @@ public class TutorialStepGameplay1 : GameplayTutorialStep
 
             // Only Normal plots and the two front tower plots are highlighted; other enemy plots
             // are left out.
-            if (plotType == Zeus.Simulation.ObstacleData.Type.Normal ||
+            if (plotType == Zeus.Simulation.ObstacleData.Type.TowerPlotFront ||
                 plotType == Zeus.Simulation.ObstacleData.Type.TowerPlotFrontTop ||
                 plotType == Zeus.Simulation.ObstacleData.Type.TowerPlotFrontBottom)
             {

@@ -10,8 +10,6 @@ using UnityEngine.UI;
 using Zeus;
 using Zeus.Core;
 using Zeus.Gameplay;
-using Zeus.Gameplay.Fabric;
-using Zeus.GameplayInput;
 using Zeus.Simulation;
 using Zeus.UI;
 

@@ -6,8 +6,6 @@ using UnityEngine.SceneManagement;
 using Zeus;
 using Zeus.Core;
 using Zeus.Gameplay;
-using Zeus.Gameplay.Fabric;
-using Zeus.GameplayInput;
 using Zeus.Simulation;
 
 /// <summary>

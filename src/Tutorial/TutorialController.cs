@@ -24,6 +24,7 @@ namespace Tutorial
             HideGold = (1 << 9),
             HideTrophies = (1 << 10),
             TutorialArenaFree = (1 << 11),          // Greys out the green background behind "FREE!" in the Arena Banner - used on the Battle screen to highlight the Tutorial 2v2 Arena.
+            CharacterVisible = (1 << 12),
 
             // In Game
             HideTimer = (1 << 16),                  // Used to remove the player's timer during a tutorial battle.

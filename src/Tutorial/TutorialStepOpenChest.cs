@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zeus;
 using Zeus.Core;
-using Zeus.Gameplay.Fabric;
 
 namespace Tutorial
 {
@@ -97,7 +96,7 @@ namespace Tutorial
 					StateFlags &= ~TutorialController.StateFlags.PreventFrontendLoad;
 					TutorialController.Instance.SetFlags(StateFlags);
 					Transform navbarButton = UnityEngine.Object.FindObjectOfType<NavbarController>().transform.FindChild("Home");
-					PointAt(pointerInstance, navbarButton);
+					PointAt(pointerInstance, navbarButton, TutorialPointer.States.UpRight, NavBarOffset);
 					yield return WaitForScreen("NewStartupUI");
 					StateFlags |= TutorialController.StateFlags.DisableNavBar;
 					TutorialController.Instance.SetFlags(StateFlags);
