@@ -1,44 +1,37 @@
 using UnityEngine;
 
 /// <summary>
-/// Searches of an object's hierarchy, depth first, the root included.
+/// Finds objects by name or type below a transform, searching the whole hierarchy depth first and
+/// the starting object itself first.
 /// </summary>
 public static class Helper
 {
-    /// <summary>
-    /// The first transform named <paramref name="name"/> under <paramref name="root"/>, or null.
-    /// </summary>
-    public static Transform FindInChildren(Transform root, string name)
-    {
-        if (root.name == name)
-        {
-            return root;
-        }
-        for (int i = 0; i < root.childCount; i++)
-        {
-            Transform found = FindInChildren(root.GetChild(i), name);
-            if (found != null)
-            {
-                return found;
-            }
-        }
-        return null;
-    }
+	public static Transform FindInChildren(Transform parent, string name)
+	{
+		if (parent.name == name)
+		{
+			return parent;
+		}
 
-    /// <summary>
-    /// The component of the object named <paramref name="name"/> under <paramref name="root"/>, or null.
-    /// </summary>
-    public static T FindInChildren<T>(Component root, string name) where T : Component
-    {
-        Transform found = FindInChildren(root.transform, name);
-        return found != null ? found.GetComponent<T>() : null;
-    }
+		for (int i = 0; i < parent.childCount; i++)
+		{
+			Transform found = FindInChildren(parent.GetChild(i), name);
+			if (found != null)
+			{
+				return found;
+			}
+		}
+		return null;
+	}
 
-    /// <summary>
-    /// The first component of type T on <paramref name="root"/> or its children.
-    /// </summary>
-    public static T FindInChildren<T>(GameObject root) where T : Component
-    {
-        return root.GetComponentInChildren<T>();
-    }
+	public static T FindInChildren<T>(this Component parent, string name)
+	{
+		Transform found = FindInChildren(parent.transform, name);
+		return found == null ? default(T) : found.GetComponent<T>();
+	}
+
+	public static T FindInChildren<T>(GameObject parent)
+	{
+		return parent.GetComponentInChildren<T>();
+	}
 }
