@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public partial class Transform : Component
+    public partial class Transform : Component, System.Collections.IEnumerable
     {
         internal Transform parentTransform;
         internal List<Transform> children = new List<Transform>();
