@@ -74,7 +74,7 @@ public class TutorialStepChangeHero : Tutorial.FrontendTutorialStep
 
                 // Assumes the nav bar has a child named "Deck"; FindChild returns null otherwise
                 // and PointAt receives no target.
-                Transform navbarButton = FindObjectOfType<Zeus.UI.NavbarController>().transform.FindChild("Deck");
+                Transform navbarButton = FindObjectOfType<Zenrilin.UI.NavbarController>().transform.FindChild("Deck");
                 PointAt(pointerInstance, navbarButton, TutorialPointer.States.UpRight, NavBarOffset);
                 MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(PromptGoToDeck), null);
 

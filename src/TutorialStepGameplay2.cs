@@ -12,6 +12,7 @@ using Zeus.Core;
 using Zeus.Gameplay;
 using Zeus.Simulation;
 using Zeus.UI;
+using Zenrilin.UI;
 
 /// <summary>
 /// Tutorial step for the second bot battle: steers the player from any front-end screen to home,

@@ -4,6 +4,7 @@ using UI.Screens;
 using UnityEngine;
 using UnityEngine.UI;
 using Zeus.UI;
+using Zenrilin.UI;
 
 /// <summary>
 /// Walks the player to the deck screen, onto a card that has enough copies to level up, through the

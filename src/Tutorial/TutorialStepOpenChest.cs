@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zeus;
 using Zeus.Core;
+using Zenrilin.UI;
 
 namespace Tutorial
 {

@@ -35,6 +35,7 @@ namespace UI
 		public bool isInDeck { get; private set; }
 		public bool Interactive = true;
 		public bool DontDrag;
+		public bool DontTap;
 
 		public event Action<DeckCardController, DeckCardController> OnSwap;
 		public event Action<DeckCardController, DeckCardController> PreSwap;
