@@ -5,6 +5,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -111,6 +112,36 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        /// <summary>A prefab is an engine asset, not part of this build: asked for by one of the project's
+        /// components, it is a blank placeholder outside every scene, an object with that component whose unset
+        /// component fields hold blank components on child objects. No message is sent before it is instantiated.</summary>
+        internal static Component Placeholder(Type type, string name)
+        {
+            var prefab = new GameObject(name);
+            prefab.SetActiveQuietly(false);
+            Component main = prefab.AddComponent(type);
+            for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Fields))
+                {
+                    if (IsSerialized(f) && typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(main) == null)
+                    {
+                        var part = new GameObject(f.Name);
+                        part.transform.SetParent(prefab.transform, false);
+                        f.SetValue(main, part.AddComponent(f.FieldType));
+                    }
+                }
+            }
+            var parts = new HashSet<Object>(prefab.GetComponentsInChildren<Component>(true));
+            foreach (Component c in parts.ToArray())
+            {
+                parts.Add(c.gameObject);
+            }
+            EngineLoop.liveObjects.RemoveAll(parts.Contains);
+            prefab.SetActiveQuietly(true);
+            return main;
         }
 
         static bool IsSerialized(FieldInfo f)

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Resources (Unity engine): text assets load from the Resources folder beside the
 // program (a copy of the project's Resources). Prefabs, sprites, audio and other engine assets are not
-// part of this build and load as null.
+// part of this build and load as null; a prefab asked for by a project component is a blank placeholder.
 using System.IO;
 using System.Linq;
 
@@ -16,6 +16,10 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object
         {
+            if (typeof(Component).IsAssignableFrom(typeof(T)) && typeof(T).Assembly != typeof(Object).Assembly)
+            {
+                return (T)(Object)Instantiation.Placeholder(typeof(T), Path.GetFileName(path));
+            }
             if (!typeof(T).IsAssignableFrom(typeof(TextAsset)))
             {
                 return null;
