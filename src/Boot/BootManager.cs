@@ -698,7 +698,7 @@ namespace Boot
         }
 
         /// <summary>
-        /// Download progress fills the bar from 0.2 to 0.9. If the manager is still NotStarted
+        /// Download progress fills the bar from 0.2 to 0.9. If the manager is still BadPlatform
         /// after the wait, no asset bundles exist for this platform and the boot is fatal. If the
         /// download failed, the boot retries.
         /// </summary>
@@ -723,7 +723,7 @@ namespace Boot
                 yield return waitForEndOfFrame;
             }
 
-            if (ZeusAssetManifestManager.Instance.CurrentState == ZeusAssetManifestManager.DownloadState.NotStarted)
+            if (ZeusAssetManifestManager.Instance.CurrentState == ZeusAssetManifestManager.DownloadState.BadPlatform)
             {
                 MonoSingletonAuto<CrashLog>.Instance.LogHandledException(new Exception("Game cannot run this platform as no AssetBundles are available"));
                 results.Fatal("Game cannot run this platform as no AssetBundles are available");
