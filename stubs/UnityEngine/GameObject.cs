@@ -150,6 +150,11 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(false).FirstOrDefault();
         }
 
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        }
+
         public T[] GetComponentsInChildren<T>()
         {
             return GetComponentsInChildren<T>(false);

@@ -30,6 +30,9 @@ namespace Zeus.Tests.Menus
 
 		protected ProfileManager LogIn()
 		{
+			var eps = new GameObject("EPS");
+			eps.AddComponent<EPSNotificationManager>();
+			eps.AddComponent<EPSUnitySocialHelper>();
 			MonoSingletonAuto<ServerDataManager>.Instance.serverURL = server.Url;
 			ProfileManager profileManager = MonoSingletonAuto<ProfileManager>.Instance;
 			profileManager.SetBootFileGroups(new List<string> { "Boot1" });
@@ -52,27 +55,27 @@ namespace Zeus.Tests.Menus
 		}
 
 		/// <summary>
-		/// A component on a new object whose serialized object and component references are each a
-		/// blank child, as a prefab would hold them; Awake runs once they are set.
+		/// A component on a new object whose serialized object and component references (but the
+		/// skipped ones) are each a blank child, as a prefab would hold them; Awake runs once they are set.
 		/// </summary>
-		protected static T Build<T>() where T : Component
+		protected static T Build<T>(params string[] skip) where T : Component
 		{
 			var go = new GameObject(typeof(T).Name);
 			go.SetActive(false);
 			T component = go.AddComponent<T>();
-			Wire(component);
+			Wire(component, skip, 0);
 			go.SetActive(true);
 			return component;
 		}
 
-		static void Wire(Component component)
+		static void Wire(Component component, string[] skip, int depth)
 		{
 			for (Type t = component.GetType(); t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), false);
-					if (!serialized || f.IsDefined(typeof(NonSerializedAttribute), false) || f.GetValue(component) != null)
+					if (!serialized || skip.Contains(f.Name) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.GetValue(component) != null)
 					{
 						continue;
 					}
@@ -83,14 +86,19 @@ namespace Zeus.Tests.Menus
 					}
 					var child = new GameObject(f.Name);
 					child.transform.SetParent(component.transform, false);
-					f.SetValue(component, isObject ? child : typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(f.FieldType).Invoke(child, null));
+					object value = isObject ? child : typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(f.FieldType).Invoke(child, null);
+					f.SetValue(component, value);
+					if (value is MonoBehaviour && f.FieldType.Assembly == typeof(ProfileManager).Assembly && depth < 2)
+					{
+						Wire((Component)value, skip, depth + 1);
+					}
 				}
 			}
 		}
 
-		protected static void Set(object target, string field, object value)
+		protected static object Get(object target, string field)
 		{
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 		}
 	}
 }

@@ -91,7 +91,7 @@ namespace Zenrilin.UI {
       // The upgrade badge is reset first so it never stays stale; it is shown only when no new
       // cards are waiting.
       DeckUpgradeIcon.SetActive(false);
-      DeckUpgradeIcon.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = 0.ToString();
+      DeckUpgradeIcon.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = 0.ToString();
       // The new-card badge takes priority, so the upgrade count is not worked out while it is
       // shown.
       if (newItems)

@@ -175,7 +175,8 @@ namespace Zeus.UI
 
             ScreenHistory.Enqueue(currentScreen);
             // The outgoing screen is pushed so Back returns to it.
-            screenStack.Push(currentScreen);
+            if (currentScreen != null)
+                screenStack.Push(currentScreen);
 
             LoadScreen(screenName, screen =>
             {
