@@ -7,7 +7,6 @@ using UI;
 using UI.Screens;
 using UnityEngine;
 using Zeus.Core;
-using Zeus.Gameplay.Model;
 using Zeus.UI;
 
 public class TutorialStepChangeHero : Tutorial.FrontendTutorialStep
@@ -75,7 +74,7 @@ public class TutorialStepChangeHero : Tutorial.FrontendTutorialStep
 
                 // Assumes the nav bar has a child named "Deck"; FindChild returns null otherwise
                 // and PointAt receives no target.
-                Transform navbarButton = FindObjectOfType<Zeus.UI.NavbarController>().transform.FindChild("Deck");
+                Transform navbarButton = FindObjectOfType<Zenrilin.UI.NavbarController>().transform.FindChild("Deck");
                 PointAt(pointerInstance, navbarButton, TutorialPointer.States.UpRight, NavBarOffset);
                 MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(PromptGoToDeck), null);
 
@@ -127,7 +126,7 @@ public class TutorialStepChangeHero : Tutorial.FrontendTutorialStep
                     continue;
                 }
 
-                if(deckCardController.cardType == SetCardType.Hero)
+                if(deckCardController.cardType == DeckCardController.Type.Hero)
                 {
                     // Heroes keep drag enabled but have tap disabled; non-hero cards are made
                     // fully non-interactive.

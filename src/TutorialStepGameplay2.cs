@@ -10,10 +10,9 @@ using UnityEngine.UI;
 using Zeus;
 using Zeus.Core;
 using Zeus.Gameplay;
-using Zeus.Gameplay.Fabric;
-using Zeus.GameplayInput;
 using Zeus.Simulation;
 using Zeus.UI;
+using Zenrilin.UI;
 
 /// <summary>
 /// Tutorial step for the second bot battle: steers the player from any front-end screen to home,
