@@ -1,6 +1,6 @@
 /// <summary>
 /// A card played in matches. id is the design data's card id; each level has its own definition, and
-/// baseID names the level-0 definition (empty on the level-0 one itself).
+/// baseID names the base definition, which holds what the levels share (empty on the base itself).
 /// </summary>
 public class GameCardDefinition : CardDefinition
 {

@@ -205,7 +205,7 @@ namespace MetaServer
 				(bool?)d["disabled"] != true && (int)d["discoveryArena"] <= arena).ToList();
 			var ofRarity = pool.Where(d => (string)d["rarity"] == rarity).ToList();
 			pool = ofRarity.Count > 0 ? ofRarity : pool;
-			return (string)pool[random.Next(pool.Count)]["friendlyID"];
+			return (string)pool[random.Next(pool.Count)]["friendlyID"] + "_0";
 		}
 
 		/// <summary>

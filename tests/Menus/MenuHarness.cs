@@ -96,6 +96,11 @@ namespace Zeus.Tests.Menus
 			}
 		}
 
+		protected static void Set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+		}
+
 		protected static object Get(object target, string field)
 		{
 			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);

@@ -248,8 +248,8 @@ namespace Zeus.Tests.Meta
 			Assert.True(filled.Value);
 			string[] common = DataStore.Instance.BlackMarketCommon.Split(':');
 			Assert.Equal("10", common[1]);
-			Assert.Equal("common", MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<CreepCardDefinition>(common[0]).rarity);
-			Assert.Equal("rare", MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<CreepCardDefinition>(DataStore.Instance.BlackMarketRare.Split(':')[0]).rarity);
+			Assert.Equal("common", MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<CreepCardDefinition>(common[0]).GetBaseCard().rarity);
+			Assert.Equal("rare", MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<CreepCardDefinition>(DataStore.Instance.BlackMarketRare.Split(':')[0]).GetBaseCard().rarity);
 
 			MetaCard held = profileManager.CardLikeFriendlyID("creep", common[0]);
 			float before = held == null ? 0 : held.VS;
