@@ -35,7 +35,22 @@ namespace UnityEngine
 
     public sealed partial class Texture2D : Texture
     {
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { }
+        readonly Color[] pixels;
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color[width * height];
+        }
+
+        public int width { get; }
+        public int height { get; }
+
+        public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
+
+        /// <summary>Sends the set pixels to the graphics card; nothing is drawn here.</summary>
+        public void Apply() { }
     }
 
     public partial class RenderTexture : Texture
