@@ -15,7 +15,7 @@ namespace MetaServer
 			string minVersion = null;
 			int maintenance = 0;
 			int session = 60;
-			int realtimePort = 4530;
+			int realtimePort = 9999;
 			for (int i = 0; i + 1 < args.Length; i += 2)
 			{
 				switch (args[i])

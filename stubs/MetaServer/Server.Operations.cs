@@ -39,7 +39,7 @@ namespace MetaServer
 	{
 		/// <summary>The realtime game server that matches are sent to; it runs on this machine.</summary>
 		public string RealtimeHost = "127.0.0.1";
-		public int RealtimePort = 4530;
+		public int RealtimePort = 9999;
 		/// <summary>Messages every profile gets once, from GlobalPost.JSON and whatever an operator adds.</summary>
 		public readonly List<Message> GlobalPost = new List<Message>();
 
