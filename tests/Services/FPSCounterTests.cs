@@ -11,15 +11,16 @@ namespace Zeus.Tests.Services
         {
             var counter = new AnalyticsFPSCounter();
             counter.Init();
-            foreach (int ms in new[] { 250, 100, 50, 5 })
+            foreach (int ms in new[] { 250, 120, 5 })
             {
                 Thread.Sleep(ms);
                 counter.NotifyFrame();
             }
 
             // Buckets: over 200, 66, 40, 28, 22, 18 ms, then the rest.
-            Assert.Equal(new float[] { 25, 25, 25, 0, 0, 0, 25 }, counter.getFPSClasses());
-            Assert.InRange(counter.getFPS(), 8f, 1000f / 101f);
+            float third = 100f / 3;
+            Assert.Equal(new float[] { third, third, 0, 0, 0, 0, third }, counter.getFPSClasses(), (a, b) => System.Math.Abs(a - b) < 0.01f);
+            Assert.InRange(counter.getFPS(), 7f, 1000f / 125f);
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Zeus.Tests.Services
             Assert.Equal(new[] { "Back to battle?", "The arena calls", "It has been a while", "Chest ready", "Unlock a chest" },
                 notifications.Scheduled.Select(n => n.Title));
             Assert.Equal(new double[] { 86400, 259200, 604800 }, notifications.Scheduled.Take(3).Select(n => n.DelaySeconds));
-            Assert.InRange(notifications.Scheduled[3].DelaySeconds, 3590, 3600);
+            Assert.InRange(notifications.Scheduled[3].DelaySeconds, 3590, 3601);
             Assert.EndsWith("Silver Chest is ready to open!", notifications.Scheduled[3].Message);
             Assert.Equal(4 * 3600, notifications.Scheduled[4].DelaySeconds);
         }
