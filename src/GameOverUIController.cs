@@ -14,7 +14,6 @@ using Zeus.Views;
 
 using Zeus.Particles;
 
-using Dravetor.Tutorial;
 
 public class GameOverUIController : MonoBehaviour
 {

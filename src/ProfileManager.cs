@@ -44,6 +44,8 @@ public partial class ProfileManager : MonoSingletonAuto<ProfileManager>
 			() => ZeusAssetManifestManager.Instance.LoadData(),
 			() => MonoSingletonAuto<MetaPurchaseManager>.Instance.LoadData(),
 			() => MonoSingletonAuto<OfferManager>.Instance.LoadData(),
+			() => ArenaController.Instance.LoadData(),
+			() => MonoSingletonAuto<Analytics>.Instance.LoadData(),
 		} },
 	};
 

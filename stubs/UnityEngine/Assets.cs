@@ -35,7 +35,17 @@ namespace UnityEngine
 
     public sealed partial class Texture2D : Texture
     {
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { }
+        readonly int width;
+        readonly Color[] pixels;
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            pixels = new Color[width * height];
+        }
+
+        public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
+        public void Apply() { }
     }
 
     public partial class RenderTexture : Texture

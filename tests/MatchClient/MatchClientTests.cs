@@ -1,0 +1,140 @@
+using System;
+using System.Linq;
+using Data;
+using UnityEngine;
+using Xunit;
+using Zeus.Gameplay;
+using Zeus.Simulation;
+using Zeus.UI;
+using Faction = Zeus.Messaging.Faction;
+
+namespace Zeus.Tests.MatchClient
+{
+	[Collection("Engine")]
+	public class MatchClientTests : IDisposable
+	{
+		readonly MatchHarness match = new MatchHarness();
+
+		public void Dispose()
+		{
+			match.Dispose();
+		}
+
+		int OurSpawns()
+		{
+			Faction ours = match.Manager.State.PlayersFaction;
+			return match.Opponent.Heard.Of("OnSpawnedTroop").Count(s => (Faction)s[0] == ours);
+		}
+
+		[Fact]
+		public void MatchmakingFindsConnectsSendsTheProfileDeckWaitsForTheOpponentAndLeavingRefreshesTheProfile()
+		{
+			match.StartMatch();
+
+			var deck = match.Profile.GetActiveRegularCards()
+				.Select(c => MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<CreepCardDefinition>(c.FID).GetBaseCard().id);
+			var sent = match.Opponent.Faction == Faction.Player1 ? match.Opponent.Preload.Player2Deck : match.Opponent.Preload.Player1Deck;
+			Assert.Equal(deck, sent.Skip(2).Select(c => c.Id));
+			Assert.NotEqual(match.Opponent.Faction, match.Manager.State.PlayersFaction);
+
+			match.Meta.FindAccount((string)match.Profile.GetUID()).Profile.Name = "Renamed";
+			match.Launcher.LeaveGame(false);
+			Assert.True(match.Run(() => match.Profile.GetName() == "Renamed"));
+		}
+
+		[Fact]
+		public void TheTutorialLaunchConnectsLocallyAndPlaysTheProfileDeckAgainstTheStepsBot()
+		{
+			var bot = new TutorialBotDescription();
+			bot.deck = new[] { 1, 2, 3, 4, 5 };
+			bot.cardLevels = new int[5];
+			bot.heroCardId = 101;
+			bot.frontTowerId = 10;
+			bot.backTowerId = 11;
+			bot.secondsBetweenCardPlays = 100;
+			var step = new TutorialStepGameplayStub();
+			step.StateFlags = Tutorial.TutorialController.StateFlags.PreventFrontendLoad;
+			step.botDescripion = bot;
+			var holder = new GameObject("Tutorial");
+			holder.SetActive(false);
+			holder.AddComponent<Tutorial.TutorialController>().Steps = new TutorialStep[] { step };
+			holder.SetActive(true);
+
+			match.Launcher.JoinTutorialGame();
+			Assert.True(match.Run(() => match.Manager.CurrentFlowState == GameManager.FlowState.Preloading));
+			ServerConnection connection = MatchHarness.Read<ServerConnection>(match.Launcher, "serverConnection");
+			Assert.IsType<TutorialServerConnection>(connection);
+			connection.InformPreloadComplete();
+			Assert.True(match.Run(() => match.Manager.CurrentFlowState == GameManager.FlowState.Synchronised));
+
+			var deck = match.Profile.GetActiveRegularCards()
+				.Select(c => MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<CreepCardDefinition>(c.FID).GetBaseCard().id);
+			Assert.Equal(Faction.Player1, match.Manager.State.PlayersFaction);
+			Assert.Equal(4, match.Manager.State.MyHand.Count);
+			Assert.Subset(deck.ToHashSet(), match.Manager.State.MyHand.Select(c => c.Id).ToHashSet());
+		}
+
+		[Fact]
+		public void ACancelledSearchIsAFatalStepThatHandsTheMenuBackWithoutConnecting()
+		{
+			var menu = MatchHarness.Placeholders(new GameObject("UIManager").AddComponent<UIManager>());
+			match.Launcher.JoinMatchmaking(0);
+			Assert.True(match.Run(() => match.Launcher.WaitSeconds > 0));
+			Assert.Same(menu, MatchHarness.Read<UIManager>(match.Launcher, "uiManager"));
+			Assert.False(menu.enableBackButton);
+			match.Launcher.CancelMatchmaking();
+			Assert.True(match.Run(() => menu.enableBackButton));
+			Assert.Null(MatchHarness.Read<ServerConnection>(match.Launcher, "serverConnection"));
+			Assert.Equal(GameManager.FlowState.Startup, match.Manager.CurrentFlowState);
+		}
+
+		[Fact]
+		public void CardsDroppedOnTheLaneArePlayedOnlyOnTheFieldAndWhenAffordableAndTheHeroPowerIsCast()
+		{
+			match.StartMatch();
+			ClientState state = match.Manager.State;
+			bool second = state.PlayersFaction == Faction.Player2;
+			Lane lane = MatchHarness.Read<Lane>(match.Manager.GetComponent<ViewManager>(), "inputLane");
+			Assert.True(match.Run(() => state.MyHand.Count == 4 && state.GetCurrentCardCurrency() >= 10));
+
+			Func<int, Vector3> ownSide = y => MapHelper.GridToWorldPosition(new GridVector(second ? 749 : 250, y), second);
+			int hero = second ? match.Opponent.Preload.Player2HeroId : match.Opponent.Preload.Player1HeroId;
+			int heroSpell = DataStore.Instance.GameData.AllHeroes.Single(h => h.Id == hero).EnableSpell;
+			lane.OnCardDragged(ownSide(200), heroSpell, UnitSelectionButton.AbilityType.HeroSpellAbility);
+			Assert.True(match.Run(() => match.Opponent.Heard.Of("OnTargetedSpellCast").Any(s => (int)s[1] == heroSpell)));
+
+			CardReference[] hand = state.MyHand.OrderByDescending(c => c.data.Cost).ToArray();
+			int spawns = OurSpawns();
+			lane.OnCardDragged(MapHelper.GridToWorldPosition(new GridVector(-400, -400), second), hand[0].Id, UnitSelectionButton.AbilityType.CardAbility);
+			match.Run(() => false, 30);
+			Assert.Equal(spawns, OurSpawns());
+			lane.OnCardDragged(ownSide(100), hand[0].Id, UnitSelectionButton.AbilityType.CardAbility);
+			lane.OnCardDragged(ownSide(300), hand[1].Id, UnitSelectionButton.AbilityType.CardAbility);
+			Assert.True(match.Run(() => OurSpawns() > spawns && state.GetCurrentCardCurrency() < 10 - hand[0].data.Cost));
+			match.Run(() => false, 30);
+			spawns = OurSpawns();
+			Assert.Equal(spawns, state.Troops.Values.Count(t => t.faction == state.PlayersFaction));
+
+			lane.OnCardDragged(ownSide(200), hand.Last(c => c.data.Cost > state.GetCurrentCardCurrency()).Id, UnitSelectionButton.AbilityType.CardAbility);
+			match.Run(() => false, 30);
+			Assert.Equal(spawns, OurSpawns());
+		}
+
+		[Fact]
+		public void AtGameOverTheResultAndTrophiesReachTheResultsScreenAndTheMatchAccountIsSent()
+		{
+			match.StartMatch();
+			int sent = Amplitude.Instance.Events.Count(e => e.Key == "match_account");
+			bool second = match.Manager.State.PlayersFaction == Faction.Player2;
+			match.Opponent.Connection.RequestPlayCard(50, new GridVector(second ? 875 : 125, 240), 0);
+			Assert.True(match.Run(() => match.Manager.CurrentFlowState == GameManager.FlowState.GameOver));
+
+			GameOverUIController results = match.GameplayUI.gameOverUi;
+			Assert.True(results.gameObject.activeSelf);
+			Assert.False(MatchHarness.Read<bool>(results, "isWinner"));
+			Assert.False(MatchHarness.Read<bool>(results, "isDraw"));
+			Assert.Equal(5, MatchHarness.Read<int>(results, "p2Shields"));
+			Assert.Equal(sent + 1, Amplitude.Instance.Events.Count(e => e.Key == "match_account"));
+		}
+	}
+}

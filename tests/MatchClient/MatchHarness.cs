@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using LitJson;
+using UnityEngine;
+using Xunit;
+using Zeus.Tests.GameServer;
+using Zeus.Tests.Simulation;
+using Zeus.UI;
+
+namespace Zeus.Tests.MatchClient
+{
+	/// <summary>
+	/// Both servers on this machine, a logged-in player, and the objects the Boot, Frontend,
+	/// GameLauncher and Main scenes would hold: the EPS helpers, the global menu, the launch
+	/// controller, a canvas, the main camera and the GameManager with its gameplay UI, its card
+	/// template and the castle heroes the castle prefabs would carry. Prefabs and scenes are engine
+	/// assets, so each of these is a blank object with only the components the code reaches for.
+	/// </summary>
+	public class MatchHarness : IDisposable
+	{
+		public readonly MetaServer.Server Meta = MetaServer.Server.Start(0);
+		public readonly global::GameServer.Server Game = StartGameServer();
+		public ProfileManager Profile;
+		public GameLaunchFlowController Launcher;
+		public GameManager Manager;
+		public GameplayUI GameplayUI;
+		public Player Opponent;
+
+		/// <summary>
+		/// A game server whose matches start with the heroes charged and the card purse full.
+		/// </summary>
+		static global::GameServer.Server StartGameServer()
+		{
+			var json = ShippedData.Json();
+			var game = json.ToArray<WyrmTale.JSON>("games")[0];
+			game["heroPowerStartingPercent"] = 100;
+			game["startingCardCurrency"] = 10;
+			foreach (var castle in json.ToArray<WyrmTale.JSON>("obstacles").Where(o => o.ToString("obstacleType") == "Castle"))
+			{
+				castle.ToArray<WyrmTale.JSON>("levels")[0].ToJSON("hitpointsData")["hitpoints"] = 150;
+			}
+			return global::GameServer.Server.Start(0, ShippedData.Load(json));
+		}
+
+		public MatchHarness()
+		{
+			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "match-client-tests-" + Guid.NewGuid().ToString("N"));
+			EngineLoop.Reset();
+			Meta.RealtimePort = Game.Port;
+			MonoSingletonAuto<ServerDataManager>.Instance.serverURL = Meta.Url;
+			Profile = MonoSingletonAuto<ProfileManager>.Instance;
+			Profile.SetBootFileGroups(new List<string> { "Boot1" });
+			Profile.StartCoroutine(Profile.WaitForInit());
+			Assert.True(EngineLoop.RunUntil(() => Profile.logInStatus == ProfileManager.LogInStatus.Ended, 5000));
+
+			var eps = new GameObject("EPS");
+			eps.AddComponent<EPSNotificationManager>();
+			eps.AddComponent<EPSUnitySocialHelper>();
+			Placeholders(new GameObject("GlobalMenu").AddComponent<GlobalMenuController>());
+			Launcher = new GameObject("GameLauncher").AddComponent<GameLaunchFlowController>();
+			new GameObject("Canvas").AddComponent<Canvas>();
+			var camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			camera.AddComponent<ScaleWithCamera>();
+			var cardTemplate = new GameObject("UnitSelectionButton");
+			cardTemplate.AddComponent<UnityEngine.UI.Image>();
+			Placeholders(cardTemplate.AddComponent<UnitSelectionButton>());
+			cardTemplate.AddComponent<CardDragHandler>();
+			GameplayUI = new GameObject("GameplayUI").AddComponent<GameplayUI>();
+			Wire(GameplayUI, "unitSelectionTemplateButton", cardTemplate);
+			Wire(GameplayUI, "HeroCards", new[] { "HeroCards/Hero" });
+			Wire(GameplayUI, "HeroPowerReadyPrefabs", new[] { new GameObject("HeroPowerReady") });
+			Placeholders(GameplayUI);
+			Placeholders(GameplayUI.gameOverUi);
+			Manager = new GameObject("GameManager").AddComponent<GameManager>();
+			ViewManager views = Placeholders(Manager.GetComponent<ViewManager>());
+			Wire(views, "friendlyCastleHero", Placeholders(new GameObject("Castle").AddComponent<SimCastleView>()));
+			Wire(views, "enemyCastleHero", Placeholders(new GameObject("Castle").AddComponent<SimCastleView>()));
+			Wire(Manager, "gameplayUI", GameplayUI);
+		}
+
+		public void Dispose()
+		{
+			Game.Stop();
+			Meta.Stop();
+		}
+
+		/// <summary>
+		/// Sets a serialized field as the scene would.
+		/// </summary>
+		public static void Wire(object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+		}
+
+		/// <summary>
+		/// Gives each object or component field the scene left empty a blank object of its type. The
+		/// frontend's UIManager is found by type, so no placeholder stands in for it.
+		/// </summary>
+		public static T Placeholders<T>(T component) where T : Component
+		{
+			for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+				{
+					bool isObject = field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract
+						&& field.FieldType != typeof(UIManager);
+					if (!isObject || field.GetValue(component) as UnityEngine.Object)
+					{
+						continue;
+					}
+					var placeholder = new GameObject(field.Name);
+					placeholder.transform.SetParent(component.transform);
+					object value = placeholder;
+					if (field.FieldType == typeof(Transform))
+					{
+						value = placeholder.transform;
+					}
+					else if (field.FieldType != typeof(GameObject))
+					{
+						value = typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(field.FieldType).Invoke(placeholder, null);
+					}
+					field.SetValue(component, value);
+				}
+			}
+			return component;
+		}
+
+		public static T Read<T>(object target, string field)
+		{
+			return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+		}
+
+		/// <summary>
+		/// Runs frames until done, pumping the opponent's connection as its own device would, and
+		/// leaving the game server a moment each frame.
+		/// </summary>
+		public bool Run(Func<bool> done, int maxFrames = 3000)
+		{
+			return EngineLoop.RunUntil(() =>
+			{
+				Thread.Sleep(1);
+				if (Opponent != null)
+				{
+					Opponent.Connection.Update();
+				}
+				return done();
+			}, maxFrames);
+		}
+
+		/// <summary>
+		/// Launches a matchmade match through to synchronisation. The arena backgrounds are engine
+		/// assets that don't load here, so preloading stops at them; the client then tells the
+		/// server its preload is complete, as PreloadContent does once the assets are in.
+		/// </summary>
+		public void StartMatch()
+		{
+			OpponentAsksForAMatch();
+			Launcher.JoinMatchmaking(0);
+			Assert.True(Run(() => Read<bool>(Launcher, "matchMade")));
+			OpponentTakesItsSeat();
+			Assert.True(Run(() => Opponent.Preload != null && Manager.CurrentFlowState == GameManager.FlowState.Preloading));
+			Read<ServerConnection>(Launcher, "serverConnection").InformPreloadComplete();
+			Opponent.Connection.InformPreloadComplete();
+			Assert.True(Run(() => Manager.CurrentFlowState == GameManager.FlowState.Synchronised && Opponent.Synchronised == 1));
+		}
+
+		HttpClient opponentClient;
+		string opponentUid;
+		int opponentNonce;
+
+		JsonData OpponentPost(string operation, string args)
+		{
+			var body = new StringContent(args, Encoding.UTF8, "application/json");
+			return JsonMapper.ToObject(opponentClient.PostAsync(Meta.Url + "/" + operation, body).Result.Content.ReadAsStringAsync().Result);
+		}
+
+		JsonData OpponentFindsMatch()
+		{
+			string args = "{\"UID\":\"" + opponentUid + "\",\"DeviceID\":\"other\",\"Nonce\":" + (++opponentNonce) + ",\"Wager\":0}";
+			return JsonMapper.ToObject((string)OpponentPost("FindMatch", args)["DataObject"]);
+		}
+
+		/// <summary>
+		/// Another device's player logs in and asks the metagame server for a match.
+		/// </summary>
+		public void OpponentAsksForAMatch()
+		{
+			opponentClient = new HttpClient();
+			opponentUid = (string)OpponentPost("Login", "{\"DeviceID\":\"other\",\"ClientVersion\":\"1.0\"}")["UID"];
+			Assert.True((int)OpponentFindsMatch()["retry"] > 0);
+		}
+
+		/// <summary>
+		/// Once paired, the opponent takes its seat at the game server with the key it was given.
+		/// </summary>
+		public void OpponentTakesItsSeat()
+		{
+			JsonData match = OpponentFindsMatch();
+			Assert.Equal(0, (int)match["retry"]);
+			Opponent = new Player(Game.Port, (string)match["authkey"], 101);
+		}
+	}
+}
