@@ -58,7 +58,7 @@ namespace Zeus.Tests.Menus
 		/// A component on a new object whose serialized object and component references (but the
 		/// skipped ones) are each a blank child, as a prefab would hold them; Awake runs once they are set.
 		/// </summary>
-		protected static T Build<T>(params string[] skip) where T : Component
+		internal static T Build<T>(params string[] skip) where T : Component
 		{
 			var go = new GameObject(typeof(T).Name);
 			go.SetActive(false);
@@ -86,7 +86,7 @@ namespace Zeus.Tests.Menus
 					}
 					var child = new GameObject(f.Name);
 					child.transform.SetParent(component.transform, false);
-					object value = isObject ? child : typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(f.FieldType).Invoke(child, null);
+					object value = isObject ? child : f.FieldType == typeof(Transform) ? child.transform : typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(f.FieldType).Invoke(child, null);
 					f.SetValue(component, value);
 					if (value is MonoBehaviour && f.FieldType.Assembly == typeof(ProfileManager).Assembly && depth < 2)
 					{
