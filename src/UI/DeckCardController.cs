@@ -127,6 +127,45 @@ namespace UI
 			quantityPanel.SetActive(false);
 		}
 
+		public void OnTap()
+		{
+			if (!Interactive || DontTap || cardReference == null || !cardReference.isUnlocked)
+			{
+				return;
+			}
+			AbstractPopupController popup;
+			if (cardType == Type.Hero)
+			{
+				Deck_HeroStatsPopup heroPopup = Deck_HeroStatsPopup.Create(cardReference);
+				if (heroPopup != null)
+				{
+					heroPopup.UpgradeAction += RaiseUpgraded;
+				}
+				popup = heroPopup;
+			}
+			else
+			{
+				Deck_CardStatsPopup cardPopup = Deck_CardStatsPopup.Create(cardReference, cardType == Type.Tower);
+				if (cardPopup != null)
+				{
+					cardPopup.UpgradeAction += RaiseUpgraded;
+				}
+				popup = cardPopup;
+			}
+			if (popup != null)
+			{
+				PopupManager.LaunchPopup(popup);
+			}
+		}
+
+		private void RaiseUpgraded()
+		{
+			if (UpgradeHandler != null)
+			{
+				UpgradeHandler();
+			}
+		}
+
 		public void BeginDrag()
 		{
 			if (!Interactive || DontDrag || !cardReference.isUnlocked)

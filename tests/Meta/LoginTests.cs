@@ -65,6 +65,9 @@ namespace Zeus.Tests.Meta
 			var knight = MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<CreepCardDefinition>("creepKnight_1");
 			Assert.Equal(1, knight.GetBaseCard().id);
 			Assert.Equal("creep", first.GetCards("creep").First().Type());
+			Assert.Equal(new[] { 0, 1 }, ArenaController.Instance.GetArenas().Select(a => a.index));
+			Assert.Equal(50, AnalyticsEvents.Standard._StoreInteraction.SampleRate);
+			Assert.Equal(10, AnalyticsEvents.Gameplay.Values.Single(e => e.Name == "onboarding").SampleRate);
 
 			ProfileManager next = LogIn();
 			Assert.Equal(ProfileManager.LogInStatus.Ended, next.logInStatus);

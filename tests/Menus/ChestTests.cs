@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UI.Screens;
+using UnityEngine;
+using Xunit;
+using Zeus.UI;
+
+namespace Zeus.Tests.Menus
+{
+	[Collection("Engine")]
+	public class ChestTests : MenuHarness
+	{
+		[Fact]
+		public void TheSlotsFollowTheProfileAndAReadyChestOpensWithItsRewardsListed()
+		{
+			ProfileManager profileManager = LogIn();
+			long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			var account = Account();
+			account.Cards.Add(new MetaServer.Card { IID = "locked", FID = "chestSilver_0" });
+			account.Cards.Add(new MetaServer.Card { IID = "unlocking", FID = "chestSilver_0", LevelUpTime = now + 1800 });
+			account.Cards.Add(new MetaServer.Card { IID = "ready", FID = "chestSilver_0", LevelUpTime = now - 1 });
+			profileManager.RequestProfile(error => { });
+			AwaitRequests();
+
+			Build<GlobalMenuController>("uiManager");
+			StartupUI startup = Build<StartupUI>();
+			startup.RegularChests = Enumerable.Range(0, 4).Select(i => Build<RegularChestController>()).ToArray();
+			startup.SetupScreen(new UIState());
+			startup.UpdateBackendControlledData();
+
+			Assert.Equal(ChestController.ChestState.Unlocked, startup.FreeChest.State);
+			Assert.Equal(ChestController.ChestState.Unlocking, startup.CastleChest.State);
+			Assert.Equal(new[] { 0, 10 }, new[] { startup.CastleChest.QtyObtained, startup.CastleChest.QtyRequired });
+			ChestController.ChestState[] states = startup.RegularChests.Select(c => c.State).ToArray();
+			Assert.Equal(new[] { ChestController.ChestState.Locked, ChestController.ChestState.Unlocking, ChestController.ChestState.Unlocked, ChestController.ChestState.Empty }, states);
+			Assert.InRange((startup.RegularChests[1].UnlockTime - DateTime.UtcNow).TotalMinutes, 29, 31);
+
+			startup.OpenRegularGacha(new MetaID("ready"), false);
+			AwaitRequests();
+			Assert.Null(profileManager.Card("chest", new MetaID("ready")));
+			var shown = (List<ChestViewerUI.CardCollection>)Get(Get(startup, "chestViewerUI"), "listOfCardsInChest");
+			string[] rewards = profileManager.VeryRawRewards.FriendlyIDs;
+			Assert.Equal(rewards.Select(r => r.Split(':')[0]), shown.Select(c => c.Card.FID));
+			Assert.Equal(rewards.Select(r => r.Contains(':') ? int.Parse(r.Split(':')[1]) : 1), shown.Select(c => c.Quantity));
+		}
+	}
+}

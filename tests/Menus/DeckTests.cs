@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using EPS;
+using UI;
+using UI.Screens;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Zeus.UI;
+
+namespace Zeus.Tests.Menus
+{
+	[Collection("Engine")]
+	public class DeckTests : MenuHarness
+	{
+		static string[] FIDs(object content)
+		{
+			return ((Component)content).GetComponentsInChildren<DeckCardController>().Select(c => c.cardReference.FID).ToArray();
+		}
+
+		[Fact]
+		public void TheDeckScreenListsDeckCollectionAndTheRestSortsAndSavesASwap()
+		{
+			ProfileManager profileManager = LogIn();
+			foreach (string fid in new[] { "creepBoomerang_0", "creepRage_0", "creepSummonImps_0" })
+			{
+				Account().Cards.Add(new MetaServer.Card { IID = fid + "-1", FID = fid, VS = 1 });
+			}
+			profileManager.RequestProfile(error => { });
+			AwaitRequests();
+
+			DeckCardController template = Build<DeckCardController>();
+			template.gameObject.AddComponent<RectTransform>();
+			DeckSelectionUI screen = Build<DeckSelectionUI>("currentDeckContent", "tabImages");
+			screen.gameObject.AddComponent<Animator>();
+			Set(Get(screen, "activeHeroCardLink"), "prefab", template.gameObject);
+			Set(screen, "currentDeckContent", Get(screen, "deckRegularContent"));
+			Set(screen, "tabImages", Enumerable.Range(0, 3).Select(i => new GameObject("tab").AddComponent<RectTransform>().gameObject.AddComponent<Image>()).ToArray());
+			((Component)Get(screen, "scrollRect")).gameObject.AddComponent<CanvasGroup>();
+			var state = new UIState();
+			state.AddHandler(UIState.EventKeys.UpdateNavbar, new Action<string>(item => { }));
+			screen.SetupScreen(state);
+			screen.StartScreen();
+			EngineLoop.RunFrames(3);
+
+			Assert.Equal(profileManager.GetActiveRegularCards().Select(c => c.FID), FIDs(Get(screen, "deckRegularContent")));
+			Assert.Equal(new[] { profileManager.GetActiveRearTower().FID, profileManager.GetActiveFrontTower().FID }, FIDs(Get(screen, "deckTowerContent")));
+			Assert.Equal(new[] { "heroOrk_0" }, FIDs(Get(screen, "deckHeroContent")));
+			Assert.Equal(new[] { "creepOgreDrop_0", "creepFireArrows_0", "creepPoison_0", "heroFireElf_0" }.OrderBy(f => f), FIDs(Get(screen, "allCardsContent")).OrderBy(f => f));
+
+			screen.CycleSortingStrategy();
+			Assert.Equal(new[] { "creepSummonImps_0", "creepRage_0", "creepBoomerang_0" }, FIDs(Get(screen, "libraryRegularContent")));
+
+			DeckCardController mythic = ((Component)Get(screen, "libraryRegularContent")).GetComponentsInChildren<DeckCardController>().Last();
+			DeckCardController knight = ((Component)Get(screen, "deckRegularContent")).GetComponentsInChildren<DeckCardController>().First();
+			mythic.BeginDrag();
+			knight.Drop();
+			screen.OnDeckAccept();
+			AwaitRequests();
+
+			string[] saved = Account().Cards.First(c => c.FID == "deck_0").AssignedIIDs;
+			Assert.Equal(profileManager.GetActiveHeroCard().IID.ToString(), saved[0]);
+			Assert.Equal(profileManager.GetActiveFrontTower().IID.ToString(), saved[1]);
+			Assert.Equal("creepBoomerang_0-1", saved[3]);
+			Assert.DoesNotContain(profileManager.CardByFriendlyID("creep", "creepKnight_0").IID.ToString(), saved);
+		}
+
+		[Fact]
+		public void TheCardPopupsUpgradeButtonRefusesWithoutTheGoldAndUpgradesWithIt()
+		{
+			ProfileManager profileManager = LogIn();
+			Frontend.Build("NewStartupUI");
+			var gold = Account().Cards.First(c => c.FID == "commodityGold");
+			gold.Value = 49;
+			profileManager.RequestProfile(error => { });
+			AwaitRequests();
+			DeckCardController template = Build<DeckCardController>();
+			var popup = Build<Deck_CardStatsPopup>();
+			Set(Get(popup, "cardControllerLink"), "prefab", template.gameObject);
+			MetaCard knight = profileManager.CardByFriendlyID("creep", "creepKnight_0");
+			typeof(Deck_CardStatsPopup).GetMethod("LoadCard", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.Invoke(popup, new object[] { new FrontendCardReference(knight), false });
+			PopupManager.LaunchPopup(popup);
+
+			popup.OnUpgradeButton();
+			var refusal = Assert.IsType<GenericPopup>(PopupManager.Instance.CurrentPopup);
+			refusal.OnPrimaryButtonPressed();
+			Assert.Equal(0, MonoSingletonAuto<ServerDataManager>.Instance.RequestsInQueue());
+
+			gold.Value = 50;
+			profileManager.RequestProfile(error => { });
+			AwaitRequests();
+			bool upgraded = false;
+			popup.UpgradeAction += () => upgraded = true;
+			popup.OnUpgradeButton();
+			AwaitRequests();
+			Assert.True(upgraded);
+			Assert.Equal("creepKnight_1", profileManager.Card("creep", knight.IID).FID);
+			Assert.Equal(0, profileManager.Gold());
+			Assert.Null(PopupManager.Instance.CurrentPopup);
+		}
+	}
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zeus.UI;
+
+namespace Zeus.Tests.Menus
+{
+	[Collection("Engine")]
+	public class NavigationTests : MenuHarness
+	{
+		class QuitProbe : MonoBehaviour
+		{
+			public bool quit;
+
+			void OnApplicationQuit()
+			{
+				quit = true;
+			}
+		}
+
+		static Transform Child(Transform parent, string name)
+		{
+			return Enumerable.Range(0, parent.childCount).Select(parent.GetChild).FirstOrDefault(t => t.name == name);
+		}
+
+		[Fact]
+		public void ScreensShowByNameBackReturnsAlongTheStackAndAnEmptyStackQuits()
+		{
+			LogIn();
+			// Leaving a screen destroys it and going back rebuilds it from its prefab, which this build
+			// has not got; GameplayUI is the one screen kept, so the way back runs through it.
+			UIManager uiManager = Frontend.Build("NewStartupUI", "GameplayUI", "Store UI");
+			Transform screens = uiManager.ScreenBase;
+			Assert.Equal("NewStartupUI", uiManager.currentScreen);
+
+			uiManager.ShowNewScreen("GameplayUI");
+			EngineLoop.RunFrame();
+			((Action<string, UIManager.OnScreenLoaded>)uiManager.state.FetchHandler(UIState.EventKeys.NavigateToScreen))("Store UI", null);
+			EngineLoop.RunFrame();
+			Assert.Equal("Store UI", uiManager.currentScreen);
+			Assert.Null(Child(screens, "NewStartupUI"));
+			Assert.False(Child(screens, "GameplayUI").gameObject.activeSelf);
+			Assert.Equal(new[] { "NewStartupUI", "GameplayUI" }, uiManager.ScreenHistory.Where(s => s != null));
+
+			bool loaded = false;
+			((Action<UIManager.OnScreenLoaded>)uiManager.state.FetchHandler(UIState.EventKeys.NavigateBack))(screen => loaded = true);
+			EngineLoop.RunFrame();
+			Assert.True(loaded);
+			Assert.Equal("GameplayUI", uiManager.currentScreen);
+			Assert.True(Child(screens, "GameplayUI").gameObject.activeSelf);
+			Assert.Null(Child(screens, "Store UI"));
+
+			EngineLoop.Reset();
+			LogIn();
+			var probe = new GameObject("probe").AddComponent<QuitProbe>();
+			uiManager = Frontend.Build("NewStartupUI");
+			uiManager.ShowPreviousScreen();
+			EngineLoop.RunFrame();
+			Assert.True(probe.quit);
+		}
+	}
+}
