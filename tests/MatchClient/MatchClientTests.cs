@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Data;
 using UnityEngine;
+using Tutorial;
 using Xunit;
 using Zeus.Gameplay;
 using Zeus.Simulation;
@@ -53,11 +54,11 @@ namespace Zeus.Tests.MatchClient
 			bot.backTowerId = 11;
 			bot.secondsBetweenCardPlays = 100;
 			var step = new TutorialStepGameplayStub();
-			step.StateFlags = Tutorial.TutorialController.StateFlags.PreventFrontendLoad;
+			step.StateFlags = TutorialController.StateFlags.PreventFrontendLoad;
 			step.botDescripion = bot;
 			var holder = new GameObject("Tutorial");
 			holder.SetActive(false);
-			holder.AddComponent<Tutorial.TutorialController>().Steps = new TutorialStep[] { step };
+			holder.AddComponent<TutorialController>().Steps = new TutorialStep[] { step };
 			holder.SetActive(true);
 
 			match.Launcher.JoinTutorialGame();
