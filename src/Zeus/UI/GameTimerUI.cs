@@ -1,47 +1,39 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Zeus.Simulation;
 using Zeus.Simulation.Data;
 
 namespace Zeus.UI
 {
-    /// <summary>
-    /// The match clock beside the timer text: it runs from Init, or from ArbitraryStart when a
-    /// tutorial reveals the clock late, until game over, and marks the overtime once the regular
-    /// time is up.
-    /// </summary>
-    public class GameTimerUI : MonoBehaviour
-    {
-        [SerializeField]
-        private Image overtimeMarker;
+	/// <summary>
+	/// The match clock beside the gameplay UI: it is given the match's design data and state when
+	/// the match is set up, runs from ArbitraryStart and stops at game over.
+	/// </summary>
+	public class GameTimerUI : MonoBehaviour
+	{
+		private IDesignDataLite designData;
+		private int gameSetupIndex;
+		private ClientState state;
 
-        private GameData gameSetup;
-        private ClientState state;
-        private bool running;
+		private bool running;
 
-        public void Init(IDesignDataLite designData, int gameDataId, ClientState state)
-        {
-            gameSetup = designData.GetDatabaseEntry<GameData>(gameDataId);
-            this.state = state;
-            running = true;
-        }
+		public void Init(IDesignDataLite designData, int gameSetupIndex, ClientState state)
+		{
+			this.designData = designData;
+			this.gameSetupIndex = gameSetupIndex;
+			this.state = state;
+		}
 
-        public void ArbitraryStart()
-        {
-            running = true;
-        }
+		/// <summary>
+		/// Starts the clock whenever the timer is revealed, not only at the start of the match.
+		/// </summary>
+		public void ArbitraryStart()
+		{
+			running = true;
+		}
 
-        public void NotifyGameOver()
-        {
-            running = false;
-        }
-
-        void Update()
-        {
-            if (running && overtimeMarker != null)
-            {
-                overtimeMarker.gameObject.SetActive(state.GetGameTimeElapsed() >= gameSetup.GameDurationSeconds);
-            }
-        }
-    }
+		public void NotifyGameOver()
+		{
+			running = false;
+		}
+	}
 }

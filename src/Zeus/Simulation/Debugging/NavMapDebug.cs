@@ -1,57 +1,54 @@
-using System.Linq;
 using UnityEngine;
 using Zeus.Messaging;
 using Zeus.Simulation.Navigation;
 
 namespace Zeus.Simulation.Debugging
 {
-    /// <summary>
-    /// Draws a faction's navigation heat into a texture of the map's size, one pixel per cell:
-    /// blocked cells red, cells no fill reached black, the others grey, brighter nearer an objective.
-    /// </summary>
-    public static class NavMapDebug
-    {
-        public enum HeatMapOverlayMode
-        {
-            GroundHeat,
-            FlightHeat
-        }
+	/// <summary>
+	/// Paints a navigation map into a texture of the same size, one pixel per cell, for the heat
+	/// map overlay: blocked cells red, empty cells black, heat as grey brightening toward the goals.
+	/// </summary>
+	public static class NavMapDebug
+	{
+		public enum HeatMapOverlayMode
+		{
+			GroundHeat,
+		}
 
-        public static void WriteToTexture(Texture2D texture, ClientState state, Faction faction, HeatMapOverlayMode mode)
-        {
-            if (texture == null)
-            {
-                return;
-            }
+		public static void WriteToTexture(Texture2D texture, ClientState state, Faction faction, HeatMapOverlayMode mode)
+		{
+			if (texture == null)
+			{
+				return;
+			}
 
-            bool flight = mode == HeatMapOverlayMode.FlightHeat;
-            NavigationMap map = faction == Faction.Player1
-                ? (flight ? state.Player1FlightNavMap : state.Player1NavMap)
-                : (flight ? state.Player2FlightNavMap : state.Player2NavMap);
-            int[] heat = map.HeatMap;
-            float hottest = Mathf.Max(1, heat.Max());
+			NavigationMap map = faction == Faction.Player2 ? state.Player2NavMap : state.Player1NavMap;
+			int[] heat = map.HeatMap;
+			int maxHeat = 1;
+			for (int i = 0; i < heat.Length; i++)
+			{
+				maxHeat = Mathf.Max(maxHeat, heat[i]);
+			}
 
-            for (int y = 0; y < texture.height; y++)
-            {
-                for (int x = 0; x < texture.width; x++)
-                {
-                    int cell = heat[y * texture.width + x];
-                    if (cell == NavigationMap.Blocked)
-                    {
-                        texture.SetPixel(x, y, Color.red);
-                    }
-                    else if (cell == NavigationMap.Empty)
-                    {
-                        texture.SetPixel(x, y, Color.black);
-                    }
-                    else
-                    {
-                        float shade = 1f - cell / hottest;
-                        texture.SetPixel(x, y, new Color(shade, shade, shade));
-                    }
-                }
-            }
-            texture.Apply();
-        }
-    }
+			for (int i = 0; i < heat.Length; i++)
+			{
+				Color color;
+				if (heat[i] == NavigationMap.Blocked)
+				{
+					color = Color.red;
+				}
+				else if (heat[i] == NavigationMap.Empty)
+				{
+					color = Color.black;
+				}
+				else
+				{
+					float value = 1f - (float)heat[i] / maxHeat;
+					color = new Color(value, value, value, 1f);
+				}
+				texture.SetPixel(i % ClientState.NAV_MAP_WIDTH, i / ClientState.NAV_MAP_WIDTH, color);
+			}
+			texture.Apply();
+		}
+	}
 }
