@@ -155,12 +155,12 @@ namespace Zeus.UI
 
         public void AddHandler(EventKeys key, Delegate value)
         {
-            listEventDelegates.AddHandler(key.ToString(), value);
+            listEventDelegates.AddHandler(string.Intern(key.ToString()), value);
         }
 
         public void RemoveHandler(EventKeys key, Delegate value)
         {
-            listEventDelegates.RemoveHandler(key.ToString(), value);
+            listEventDelegates.RemoveHandler(string.Intern(key.ToString()), value);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace Zeus.UI
         /// </summary>
         public Delegate FetchHandler(EventKeys key)
         {
-            return listEventDelegates[key.ToString()];
+            return listEventDelegates[string.Intern(key.ToString())];
         }
 
         public readonly Queue<string> ErrorList = new Queue<string>();
