@@ -1,0 +1,84 @@
+// The start: does the Unity player's part for the Boot scene and no more. It makes the Boot scene's objects
+// (BootManager, and the EPS services it finds in the scene) and runs the engine's frames in real time until
+// the boot loads the next scene, which is not part of this build.
+// dotnet run --project player -- [--server URL]; the metagame server may also be given in META_SERVER_URL.
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Boot;
+using Tutorial;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			string url = Environment.GetEnvironmentVariable("META_SERVER_URL");
+			for (int i = 0; i < args.Length; i += 2)
+			{
+				if (args[i] != "--server" || i + 1 == args.Length)
+				{
+					Console.Error.WriteLine("usage: Player [--server URL]");
+					return 2;
+				}
+				url = args[i + 1];
+			}
+			if (url != null)
+			{
+				MonoSingletonAuto<ServerDataManager>.Instance.serverURL = url;
+			}
+
+			SceneManager.sceneLoaded += (scene, mode) =>
+			{
+				string next = NextScene(scene.name);
+				if (next != null)
+				{
+					Console.WriteLine("Boot hands over to " + next + " (scene " + scene.name + "); scenes are not part of this build.");
+					Environment.Exit(0);
+				}
+			};
+
+			var eps = new GameObject("EPS");
+			eps.AddComponent<EPSNotificationManager>();
+			eps.AddComponent<ScheduleNotificationHelper>();
+			eps.AddComponent<EPSUnitySocialHelper>();
+			new GameObject("Boot").AddComponent<BootManager>();
+
+			var clock = Stopwatch.StartNew();
+			int frame = 0;
+			EngineLoop.RunUntil(() =>
+			{
+				// Frames keep to real time, so the game's timers run at their own pace.
+				int wait = (int)(++frame * EngineLoop.FrameDeltaTime * 1000 - clock.ElapsedMilliseconds);
+				if (wait > 0)
+				{
+					Thread.Sleep(wait);
+				}
+				return false;
+			}, int.MaxValue);
+			Console.WriteLine("The boot quit before handing over to the next scene.");
+			return 1;
+		}
+
+		/// <summary>
+		/// What the boot hands over to when it loads this scene, as BootManager.LoadUI chooses; null for
+		/// the boot's own screens.
+		/// </summary>
+		static string NextScene(string scene)
+		{
+			if (scene == BootManager.InitialSceneName)
+			{
+				return "the Frontend";
+			}
+			if (scene == "GameLauncher")
+			{
+				return TutorialController.Instance != null && TutorialController.Instance.CheckFlags(TutorialController.StateFlags.PreventFrontendLoad)
+					? "the tutorial game" : "a rejoin of the game in progress";
+			}
+			return null;
+		}
+	}
+}
