@@ -55,7 +55,7 @@ namespace Zeus.Tests.Start
 		}
 
 		[Fact]
-		public void BootRunsEveryStepAndHandsOverToTheFrontendAsANewGuestThenAsTheSameUID()
+		public void BootRunsEveryStepAndHandsOverToTheFrontendAsANewGuestThenToARejoinAsTheSameUID()
 		{
 			int events = Amplitude.Instance.Events.Count;
 			StartBoot();
@@ -73,9 +73,12 @@ namespace Zeus.Tests.Start
 			Assert.True(MonoSingletonAuto<IAPManager>.Instance.InitialProductAddCompleted);
 			Assert.Contains("Inititalize Local Notifications", log.ToString());
 
+			// The next run, with the profile in a match, hands over to the game launcher to rejoin it.
+			server.FindAccount(uid).Profile.IsInGame = true;
 			events = Amplitude.Instance.Events.Count;
 			StartBoot();
-			Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(BootManager.InitialSceneName).isLoaded, 3000));
+			Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("GameLauncher").isLoaded, 3000));
+			Assert.False(SceneManager.GetSceneByName(BootManager.InitialSceneName).isLoaded);
 			Assert.Equal(uid, (string)MonoSingletonAuto<ProfileManager>.Instance.GetUID());
 			Assert.Equal(2, MonoSingletonAuto<ProfileManager>.Instance.LoginCount());
 			Assert.Equal(new[] { "awake", "post_login", "session_account", "post_boot" }, EventsSince(events));
