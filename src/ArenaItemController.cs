@@ -4,58 +4,50 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// One arena in the arena select carousel: its name, wager and reward, and a join button that is
-/// only usable once the player's rank reaches the arena and they can pay its wager. While joining,
-/// the cancel button takes the join button's place.
+/// One arena in the arena select carousel: its title, wager and reward, and the join button, which
+/// is open only when the player's rank and gold reach the arena's.
 /// </summary>
 public class ArenaItemController : MonoBehaviour
 {
-    [SerializeField]
-    private TextMeshProUGUI nameText;
-    [SerializeField]
-    private TextMeshProUGUI wagerText;
-    [SerializeField]
-    private TextMeshProUGUI rewardText;
-    [SerializeField]
-    private Button joinButton;
-    [SerializeField]
-    private Button cancelButton;
+	[SerializeField]
+	private Image arenaTitle;
+	[SerializeField]
+	private TextMeshProUGUI wagerText;
+	[SerializeField]
+	private TextMeshProUGUI rewardText;
+	[SerializeField]
+	private Button joinButton;
+	[SerializeField]
+	private GameObject lockedOverlay;
 
-    public event Action<ArenaDefinition> OnJoinButtonPressed;
-    public event Action<ArenaDefinition> OnCancelButtonPressed;
+	private ArenaDefinition arena;
 
-    private ArenaDefinition arena;
+	public event Action<ArenaDefinition> OnJoinButtonPressed;
+	public event Action<ArenaDefinition> OnCancelButtonPressed;
 
-    public void Render(ArenaDefinition definition, bool isUnlocked, bool canAfford)
-    {
-        arena = definition;
-        nameText.text = definition.name;
-        wagerText.text = definition.wager.ToString();
-        rewardText.text = definition.reward.ToString();
-        joinButton.interactable = isUnlocked && canAfford;
-        ShowJoining(false);
+	public void Render(ArenaDefinition definition, bool rankOk, bool goldOk)
+	{
+		arena = definition;
+		arenaTitle.sprite = Resources.Load<Sprite>("ArenaNames/Arena" + definition.index + "Title");
+		wagerText.text = definition.wager.ToString("G");
+		rewardText.text = definition.reward.ToString("G");
+		joinButton.interactable = rankOk && goldOk;
+		lockedOverlay.SetActive(!rankOk);
+	}
 
-        joinButton.onClick.AddListener(() =>
-        {
-            ShowJoining(true);
-            if (OnJoinButtonPressed != null)
-            {
-                OnJoinButtonPressed(arena);
-            }
-        });
-        cancelButton.onClick.AddListener(() =>
-        {
-            ShowJoining(false);
-            if (OnCancelButtonPressed != null)
-            {
-                OnCancelButtonPressed(arena);
-            }
-        });
-    }
+	public void JoinButtonPressed()
+	{
+		if (OnJoinButtonPressed != null)
+		{
+			OnJoinButtonPressed(arena);
+		}
+	}
 
-    private void ShowJoining(bool joining)
-    {
-        joinButton.gameObject.SetActive(!joining);
-        cancelButton.gameObject.SetActive(joining);
-    }
+	public void CancelButtonPressed()
+	{
+		if (OnCancelButtonPressed != null)
+		{
+			OnCancelButtonPressed(arena);
+		}
+	}
 }
