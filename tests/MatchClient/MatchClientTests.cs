@@ -53,11 +53,11 @@ namespace Zeus.Tests.MatchClient
 			bot.backTowerId = 11;
 			bot.secondsBetweenCardPlays = 100;
 			var step = new TutorialStepGameplayStub();
-			step.StateFlags = Tutorial.TutorialController.StateFlags.PreventFrontendLoad;
+			step.StateFlags = global::Tutorial.TutorialController.StateFlags.PreventFrontendLoad;
 			step.botDescripion = bot;
 			var holder = new GameObject("Tutorial");
 			holder.SetActive(false);
-			holder.AddComponent<Tutorial.TutorialController>().Steps = new TutorialStep[] { step };
+			holder.AddComponent<global::Tutorial.TutorialController>().Steps = new TutorialStep[] { step };
 			holder.SetActive(true);
 
 			match.Launcher.JoinTutorialGame();
