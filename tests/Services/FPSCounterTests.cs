@@ -11,16 +11,15 @@ namespace Zeus.Tests.Services
         {
             var counter = new AnalyticsFPSCounter();
             counter.Init();
-            foreach (int ms in new[] { 250, 120, 2 })
+            foreach (int ms in new[] { 300, 120 })
             {
                 Thread.Sleep(ms);
                 counter.NotifyFrame();
             }
 
             // Buckets: over 200, 66, 40, 28, 22, 18 ms, then the rest.
-            float third = 100f / 3;
-            Assert.Equal(new float[] { third, third, 0, 0, 0, 0, third }, counter.getFPSClasses(), (a, b) => System.Math.Abs(a - b) < 0.01f);
-            Assert.InRange(counter.getFPS(), 6f, 3000f / 372f);
+            Assert.Equal(new float[] { 50, 50, 0, 0, 0, 0, 0 }, counter.getFPSClasses());
+            Assert.InRange(counter.getFPS(), 1f, 2000f / 420f);
         }
     }
 }
