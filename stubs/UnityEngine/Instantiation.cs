@@ -122,7 +122,7 @@ namespace UnityEngine
             var prefab = new GameObject(name);
             prefab.SetActiveQuietly(false);
             Component main = prefab.AddComponent(type);
-            for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
+            for (Type t = type; t.IsSubclassOf(typeof(MonoBehaviour)); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {

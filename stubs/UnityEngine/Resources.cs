@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources (Unity engine): text assets load from the Resources folder beside the
 // program (a copy of the project's Resources). Prefabs, sprites, audio and other engine assets are not
-// part of this build and load as null; a prefab asked for by a project component is a blank placeholder.
+// part of this build and load as null; a prefab asked for by a project component is a blank placeholder, and
+// one asked for as a GameObject a blank sprite object.
 using System.IO;
 using System.Linq;
 
@@ -19,6 +20,10 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(typeof(T)) && typeof(T).Assembly != typeof(Object).Assembly)
             {
                 return (T)(Object)Instantiation.Placeholder(typeof(T), Path.GetFileName(path));
+            }
+            if (typeof(T) == typeof(GameObject))
+            {
+                return (T)(Object)Instantiation.Placeholder(typeof(SpriteRenderer), Path.GetFileName(path)).gameObject;
             }
             if (!typeof(T).IsAssignableFrom(typeof(TextAsset)))
             {

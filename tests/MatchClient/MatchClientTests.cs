@@ -62,11 +62,8 @@ namespace Zeus.Tests.MatchClient
 			holder.SetActive(true);
 
 			match.Launcher.JoinTutorialGame();
-			Assert.True(match.Run(() => match.Manager.CurrentFlowState == GameManager.FlowState.Preloading));
-			ServerConnection connection = MatchHarness.Read<ServerConnection>(match.Launcher, "serverConnection");
-			Assert.IsType<TutorialServerConnection>(connection);
-			connection.InformPreloadComplete();
 			Assert.True(match.Run(() => match.Manager.CurrentFlowState == GameManager.FlowState.Synchronised));
+			Assert.IsType<TutorialServerConnection>(MatchHarness.Read<ServerConnection>(match.Launcher, "serverConnection"));
 
 			var deck = match.Profile.GetActiveRegularCards()
 				.Select(c => MonoSingletonAuto<CardDefinitionManager>.Instance.CardDefinition<CreepCardDefinition>(c.FID).GetBaseCard().id);

@@ -81,6 +81,7 @@ namespace Zeus.Tests.MatchClient
 			Placeholders(GameplayUI.gameOverUi);
 			Manager = new GameObject("GameManager").AddComponent<GameManager>();
 			ViewManager views = Placeholders(Manager.GetComponent<ViewManager>());
+			Wire(views, "bridgeViewPrefab", Placeholders(new GameObject("Bridge").AddComponent<Zeus.Views.BridgeView>()).gameObject);
 			Wire(views, "friendlyCastleHero", Placeholders(new GameObject("Castle").AddComponent<SimCastleView>()));
 			Wire(views, "enemyCastleHero", Placeholders(new GameObject("Castle").AddComponent<SimCastleView>()));
 			Wire(Manager, "gameplayUI", GameplayUI);
@@ -156,9 +157,8 @@ namespace Zeus.Tests.MatchClient
 		}
 
 		/// <summary>
-		/// Launches a matchmade match through to synchronisation. The arena backgrounds are engine
-		/// assets that don't load here, so preloading stops at them; the client then tells the
-		/// server its preload is complete, as PreloadContent does once the assets are in.
+		/// Launches a matchmade match through to synchronisation; the client's own preload tells the
+		/// server when it is complete.
 		/// </summary>
 		public void StartMatch()
 		{
@@ -167,7 +167,6 @@ namespace Zeus.Tests.MatchClient
 			Assert.True(Run(() => Read<bool>(Launcher, "matchMade")));
 			OpponentTakesItsSeat();
 			Assert.True(Run(() => Opponent.Preload != null && Manager.CurrentFlowState == GameManager.FlowState.Preloading));
-			Read<ServerConnection>(Launcher, "serverConnection").InformPreloadComplete();
 			Opponent.Connection.InformPreloadComplete();
 			Assert.True(Run(() => Manager.CurrentFlowState == GameManager.FlowState.Synchronised && Opponent.Synchronised == 1));
 		}
