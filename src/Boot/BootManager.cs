@@ -910,13 +910,12 @@ namespace Boot
         private IEnumerator OpenTutorialGame()
         {
             yield return FillProfile();
-            // The LoadingUI from the DLC loading scene, when a slow boot showed it, is reused to report
-            // game-launch progress.
+            // The LoadingUI from the DLC loading scene is reused to report game-launch progress.
             var loadingScreenController = FindObjectOfType<LoadingUI>();
 
             loadingProgress = 0.1f;
             loadingMessage = "Loading First Game";
-            if (loadingScreenController != null) loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
+            loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
 
             yield return SceneManager.LoadSceneAsync("GameLauncher", LoadSceneMode.Additive);
 
@@ -925,7 +924,7 @@ namespace Boot
             var controller = FindObjectOfType<GameLaunchFlowController>();
 
             loadingProgress = 0.5f;
-            if (loadingScreenController != null) loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
+            loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
 
             // Go to the game screen
             yield return SceneManager.UnloadSceneAsync(0);
@@ -940,7 +939,7 @@ namespace Boot
 
             Logger.Info("Removing DLC Load Screen");
             loadingProgress = 1;
-            if (loadingScreenController != null) loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
+            loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
             // The loading screen is removed only once the controller reports that the game is
             // ready to start.
             yield return SceneManager.UnloadSceneAsync(DLCLoadingScreenSceneName);
@@ -954,14 +953,14 @@ namespace Boot
 
             loadingProgress = 0.1f;
             loadingMessage = "Loading Game";
-            if (loadingScreenController != null) loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
+            loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
 
             // Follows the same launch sequence as the tutorial path, but calls RejoinGame.
             yield return SceneManager.LoadSceneAsync("GameLauncher", LoadSceneMode.Additive);
 
             var controller = FindObjectOfType<GameLaunchFlowController>();
             loadingProgress = 0.5f;
-            if (loadingScreenController != null) loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
+            loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
 
             // Go to the game screen
             yield return SceneManager.UnloadSceneAsync(0);
@@ -974,7 +973,7 @@ namespace Boot
 
             Logger.Info("Removing DLC Load Screen");
             loadingProgress = 1;
-            if (loadingScreenController != null) loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
+            loadingScreenController.UpdateProgress(loadingProgress, loadingMessage);
             yield return SceneManager.UnloadSceneAsync(DLCLoadingScreenSceneName);
         }
 

@@ -77,6 +77,12 @@ namespace Zeus.Tests.Start
 			server.FindAccount(uid).Profile.IsInGame = true;
 			events = Amplitude.Instance.Events.Count;
 			StartBoot();
+			// The DLC loading scene's screen, which reports the launch progress.
+			var loadingScreen = new GameObject("DLCLoadingScreen").AddComponent<global::UI.Screens.LoadingUI>();
+			loadingScreen.ProgressBarImage = new GameObject("Bar").AddComponent<UnityEngine.UI.Image>();
+			loadingScreen.MessageText = new GameObject("Message").AddComponent<UnityEngine.UI.Text>();
+			loadingScreen.PercentText = new GameObject("Percent").AddComponent<UnityEngine.UI.Text>();
+			UnityEngine.Object.DontDestroyOnLoad(loadingScreen.gameObject);
 			Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("GameLauncher").isLoaded, 3000));
 			Assert.False(SceneManager.GetSceneByName(BootManager.InitialSceneName).isLoaded);
 			Assert.Equal(uid, (string)MonoSingletonAuto<ProfileManager>.Instance.GetUID());
