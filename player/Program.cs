@@ -1,14 +1,19 @@
-// The start: does the Unity player's part for the Boot scene and no more. It makes the Boot scene's objects
-// (BootManager, and the EPS services it finds in the scene) and runs the engine's frames in real time until
-// the boot loads the next scene, which is not part of this build.
+// The start: does the Unity player's part for the Boot scene and no more. It makes the objects the boot finds
+// in the scenes (BootManager with its audio mixer, the EPS services, the DLC loading scene's screen) and runs
+// the engine's frames in real time until the boot loads the next scene, which is not part of this build.
 // dotnet run --project player -- [--server URL]; the metagame server may also be given in META_SERVER_URL.
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using System.Threading;
 using Boot;
 using Tutorial;
+using UI.Screens;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 namespace Player
 {
@@ -45,7 +50,17 @@ namespace Player
 			eps.AddComponent<EPSNotificationManager>();
 			eps.AddComponent<ScheduleNotificationHelper>();
 			eps.AddComponent<EPSUnitySocialHelper>();
-			new GameObject("Boot").AddComponent<BootManager>();
+			var boot = new GameObject("Boot").AddComponent<BootManager>();
+			// The scene's reference to the game's audio mixer, an engine asset: a blank one.
+			typeof(BootManager).GetField("audioMixer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(boot, new AudioMixer());
+
+			// The DLC loading scene's screen, which the boot looks up to report its progress. It is kept across
+			// the scene changes, as the launch of a game looks it up also after a boot that ended within the splash.
+			var loadingScreen = new GameObject("DLCLoadingScreen").AddComponent<LoadingUI>();
+			loadingScreen.ProgressBarImage = Child<Image>(loadingScreen, "ProgressBar");
+			loadingScreen.MessageText = Child<Text>(loadingScreen, "Message");
+			loadingScreen.PercentText = Child<Text>(loadingScreen, "Percent");
+			Object.DontDestroyOnLoad(loadingScreen);
 
 			var clock = Stopwatch.StartNew();
 			int frame = 0;
@@ -61,6 +76,13 @@ namespace Player
 			}, int.MaxValue);
 			Console.WriteLine("The boot quit before handing over to the next scene.");
 			return 1;
+		}
+
+		static T Child<T>(Component parent, string name) where T : Component
+		{
+			var child = new GameObject(name);
+			child.transform.SetParent(parent.transform);
+			return child.AddComponent<T>();
 		}
 
 		/// <summary>

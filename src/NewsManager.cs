@@ -32,10 +32,17 @@ public class NewsManager : MonoSingletonAuto<NewsManager>
 		return news;
 	}
 
+	/// <summary>
+	/// Loads the images of the news into the cache; news newer than the latest cached before means news is
+	/// waiting.
+	/// </summary>
 	public IEnumerator SetupImageCache()
 	{
-		int count = MonoSingletonAuto<ProfileManager>.Instance.GetMessages(MetaMessage.InBoxGroup.News).Count;
-		return SetupImageCache(count, count);
+		if (MonoSingletonAuto<ProfileManager>.Instance.GetMessages(MetaMessage.InBoxGroup.News).Any(news => news.TimeStamp.Time() > latestNewsTime))
+		{
+			SetNewsWaiting(true);
+		}
+		return SetupImageCache(0, 0);
 	}
 
 	/// <summary>

@@ -88,8 +88,8 @@ public partial class ProfileManager : MonoSingletonAuto<ProfileManager>
 
 	/// <summary>
 	/// Logs in as the UID on file, or as a new guest whose UID is then stored (InProgress), loads the
-	/// boot file groups not loaded yet (Complete), and ends at Ended; any server error ends it at
-	/// ReportFailed.
+	/// boot file groups not loaded yet and the post box (Complete), and ends at Ended; any server error
+	/// ends it at ReportFailed.
 	/// </summary>
 	public IEnumerator WaitForInit()
 	{
@@ -132,6 +132,9 @@ public partial class ProfileManager : MonoSingletonAuto<ProfileManager>
 			}
 			loadedBootFileGroups.Add(group);
 		}
+		// The post box, with the global post, so the boot finds the news.
+		RequestGlobalPost(null);
+		RequestPostBox(null);
 		while (server.RequestsInQueue() > 0)
 		{
 			yield return null;

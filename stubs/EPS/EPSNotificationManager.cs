@@ -18,6 +18,9 @@ public class EPSNotificationManager : MonoBehaviour
     private bool schedulingEnabled = true;
     private bool dispatching = true;
 
+    // The SDK's objects outlive scene changes.
+    void Awake() { DontDestroyOnLoad(gameObject); }
+
     public bool HasUserPermission() { return UserPermission; }
 
     public void EnableScheduling(bool enable) { schedulingEnabled = enable; }

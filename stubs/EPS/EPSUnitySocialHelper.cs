@@ -11,6 +11,9 @@ public class EPSUnitySocialHelper : MonoBehaviour
 
     private string userId;
 
+    // The SDK's objects outlive scene changes.
+    void Awake() { DontDestroyOnLoad(gameObject); }
+
     public bool IsUserAuthenticated() { return userId != null; }
 
     public string GetUserID() { return userId ?? string.Empty; }

@@ -1,13 +1,19 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using Boot;
 using LitJson;
 using TMPro;
+using UI.Screens;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using ZendeskSDK;
 using Server = MetaServer.Server;
@@ -20,6 +26,8 @@ namespace Zeus.Tests.Start
 		readonly Server server = Server.Start(0);
 		readonly TextWriter console = Console.Out;
 		readonly StringWriter log = new StringWriter();
+		AudioMixer mixer;
+		LoadingUI loadingScreen;
 
 		public BootTests()
 		{
@@ -36,7 +44,8 @@ namespace Zeus.Tests.Start
 		}
 
 		/// <summary>
-		/// What the player does for the Boot scene: its objects, with BootManager, at the start of a run.
+		/// What the player does for the Boot scene: the objects the boot finds in the scenes, with BootManager and
+		/// its audio mixer, at the start of a run.
 		/// </summary>
 		void StartBoot()
 		{
@@ -46,7 +55,19 @@ namespace Zeus.Tests.Start
 			eps.AddComponent<EPSNotificationManager>();
 			eps.AddComponent<ScheduleNotificationHelper>();
 			eps.AddComponent<EPSUnitySocialHelper>();
-			new GameObject("Boot").AddComponent<BootManager>();
+			var boot = new GameObject("Boot").AddComponent<BootManager>();
+			mixer = new AudioMixer();
+			typeof(BootManager).GetField("audioMixer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(boot, mixer);
+			loadingScreen = new GameObject("DLCLoadingScreen").AddComponent<LoadingUI>();
+			loadingScreen.ProgressBarImage = new GameObject("ProgressBar").AddComponent<Image>();
+			loadingScreen.MessageText = new GameObject("Message").AddComponent<Text>();
+			loadingScreen.PercentText = new GameObject("Percent").AddComponent<Text>();
+			UnityEngine.Object.DontDestroyOnLoad(loadingScreen);
+		}
+
+		bool FrontendLoaded()
+		{
+			return SceneManager.GetSceneByName(BootManager.InitialSceneName).isLoaded;
 		}
 
 		string[] EventsSince(int count)
@@ -55,11 +76,11 @@ namespace Zeus.Tests.Start
 		}
 
 		[Fact]
-		public void BootRunsEveryStepAndHandsOverToTheFrontendAsANewGuestThenToARejoinAsTheSameUID()
+		public void BootRunsEveryStepAndHandsOverToTheFrontendAsANewGuestThenToARejoinAsTheSameUIDKeepingTheEPSServices()
 		{
 			int events = Amplitude.Instance.Events.Count;
 			StartBoot();
-			Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName(BootManager.InitialSceneName).isLoaded, 3000));
+			Assert.True(EngineLoop.RunUntil(FrontendLoaded, 3000));
 
 			Assert.Contains("Boot Loop Completed Successfully on Loop 0", log.ToString());
 			ProfileManager profile = MonoSingletonAuto<ProfileManager>.Instance;
@@ -77,17 +98,79 @@ namespace Zeus.Tests.Start
 			server.FindAccount(uid).Profile.IsInGame = true;
 			events = Amplitude.Instance.Events.Count;
 			StartBoot();
-			// The DLC loading scene's screen, which reports the launch progress.
-			var loadingScreen = new GameObject("DLCLoadingScreen").AddComponent<global::UI.Screens.LoadingUI>();
-			loadingScreen.ProgressBarImage = new GameObject("Bar").AddComponent<UnityEngine.UI.Image>();
-			loadingScreen.MessageText = new GameObject("Message").AddComponent<UnityEngine.UI.Text>();
-			loadingScreen.PercentText = new GameObject("Percent").AddComponent<UnityEngine.UI.Text>();
-			UnityEngine.Object.DontDestroyOnLoad(loadingScreen.gameObject);
 			Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByName("GameLauncher").isLoaded, 3000));
-			Assert.False(SceneManager.GetSceneByName(BootManager.InitialSceneName).isLoaded);
+			Assert.False(FrontendLoaded());
 			Assert.Equal(uid, (string)MonoSingletonAuto<ProfileManager>.Instance.GetUID());
 			Assert.Equal(2, MonoSingletonAuto<ProfileManager>.Instance.LoginCount());
 			Assert.Equal(new[] { "awake", "post_login", "session_account", "post_boot" }, EventsSince(events));
+			// The launch unloads the Boot scene; the EPS services outlive it.
+			Assert.True(EngineLoop.RunUntil(() => !SceneManager.GetSceneByName("Boot").isLoaded, 100));
+			Assert.NotNull(MonoSingleton<EPSUnitySocialHelper>.Instance);
+			Assert.NotNull(MonoSingleton<EPSNotificationManager>.Instance.GetComponent<ScheduleNotificationHelper>());
+		}
+
+		/// <summary>
+		/// The server holds the login until the 3-second company splash has gone, so the boot shows the DLC
+		/// loading screen, whose bar follows the steps from 0 to 1, before it hands over to the Frontend.
+		/// </summary>
+		[Fact]
+		public void ABootOutlastingTheSplashShowsItsProgressOnTheDLCLoadingScreenThenHandsOverToTheFrontend()
+		{
+			var fills = new List<float>();
+			object serverGate = typeof(Server).GetField("gate", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(server);
+			lock (serverGate)
+			{
+				StartBoot();
+				Assert.True(EngineLoop.RunUntil(() => loadingScreen.PercentText.text == "0%", 5000));
+				Assert.True(SceneManager.GetSceneByName("DLCLoadingScreen").isLoaded);
+			}
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				fills.Add(loadingScreen.ProgressBarImage.fillAmount);
+				return FrontendLoaded();
+			}, 3000));
+
+			Assert.Contains("Boot Loop Completed Successfully on Loop 0", log.ToString());
+			Assert.Equal(0f, fills.First());
+			Assert.Contains(0.2f, fills);
+			Assert.Contains(0.9f, fills);
+			Assert.Equal(fills.OrderBy(fill => fill), fills);
+			Assert.Equal(1f, fills.Last());
+			Assert.Equal("Load Complete", loadingScreen.MessageText.text);
+			Assert.Equal("100%", loadingScreen.PercentText.text);
+		}
+
+		[Fact]
+		public void WithTheMusicStoredOffTheBootSilencesTheMusicGroupOnTheMixer()
+		{
+			PlayerPrefs.SetInt("MusicPref", 0);
+			PlayerPrefs.Save();
+			StartBoot();
+			Assert.True(EngineLoop.RunUntil(FrontendLoaded, 3000));
+
+			var volumes = (Dictionary<string, float>)typeof(AudioMixer).GetField("parameters", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mixer);
+			Assert.Equal(new Dictionary<string, float> { { "musicVol", -80f } }, volumes);
+		}
+
+		/// <summary>
+		/// The login brings in the news of the global post, so the boot's news step caches each post's image
+		/// (still there once the server has gone) and sets the news waiting.
+		/// </summary>
+		[Fact]
+		public void ANewGuestsBootCachesTheImagesOfTheNewsOnTheServerAndSetsTheNewsWaiting()
+		{
+			MetaServer.Message launch = server.GlobalPost.Single(message => message.InternalID == "newsLaunch");
+			string image = launch.Strs[1] + "?second";
+			server.GlobalPost.Add(new MetaServer.Message { InternalID = "newsSecond", TimeStamp = launch.TimeStamp + 60, MsgType = launch.MsgType,
+				Flags = launch.Flags, Strs = new[] { launch.Strs[0], image, image, launch.Strs[3], launch.Strs[4] } });
+			StartBoot();
+			Assert.True(EngineLoop.RunUntil(FrontendLoaded, 3000));
+
+			Assert.True(NewsManager.Instance.NewNewsWaiting());
+			server.Stop();
+			var images = new Texture2D[2];
+			NewsManager.Instance.StartCoroutine(NewsManager.Instance.LoadImageCache(new RawImage[0], images));
+			Assert.True(EngineLoop.RunUntil(() => images.All(texture => texture != null), 30));
 		}
 
 		/// <summary>
