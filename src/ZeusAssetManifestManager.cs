@@ -57,6 +57,7 @@ public class ZeusAssetManifestManager
     public void StartDownloadingAssets()
     {
         CurrentState = DownloadState.InProgress;
+        CurrentProgress = 0;
         AssetBundleManager.Instance.DownloadAssetBundles(dlcData.Url, dlcData.Version,
             (bundle, progress, hasFailed, hasFinished) =>
             {
