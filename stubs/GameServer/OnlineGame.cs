@@ -1,7 +1,11 @@
 // Stands in for the realtime game server's match: the project's AZeusGame hosts it as ZeusTutorialGame hosts
 // the local one, with both seats taken by players over the network and every simulation message sent to both.
+// At the game over it reports each seat's result to the metagame server.
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
 using FlatBuffers;
 using log4net;
 using Zeus.Messaging;
@@ -14,19 +18,22 @@ namespace GameServer
 	public class OnlineGame : AZeusGame
 	{
 		private static readonly ILog logger = LogManager.GetLogger(typeof(OnlineGame));
+		private static readonly HttpClient http = new HttpClient();
 
 		private readonly ZeusGameFlow gameFlow;
+		private readonly string metaServerUrl;
 		private readonly Peer[] peers = new Peer[Enum.GetValues(typeof(Faction)).Length];
 
-		public OnlineGame(IDesignDataLite designData, ZeusMatchProperties properties)
-			: this(designData, new ZeusGameFlow(true), properties)
+		public OnlineGame(IDesignDataLite designData, ZeusMatchProperties properties, string metaServerUrl)
+			: this(designData, new ZeusGameFlow(true), properties, metaServerUrl)
 		{
 		}
 
-		private OnlineGame(IDesignDataLite designData, ZeusGameFlow gameFlow, ZeusMatchProperties properties)
+		private OnlineGame(IDesignDataLite designData, ZeusGameFlow gameFlow, ZeusMatchProperties properties, string metaServerUrl)
 			: base(designData, 0, gameFlow, properties)
 		{
 			this.gameFlow = gameFlow;
+			this.metaServerUrl = metaServerUrl;
 		}
 
 		public ZeusMatchProperties Properties { get { return matchProperties; } }
@@ -149,6 +156,43 @@ namespace GameServer
 			peer.Send(EventCode.UpdatePlayerScores, ZeusMessageSerializer.GetUpdatePlayerScoresMessage(GetFaction(Faction.Player1).Score, GetFaction(Faction.Player2).Score));
 			peer.Send(EventCode.UpdateTicksPassed, ZeusMessageSerializer.GetUpdateTicksPassedMessage(state.TicksElapsed));
 			UpdatePlayerDeck(peer.Faction);
+		}
+
+		/// <summary>
+		/// Before the players hear of the game over, tells the metagame server each seat's result by its auth
+		/// key, counted as the results screen counts its shields: the side left with more standing (its castle,
+		/// and its towers while the castle stands) wins, and as many on each side is a draw.
+		/// </summary>
+		protected override void NotifyGameOver(ZeusSimulation.GameOverState result, int player1Towers, int player2Towers)
+		{
+			if (!IsFinished)
+			{
+				ZeusGameState state = GetGameState();
+				int standing1 = Standing(state, Faction.Player1);
+				int standing2 = Standing(state, Faction.Player2);
+				Report(matchProperties.playerAAuth, standing1 > standing2 ? "Win" : standing1 == standing2 ? "Draw" : "Loss");
+				Report(matchProperties.playerBAuth, standing2 > standing1 ? "Win" : standing1 == standing2 ? "Draw" : "Loss");
+			}
+			base.NotifyGameOver(result, player1Towers, player2Towers);
+		}
+
+		private static int Standing(ZeusGameState state, Faction faction)
+		{
+			return state.AllCastles.Values.Any(castle => castle.faction == faction) ? state.AllTowers.Values.Count(tower => tower.faction == faction) + 1 : 0;
+		}
+
+		private void Report(string authKey, string result)
+		{
+			string body = JsonSerializer.Serialize(new { AuthKey = authKey, Result = result });
+			try
+			{
+				HttpResponseMessage reply = http.PostAsync(metaServerUrl + "/MatchResult", new StringContent(body, Encoding.UTF8, "application/json")).Result;
+				logger.Info("Reported " + body + ": " + reply.Content.ReadAsStringAsync().Result);
+			}
+			catch (AggregateException e)
+			{
+				logger.Warn("Failed to report " + body + " to " + metaServerUrl, e);
+			}
 		}
 
 		/// <summary>

@@ -1,5 +1,6 @@
 // Starts the realtime game server stand-in: dotnet run --project stubs/GameServer -- [--port N] [--data FILE]
-// (the design data file; data/DesignData.JSON beside the program by default).
+// [--meta URL] (the design data file, data/DesignData.JSON beside the program by default; the metagame server
+// that match results go to, http://127.0.0.1:8090 by default).
 using System;
 using System.IO;
 using System.Reflection;
@@ -18,12 +19,14 @@ namespace GameServer
 		{
 			int port = 9999;
 			string data = Path.Combine(AppContext.BaseDirectory, "data", "DesignData.JSON");
+			string meta = "http://127.0.0.1:8090";
 			for (int i = 0; i + 1 < args.Length; i += 2)
 			{
 				switch (args[i])
 				{
 				case "--port": port = int.Parse(args[i + 1]); break;
 				case "--data": data = args[i + 1]; break;
+				case "--meta": meta = args[i + 1]; break;
 				default: throw new ArgumentException("unknown option " + args[i]);
 				}
 			}
@@ -37,6 +40,7 @@ namespace GameServer
 			designData.SetDesignData(json);
 
 			Server server = Server.Start(port, designData);
+			server.MetaServerUrl = meta;
 			Console.WriteLine("GameServer listening on 127.0.0.1:" + server.Port);
 			Thread.Sleep(Timeout.Infinite);
 		}

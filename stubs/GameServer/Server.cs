@@ -27,6 +27,8 @@ namespace GameServer
 		private volatile bool running = true;
 
 		public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+		/// <summary>The metagame server that match results are reported to; it runs on this machine.</summary>
+		public string MetaServerUrl = "http://127.0.0.1:8090";
 
 		private Server(int port, IDesignDataLite designData)
 		{
@@ -134,7 +136,7 @@ namespace GameServer
 					return;
 				}
 			}
-			var newGame = new OnlineGame(designData, new ZeusMatchProperties());
+			var newGame = new OnlineGame(designData, new ZeusMatchProperties(), MetaServerUrl);
 			games.Add(newGame);
 			newGame.Assign(peer, newGame.Properties.GetFactionByAuthLocal(request.Authkey), request);
 		}

@@ -1,6 +1,7 @@
 // The metagame server stand-in's operations on a profile: level ups, chests, selling, decks, the post box,
-// purchases and the black market, renames and registrations, peeks and matchmaking. Costs, timers and
-// rewards come from the card definitions and the data files; random draws from the server's seeded Random.
+// purchases and the black market, renames and registrations, peeks, matchmaking with its stakes and the
+// match results. Costs, timers and rewards come from the card definitions and the data files; random
+// draws from the server's seeded Random.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,9 +31,9 @@ namespace MetaServer
 	{
 		public List<Message> PostBox = new List<Message>();
 		public HashSet<string> GlobalPostReceived = new HashSet<string>();
-		/// <summary>The match made for this account, as its find-match reply, and whether that reply went out.</summary>
+		/// <summary>The match made for this account, as its find-match reply, and the arena it is played in.</summary>
 		public JsonObject Match;
-		public bool MatchHandedOver;
+		public JsonObject MatchArena;
 	}
 
 	public partial class Server
@@ -47,6 +48,7 @@ namespace MetaServer
 
 		readonly Dictionary<string, JsonObject> purchases = new Dictionary<string, JsonObject>();
 		readonly Dictionary<int, Account> waiting = new Dictionary<int, Account>();
+		readonly Dictionary<int, JsonObject> arenas = new Dictionary<int, JsonObject>();
 		double minutesPerGem;
 		long blackMarketDay = -1;
 		Dictionary<string, string> blackMarket;
@@ -57,6 +59,10 @@ namespace MetaServer
 			foreach (JsonObject item in Load("MetaPurchases.JSON")["purchaseItems"].AsArray())
 			{
 				purchases[(string)item["purchaseId"]] = item;
+			}
+			foreach (JsonObject arena in Load("Arenas.JSON")["arenaDefinitions"].AsArray())
+			{
+				arenas[(int)arena["index"]] = arena;
 			}
 			GlobalPost.AddRange(JsonSerializer.Deserialize<List<Message>>(Load("GlobalPost.JSON")["messages"], jsonOptions));
 			operations["LevelUp"] = LevelUp;
@@ -456,32 +462,92 @@ namespace MetaServer
 		}
 
 		/// <summary>
-		/// Two profiles looking at the same wager are matched; until then the reply says when to ask again.
-		/// A new search starts once the match made was handed over. The reply's DataObject is the reply text.
+		/// Two profiles asking for the same arena (the request's wager level) are matched, and each pays the
+		/// arena's stake; until then the reply says when to ask again. The match stays the profile's, and is
+		/// handed back to each request, until its result comes. The reply's DataObject is the reply text.
 		/// </summary>
 		JsonObject FindMatch(Account account, JsonObject args)
 		{
 			int wager = (int)args["Wager"];
-			if (account.MatchHandedOver)
-			{
-				account.Match = null;
-				account.MatchHandedOver = false;
-			}
 			Account other;
-			if (account.Match == null && waiting.TryGetValue(wager, out other) && other != account)
+			if (account.Match == null)
 			{
-				waiting.Remove(wager);
-				other.Match = MatchWith(account);
-				account.Match = MatchWith(other);
+				JsonObject arena;
+				if (!arenas.TryGetValue(wager, out arena) || Held(account, "commodityGold") < (int)arena["wager"])
+				{
+					throw ServerError.Refused(arena == null ? "arena" : "cost");
+				}
+				if (waiting.TryGetValue(wager, out other) && other != account)
+				{
+					waiting.Remove(wager);
+					other.Match = MatchWith(account);
+					account.Match = MatchWith(other);
+					Stake(other, arena);
+					Stake(account, arena);
+				}
+				else
+				{
+					StopWaiting(account);
+					waiting[wager] = account;
+				}
 			}
-			else if (account.Match == null)
-			{
-				StopWaiting(account);
-				waiting[wager] = account;
-			}
-			account.MatchHandedOver = account.Match != null;
 			JsonObject reply = account.Match ?? new JsonObject { ["failure"] = false, ["retry"] = 1, ["averageWait"] = 1, ["inProgress"] = true };
 			return new JsonObject { ["DataObject"] = reply.ToJsonString() };
+		}
+
+		/// <summary>
+		/// The stake is taken whole, as the results screen counts it: the arena's trophyCost from its trophy
+		/// card, which may go below nothing, and its wager in gold. The profile is in game until the result.
+		/// </summary>
+		void Stake(Account account, JsonObject arena)
+		{
+			Commodity(account, "trophyArena" + arena["index"]).Value -= (int)arena["trophyCost"];
+			Commodity(account, "commodityGold").Value -= (int)arena["wager"];
+			account.MatchArena = arena;
+			account.Profile.IsInGame = true;
+		}
+
+		/// <summary>
+		/// The realtime game server's result for the seat of an auth key ("Win", "Loss" or "Draw"), applied
+		/// as the results screen shows it: the trophy change, from the count before the stake and kept
+		/// between 0 and the trophy card's maxHeld, is the arena's trophyReward on a win, nothing on a draw,
+		/// and the trophyCost lost otherwise. A win gets the pot (the arena's reward) and the arena's reward
+		/// card (arenaRewardWin_ and its index) where there is one; a draw gets the wager back.
+		/// </summary>
+		JsonObject MatchResult(string body)
+		{
+			JsonObject args = JsonNode.Parse(body).AsObject();
+			lock (gate)
+			{
+				Account account = accounts.Values.FirstOrDefault(a => a.Match != null && (string)a.Match["authkey"] == (string)args["AuthKey"]);
+				if (account == null)
+				{
+					return new JsonObject { ["ErrorType"] = "ServerRefused", ["ErrorString"] = "ServerRefused:no match" };
+				}
+				JsonObject arena = account.MatchArena;
+				string result = (string)args["Result"];
+				Card trophies = Commodity(account, "trophyArena" + arena["index"]);
+				int before = trophies.Value + (int)arena["trophyCost"];
+				int change = result == "Win" ? (int)arena["trophyReward"] : result == "Draw" ? 0 : -(int)arena["trophyCost"];
+				trophies.Value = before + Math.Max(-before, Math.Min(change, (int)cardDefinitions[trophies.FID]["maxHeld"] - before));
+				var rewards = new List<KeyValuePair<string, int>>();
+				if (result == "Win")
+				{
+					rewards.Add(new KeyValuePair<string, int>("commodityGold", (int)arena["reward"]));
+					if (cardDefinitions.ContainsKey("arenaRewardWin_" + arena["index"]))
+					{
+						rewards.Add(new KeyValuePair<string, int>("arenaRewardWin_" + arena["index"], 1));
+					}
+				}
+				else if (result == "Draw")
+				{
+					rewards.Add(new KeyValuePair<string, int>("commodityGold", (int)arena["wager"]));
+				}
+				account.Match = null;
+				account.MatchArena = null;
+				account.Profile.IsInGame = false;
+				return Rewards(Grant(account, rewards));
+			}
 		}
 
 		JsonObject MatchWith(Account opponent)

@@ -201,7 +201,10 @@ namespace MetaServer
 			else
 			{
 				string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-				bytes = Encoding.UTF8.GetBytes((path == "user" || path.StartsWith("user/") ? UserApi(context.Request, path, body) : Post(path, body)).ToJsonString());
+				// A match's result comes from the realtime game server, outside any profile's session.
+				JsonObject reply = path == "user" || path.StartsWith("user/") ? UserApi(context.Request, path, body)
+					: path == "MatchResult" ? MatchResult(body) : Post(path, body);
+				bytes = Encoding.UTF8.GetBytes(reply.ToJsonString());
 				context.Response.ContentType = "application/json";
 			}
 			Console.WriteLine("{0} {1} {2}", context.Request.HttpMethod, path, status);

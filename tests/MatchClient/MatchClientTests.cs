@@ -134,5 +134,44 @@ namespace Zeus.Tests.MatchClient
 			Assert.Equal(5, MatchHarness.Read<int>(results, "p2Shields"));
 			Assert.Equal(sent + 1, Amplitude.Instance.Events.Count(e => e.Key == "match_account"));
 		}
+
+		[Fact]
+		public void AWonMatchPaysTheStakesOutAsTheResultsScreenShowsAndItsRewardCardIsSoldForTheChest()
+		{
+			// The opponent has trophies enough to lose the arena's stake; the player's fireball leads its hand.
+			match.Meta.FindAccount(match.OpponentUid).Cards.Add(new MetaServer.Card { IID = "trophies", FID = "trophyArena1", Value = 50 });
+			ProfileManager profile = match.Profile;
+			profile.UpdateActiveDeck(profile.GetActiveHeroCard(), profile.GetActiveFrontTower(), profile.GetActiveRearTower(),
+				profile.GetActiveRegularCards().OrderBy(c => c.FID != "creepFireball_0").ToArray());
+			profile.SaveDecks();
+			int gold = profile.Gold();
+			ArenaDefinition arena = ArenaController.Instance.GetArenaById(1);
+			match.StartMatch(1);
+			Assert.Equal(gold - arena.wager, profile.Gold());
+			Assert.True(profile.GetProfile().IsInGame);
+
+			bool second = match.Manager.State.PlayersFaction == Faction.Player2;
+			MatchHarness.Read<ServerConnection>(match.Launcher, "serverConnection").RequestPlayCard(50, new GridVector(second ? 125 : 875, 240), 0);
+			Assert.True(match.Run(() => match.Manager.CurrentFlowState == GameManager.FlowState.GameOver));
+			MetaServer.Account winner = match.Meta.FindAccount((string)profile.GetUID());
+			MetaServer.Account loser = match.Meta.FindAccount(match.OpponentUid);
+			GameOverUIController results = match.GameplayUI.gameOverUi;
+			Assert.True(MatchHarness.Read<bool>(results, "isWinner"));
+			results.PlayerNewTrophies.gameObject.AddComponent<Animation>();
+			results.OpponentNewTrophies.gameObject.AddComponent<Animation>();
+			for (int step = 0; step <= 6; step++)
+			{
+				results.ChangeText();
+			}
+			Assert.Equal(results.PlayerEndTrophies.text, winner.Cards.Single(c => c.FID == "trophyArena1").Value.ToString());
+			Assert.Equal(results.OpponentEndTrophies.text, loser.Cards.Single(c => c.FID == "trophyArena1").Value.ToString());
+			Assert.Equal(gold - arena.wager + int.Parse(results.GoldPotLabel.text), winner.Cards.Single(c => c.FID == "commodityGold").Value);
+			Assert.Single(winner.Cards, c => c.FID == "arenaRewardWin_1");
+			Assert.False(winner.Profile.IsInGame || loser.Profile.IsInGame);
+
+			Assert.True(match.Run(() => MatchHarness.Read<ChestCardDefinition>(results, "chestDefinition") != null));
+			Assert.Equal("chestSilver_0", MatchHarness.Read<ChestCardDefinition>(results, "chestDefinition").friendlyID);
+			Assert.DoesNotContain(winner.Cards, c => c.FID == "arenaRewardWin_1");
+		}
 	}
 }

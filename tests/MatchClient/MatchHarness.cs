@@ -53,15 +53,26 @@ namespace Zeus.Tests.MatchClient
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "match-client-tests-" + Guid.NewGuid().ToString("N"));
 			EngineLoop.Reset();
 			Meta.RealtimePort = Game.Port;
+			Game.MetaServerUrl = Meta.Url;
 			MonoSingletonAuto<ServerDataManager>.Instance.serverURL = Meta.Url;
 			Profile = MonoSingletonAuto<ProfileManager>.Instance;
 			Profile.SetBootFileGroups(new List<string> { "Boot1" });
 			Profile.StartCoroutine(Profile.WaitForInit());
 			Assert.True(EngineLoop.RunUntil(() => Profile.logInStatus == ProfileManager.LogInStatus.Ended, 5000));
+			opponentClient = new HttpClient();
+			OpponentUid = (string)OpponentPost("Login", "{\"DeviceID\":\"other\",\"ClientVersion\":\"1.0\"}")["UID"];
 
 			var eps = new GameObject("EPS");
 			eps.AddComponent<EPSNotificationManager>();
 			eps.AddComponent<EPSUnitySocialHelper>();
+			SceneObjects();
+		}
+
+		/// <summary>
+		/// What the Frontend, GameLauncher and Main scenes would hold.
+		/// </summary>
+		public void SceneObjects()
+		{
 			Placeholders(new GameObject("GlobalMenu").AddComponent<GlobalMenuController>());
 			Launcher = new GameObject("GameLauncher").AddComponent<GameLaunchFlowController>();
 			new GameObject("Canvas").AddComponent<Canvas>();
@@ -77,6 +88,8 @@ namespace Zeus.Tests.MatchClient
 			Wire(GameplayUI, "unitSelectionTemplateButton", cardTemplate);
 			Wire(GameplayUI, "HeroCards", new[] { "HeroCards/Hero" });
 			Wire(GameplayUI, "HeroPowerReadyPrefabs", new[] { new GameObject("HeroPowerReady") });
+			// The results screen stays up when it hides the gameplay UI, so it is not one of its children.
+			Wire(GameplayUI, "gameOverUi", new GameObject("GameOverUI").AddComponent<GameOverUIController>());
 			Placeholders(GameplayUI);
 			Placeholders(GameplayUI.gameOverUi);
 			Manager = new GameObject("GameManager").AddComponent<GameManager>();
@@ -157,22 +170,22 @@ namespace Zeus.Tests.MatchClient
 		}
 
 		/// <summary>
-		/// Launches a matchmade match through to synchronisation; the client's own preload tells the
-		/// server when it is complete.
+		/// Launches a matchmade match in the arena through to synchronisation; the client's own preload
+		/// tells the server when it is complete.
 		/// </summary>
-		public void StartMatch()
+		public void StartMatch(int arena = 0)
 		{
-			OpponentAsksForAMatch();
-			Launcher.JoinMatchmaking(0);
+			OpponentAsksForAMatch(arena);
+			Launcher.JoinMatchmaking(arena);
 			Assert.True(Run(() => Read<bool>(Launcher, "matchMade")));
-			OpponentTakesItsSeat();
+			OpponentTakesItsSeat(arena);
 			Assert.True(Run(() => Opponent.Preload != null && Manager.CurrentFlowState == GameManager.FlowState.Preloading));
 			Opponent.Connection.InformPreloadComplete();
 			Assert.True(Run(() => Manager.CurrentFlowState == GameManager.FlowState.Synchronised && Opponent.Synchronised == 1));
 		}
 
-		HttpClient opponentClient;
-		string opponentUid;
+		readonly HttpClient opponentClient;
+		public readonly string OpponentUid;
 		int opponentNonce;
 
 		JsonData OpponentPost(string operation, string args)
@@ -181,28 +194,26 @@ namespace Zeus.Tests.MatchClient
 			return JsonMapper.ToObject(opponentClient.PostAsync(Meta.Url + "/" + operation, body).Result.Content.ReadAsStringAsync().Result);
 		}
 
-		JsonData OpponentFindsMatch()
+		JsonData OpponentFindsMatch(int arena)
 		{
-			string args = "{\"UID\":\"" + opponentUid + "\",\"DeviceID\":\"other\",\"Nonce\":" + (++opponentNonce) + ",\"Wager\":0}";
+			string args = "{\"UID\":\"" + OpponentUid + "\",\"DeviceID\":\"other\",\"Nonce\":" + (++opponentNonce) + ",\"Wager\":" + arena + "}";
 			return JsonMapper.ToObject((string)OpponentPost("FindMatch", args)["DataObject"]);
 		}
 
 		/// <summary>
-		/// Another device's player logs in and asks the metagame server for a match.
+		/// Another device's player, logged in at the start, asks the metagame server for a match.
 		/// </summary>
-		public void OpponentAsksForAMatch()
+		public void OpponentAsksForAMatch(int arena)
 		{
-			opponentClient = new HttpClient();
-			opponentUid = (string)OpponentPost("Login", "{\"DeviceID\":\"other\",\"ClientVersion\":\"1.0\"}")["UID"];
-			Assert.True((int)OpponentFindsMatch()["retry"] > 0);
+			Assert.True((int)OpponentFindsMatch(arena)["retry"] > 0);
 		}
 
 		/// <summary>
 		/// Once paired, the opponent takes its seat at the game server with the key it was given.
 		/// </summary>
-		public void OpponentTakesItsSeat()
+		public void OpponentTakesItsSeat(int arena)
 		{
-			JsonData match = OpponentFindsMatch();
+			JsonData match = OpponentFindsMatch(arena);
 			Assert.Equal(0, (int)match["retry"]);
 			Opponent = new Player(Game.Port, (string)match["authkey"], 101);
 		}
