@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using Boot;
 using Data;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Tutorial;
 using Xunit;
 using Zeus.Gameplay;
@@ -172,6 +174,43 @@ namespace Zeus.Tests.MatchClient
 			Assert.True(match.Run(() => MatchHarness.Read<ChestCardDefinition>(results, "chestDefinition") != null));
 			Assert.Equal("chestSilver_0", MatchHarness.Read<ChestCardDefinition>(results, "chestDefinition").friendlyID);
 			Assert.DoesNotContain(winner.Cards, c => c.FID == "arenaRewardWin_1");
+		}
+
+		/// <summary>
+		/// The next run after the client dropped out of a running match: the boot finds the profile in game
+		/// and the launcher rejoins the match, with the key it was handed, in its seat.
+		/// </summary>
+		[Fact]
+		public void AClientThatDroppedMidMatchBootsAgainAndRejoinsItInTheSameSeat()
+		{
+			match.StartMatch();
+			Faction seat = match.Manager.State.PlayersFaction;
+			MatchHarness.Read<ServerConnection>(match.Launcher, "serverConnection").Disconnect();
+
+			EngineLoop.Reset();
+			MonoSingletonAuto<ServerDataManager>.Instance.serverURL = match.Meta.Url;
+			var eps = new GameObject("EPS");
+			eps.AddComponent<EPSNotificationManager>();
+			eps.AddComponent<ScheduleNotificationHelper>();
+			eps.AddComponent<EPSUnitySocialHelper>();
+			new GameObject("Boot").AddComponent<BootManager>();
+			// The DLC loading scene's screen, which reports the launch progress.
+			var loadingScreen = new GameObject("DLCLoadingScreen").AddComponent<global::UI.Screens.LoadingUI>();
+			loadingScreen.ProgressBarImage = new GameObject("Bar").AddComponent<UnityEngine.UI.Image>();
+			loadingScreen.MessageText = new GameObject("Message").AddComponent<UnityEngine.UI.Text>();
+			loadingScreen.PercentText = new GameObject("Percent").AddComponent<UnityEngine.UI.Text>();
+			UnityEngine.Object.DontDestroyOnLoad(loadingScreen.gameObject);
+			SceneManager.sceneLoaded += (scene, mode) =>
+			{
+				if (scene.name == GameLaunchFlowController.GameFlowSceneName)
+				{
+					SceneManager.SetActiveScene(scene);
+					match.SceneObjects();
+				}
+			};
+			Assert.True(match.Run(() => match.Launcher && match.Launcher.IsGameReadyToStart));
+			Assert.True(MatchHarness.Read<GameLaunchFlowController.GameManagerInfo>(match.Launcher, "info").isRejoining);
+			Assert.Equal(seat, match.Manager.State.PlayersFaction);
 		}
 	}
 }
