@@ -16,9 +16,9 @@ using Zeus.UI;
 namespace Zeus.Tests.MatchClient
 {
 	/// <summary>
-	/// Both servers on this machine, a logged-in player and another device's, and the objects the Boot, Frontend,
-	/// GameLauncher and Main scenes would hold: the EPS helpers, the global menu, the launch
-	/// controller, a canvas, the main camera and the GameManager with its gameplay UI, its card
+	/// Both servers on this machine, a logged-in player and another device's, and the objects the
+	/// Boot, Frontend, GameLauncher and Main scenes would hold: the EPS helpers, the global menu, the
+	/// launch controller, a canvas, the main camera and the GameManager with its gameplay UI, its card
 	/// template and the castle heroes the castle prefabs would carry. Prefabs and scenes are engine
 	/// assets, so each of these is a blank object with only the components the code reaches for.
 	/// </summary>
