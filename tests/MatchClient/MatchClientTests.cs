@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using Boot;
 using Data;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Tutorial;
 using Xunit;
 using Zeus.Gameplay;
@@ -133,6 +135,82 @@ namespace Zeus.Tests.MatchClient
 			Assert.False(MatchHarness.Read<bool>(results, "isDraw"));
 			Assert.Equal(5, MatchHarness.Read<int>(results, "p2Shields"));
 			Assert.Equal(sent + 1, Amplitude.Instance.Events.Count(e => e.Key == "match_account"));
+		}
+
+		[Fact]
+		public void AWonMatchPaysTheStakesOutAsTheResultsScreenShowsAndItsRewardCardIsSoldForTheChest()
+		{
+			// The opponent has trophies enough to lose the arena's stake; the player's fireball leads its hand.
+			match.Meta.FindAccount(match.OpponentUid).Cards.Add(new MetaServer.Card { IID = "trophies", FID = "trophyArena1", Value = 50 });
+			ProfileManager profile = match.Profile;
+			profile.UpdateActiveDeck(profile.GetActiveHeroCard(), profile.GetActiveFrontTower(), profile.GetActiveRearTower(),
+				profile.GetActiveRegularCards().OrderBy(c => c.FID != "creepFireball_0").ToArray());
+			profile.SaveDecks();
+			int gold = profile.Gold();
+			ArenaDefinition arena = ArenaController.Instance.GetArenaById(1);
+			match.StartMatch(1);
+			Assert.Equal(gold - arena.wager, profile.Gold());
+			Assert.True(profile.GetProfile().IsInGame);
+
+			bool second = match.Manager.State.PlayersFaction == Faction.Player2;
+			MatchHarness.Read<ServerConnection>(match.Launcher, "serverConnection").RequestPlayCard(50, new GridVector(second ? 125 : 875, 240), 0);
+			Assert.True(match.Run(() => match.Manager.CurrentFlowState == GameManager.FlowState.GameOver));
+			MetaServer.Account winner = match.Meta.FindAccount((string)profile.GetUID());
+			MetaServer.Account loser = match.Meta.FindAccount(match.OpponentUid);
+			GameOverUIController results = match.GameplayUI.gameOverUi;
+			Assert.True(MatchHarness.Read<bool>(results, "isWinner"));
+			results.PlayerNewTrophies.gameObject.AddComponent<Animation>();
+			results.OpponentNewTrophies.gameObject.AddComponent<Animation>();
+			for (int step = 0; step <= 6; step++)
+			{
+				results.ChangeText();
+			}
+			Assert.Equal(results.PlayerEndTrophies.text, winner.Cards.Single(c => c.FID == "trophyArena1").Value.ToString());
+			Assert.Equal(results.OpponentEndTrophies.text, loser.Cards.Single(c => c.FID == "trophyArena1").Value.ToString());
+			Assert.Equal(gold - arena.wager + int.Parse(results.GoldPotLabel.text), winner.Cards.Single(c => c.FID == "commodityGold").Value);
+			Assert.Single(winner.Cards, c => c.FID == "arenaRewardWin_1");
+			Assert.False(winner.Profile.IsInGame || loser.Profile.IsInGame);
+
+			Assert.True(match.Run(() => MatchHarness.Read<ChestCardDefinition>(results, "chestDefinition") != null));
+			Assert.Equal("chestSilver_0", MatchHarness.Read<ChestCardDefinition>(results, "chestDefinition").friendlyID);
+			Assert.DoesNotContain(winner.Cards, c => c.FID == "arenaRewardWin_1");
+		}
+
+		/// <summary>
+		/// The next run after the client dropped out of a running match: the boot finds the profile in game
+		/// and the launcher rejoins the match, with the key it was handed, in its seat.
+		/// </summary>
+		[Fact]
+		public void AClientThatDroppedMidMatchBootsAgainAndRejoinsItInTheSameSeat()
+		{
+			match.StartMatch();
+			Faction seat = match.Manager.State.PlayersFaction;
+			MatchHarness.Read<ServerConnection>(match.Launcher, "serverConnection").Disconnect();
+
+			EngineLoop.Reset();
+			MonoSingletonAuto<ServerDataManager>.Instance.serverURL = match.Meta.Url;
+			var eps = new GameObject("EPS");
+			eps.AddComponent<EPSNotificationManager>();
+			eps.AddComponent<ScheduleNotificationHelper>();
+			eps.AddComponent<EPSUnitySocialHelper>();
+			new GameObject("Boot").AddComponent<BootManager>();
+			// The DLC loading scene's screen, which reports the launch progress.
+			var loadingScreen = new GameObject("DLCLoadingScreen").AddComponent<global::UI.Screens.LoadingUI>();
+			loadingScreen.ProgressBarImage = new GameObject("Bar").AddComponent<UnityEngine.UI.Image>();
+			loadingScreen.MessageText = new GameObject("Message").AddComponent<UnityEngine.UI.Text>();
+			loadingScreen.PercentText = new GameObject("Percent").AddComponent<UnityEngine.UI.Text>();
+			UnityEngine.Object.DontDestroyOnLoad(loadingScreen.gameObject);
+			SceneManager.sceneLoaded += (scene, mode) =>
+			{
+				if (scene.name == GameLaunchFlowController.GameFlowSceneName)
+				{
+					SceneManager.SetActiveScene(scene);
+					match.SceneObjects();
+				}
+			};
+			Assert.True(match.Run(() => match.Launcher && match.Launcher.IsGameReadyToStart));
+			Assert.True(MatchHarness.Read<GameLaunchFlowController.GameManagerInfo>(match.Launcher, "info").isRejoining);
+			Assert.Equal(seat, match.Manager.State.PlayersFaction);
 		}
 	}
 }
