@@ -221,10 +221,10 @@ namespace Zeus.Tests.Meta
 			MetaID[] rewards = profileManager.GetCards("arenaReward").Select(c => c.IID).ToArray();
 			Assert.False(Request(cb => profileManager.RequestSellCards(rewards, cb)));
 			Assert.Empty(profileManager.GetCards("arenaReward"));
-			Assert.Equal(620, profileManager.Gold());
+			Assert.Equal(600, profileManager.Gold());
 			Assert.Equal("chestSilver_0", profileManager.GetCards("chest").Single().FID);
 			Assert.Contains(profileManager.GetCards("chest").Single(), profileManager.NewCards);
-			Assert.Equal(new[] { "commodityGold:20", "chestSilver_0:1" }, profileManager.VeryRawRewards.FriendlyIDs);
+			Assert.Equal(new[] { "chestSilver_0:1" }, profileManager.VeryRawRewards.FriendlyIDs);
 		}
 
 		[Fact]

@@ -44,8 +44,6 @@ namespace Zeus.Tests.Services
             manager.LoadData();
             Assert.True(EngineLoop.RunUntil(() => ServerDataManager.Instance.RequestsInQueue() == 0, 1000));
 
-            // The manager outlives the engine's reset; a run starts with nothing downloaded yet.
-            manager.CurrentProgress = 0;
             var progress = new List<float>();
             manager.StartDownloadingAssets();
             Assert.True(EngineLoop.RunUntil(() =>
