@@ -38,6 +38,9 @@ namespace UnityEngine
         readonly int width;
         readonly Color[] pixels;
 
+        /// <summary>A blank texture asset.</summary>
+        Texture2D() : this(0, 0, TextureFormat.RGBA32, false) { }
+
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;

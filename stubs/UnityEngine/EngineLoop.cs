@@ -1,6 +1,6 @@
 // The frame loop of the Unity engine stand-in: the one entry Unity itself does not have. The player and the
 // tests call it to run frames: Start, FixedUpdate, Update, coroutines, Invoke, LateUpdate, end-of-frame
-// coroutines, then the destroys due.
+// coroutines, then the destroys due; and to feed input, a key press or a tap, each held for one frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,6 +26,7 @@ namespace UnityEngine
         static bool quitSent;
         static float fixedTime;
         static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+        static readonly Queue<KeyValuePair<KeyCode?, Vector2?>> fed = new Queue<KeyValuePair<KeyCode?, Vector2?>>();
 
         internal class PendingInvoke
         {
@@ -46,6 +47,8 @@ namespace UnityEngine
             Time.frameDelta = FrameDeltaTime * Time.timeScale;
             Time.gameTime += Time.frameDelta;
             Time.unscaledGameTime += FrameDeltaTime;
+            KeyValuePair<KeyCode?, Vector2?> input = fed.Count > 0 ? fed.Dequeue() : default(KeyValuePair<KeyCode?, Vector2?>);
+            Input.Feed(input.Key, input.Value);
             foreach (AsyncOperation operation in operations.ToArray())
             {
                 if (operation.isDone)
@@ -98,6 +101,19 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A key is pressed and let go: Input reports it on the next frame not taken by earlier input.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            fed.Enqueue(new KeyValuePair<KeyCode?, Vector2?>(key, null));
+        }
+
+        /// <summary>The screen is tapped at a position (in pixels): Input reports a touch and a left click on the
+        /// next frame not taken by earlier input.</summary>
+        public static void Tap(Vector2 position)
+        {
+            fed.Enqueue(new KeyValuePair<KeyCode?, Vector2?>(null, position));
+        }
+
         /// <summary>The player's window gains or loses focus: each running behaviour gets OnApplicationFocus.</summary>
         public static void SetFocus(bool focused)
         {
@@ -121,6 +137,7 @@ namespace UnityEngine
             {
                 Send(b, "OnApplicationQuit");
             }
+            PlayerPrefs.Save();
         }
 
         public static void RunFrames(int count)
@@ -177,6 +194,9 @@ namespace UnityEngine
             Time.Reset();
             SceneManagement.SceneManager.Reset();
             PlayerPrefs.Unload();
+            Instantiation.ForgetAssets();
+            fed.Clear();
+            Input.Feed(null, null);
         }
 
         static void SendToRunning(MonoBehaviour[] behaviours, string message)

@@ -12,6 +12,10 @@ namespace UnityEngine
         internal Transform transformComponent;
         bool active = true;
         internal string sceneName;
+        /// <summary>A blank stand-in for an engine asset's object (a prefab or one of its parts, or an instance).</summary>
+        internal bool placeholder;
+        /// <summary>A prefab: outside every scene.</summary>
+        internal bool asset;
 
         public GameObject() : this("New Game Object") { }
 
@@ -120,9 +124,12 @@ namespace UnityEngine
                     }
                 }
             }
-            if (componentType == typeof(RectTransform) && !(transformComponent is RectTransform))
+            if (componentType == typeof(RectTransform))
             {
-                transformComponent.ReplaceWith(new RectTransform());
+                if (!(transformComponent is RectTransform))
+                {
+                    transformComponent.ReplaceWith(new RectTransform());
+                }
                 return transformComponent;
             }
             var component = (Component)Activator.CreateInstance(componentType, true);
@@ -135,9 +142,11 @@ namespace UnityEngine
             return component;
         }
 
+        /// <summary>A placeholder lacking a concrete component it is asked for gains a blank one.</summary>
         public T GetComponent<T>()
         {
-            return components.OfType<T>().FirstOrDefault();
+            T found = components.OfType<T>().FirstOrDefault();
+            return found == null && placeholder ? (T)(object)Instantiation.Gain(this, typeof(T)) : found;
         }
 
         internal Component GetComponent(Type type)
@@ -147,12 +156,13 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>()
         {
-            return GetComponentsInChildren<T>(false).FirstOrDefault();
+            return GetComponentInChildren<T>(false);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            T found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            return found == null && placeholder ? GetComponent<T>() : found;
         }
 
         public T[] GetComponentsInChildren<T>()

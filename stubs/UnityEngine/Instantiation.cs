@@ -20,6 +20,7 @@ namespace UnityEngine
             var copy = new GameObject(source.name);
             copy.SetActiveQuietly(source.activeSelf);
             copy.tag = source.tag;
+            copy.placeholder = source.placeholder;
             map[source] = copy;
             if (source.transform is RectTransform)
             {
@@ -114,34 +115,136 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A prefab is an engine asset, not part of this build: asked for by one of the project's
-        /// components, it is a blank placeholder outside every scene, an object with that component whose unset
-        /// component fields hold blank components on child objects. No message is sent before it is instantiated.</summary>
-        internal static Component Placeholder(Type type, string name)
+        static readonly Dictionary<KeyValuePair<Type, string>, Object> assets = new Dictionary<KeyValuePair<Type, string>, Object>();
+
+        /// <summary>Prefabs and art are engine assets, not part of this build: the asset at a path is a blank
+        /// placeholder of the asked type, outside every scene, the same one on each load. A prefab (asked for as a
+        /// GameObject, or as a component it carries) stands for whatever the code finds on it; other assets (sprites,
+        /// textures, clips, materials) are blank ones of their type. Null for a type that can't be made blank.</summary>
+        internal static T Asset<T>(string path) where T : Object
+        {
+            bool prefab = typeof(T) == typeof(GameObject) || typeof(T) == typeof(Object) || typeof(Component).IsAssignableFrom(typeof(T));
+            var key = new KeyValuePair<Type, string>(prefab ? typeof(GameObject) : typeof(T), path);
+            Object asset;
+            if (!assets.TryGetValue(key, out asset))
+            {
+                asset = prefab ? Placeholder(System.IO.Path.GetFileName(path)) : BlankAsset(typeof(T), System.IO.Path.GetFileName(path));
+                assets[key] = asset;
+            }
+            var go = asset as GameObject;
+            return go != null && typeof(Component).IsAssignableFrom(typeof(T)) ? go.GetComponent<T>() : asset as T;
+        }
+
+        internal static void ForgetAssets()
+        {
+            assets.Clear();
+        }
+
+        /// <summary>A blank prefab outside every scene; no message is sent before it is instantiated.</summary>
+        internal static GameObject Placeholder(string name)
         {
             var prefab = new GameObject(name);
-            prefab.SetActiveQuietly(false);
-            Component main = prefab.AddComponent(type);
-            for (Type t = type; t.IsSubclassOf(typeof(MonoBehaviour)); t = t.BaseType)
+            prefab.placeholder = true;
+            prefab.asset = true;
+            EngineLoop.liveObjects.Remove(prefab);
+            EngineLoop.liveObjects.Remove(prefab.transform);
+            return prefab;
+        }
+
+        static Object BlankAsset(Type type, string name)
+        {
+            if (type.IsAbstract || typeof(ScriptableObject).IsAssignableFrom(type) || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+            {
+                return null;
+            }
+            var asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            EngineLoop.liveObjects.Remove(asset);
+            return asset;
+        }
+
+        /// <summary>A placeholder lacks the component the code asks it for: it gains a blank one, whose unset
+        /// serialized fields hold blank parts. Awake and OnEnable follow once it is filled, on a live object.</summary>
+        internal static Component Gain(GameObject go, Type type)
+        {
+            if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type))
+            {
+                return null;
+            }
+            bool active = go.activeSelf;
+            var existing = new List<Component>(go.components);
+            go.SetActiveQuietly(false);
+            Component main = go.AddComponent(type);
+            List<GameObject> parts = Fill(main, 0);
+            go.SetActiveQuietly(active);
+            if (go.asset)
+            {
+                var all = new HashSet<Object>(go.GetComponentsInChildren<Component>(true));
+                foreach (Component c in all.ToArray())
+                {
+                    all.Add(c.gameObject);
+                }
+                EngineLoop.liveObjects.RemoveAll(all.Contains);
+            }
+            else if (go.activeInHierarchy)
+            {
+                foreach (GameObject part in parts)
+                {
+                    part.Activate(true);
+                }
+                foreach (Component c in go.components.Except(existing).ToArray())
+                {
+                    c.OnActivated();
+                }
+            }
+            return main;
+        }
+
+        /// <summary>The unset serialized object, component and asset fields of one of the project's components
+        /// get blank parts: a child object (with the component) or a blank asset. Arrays stay empty, as their
+        /// length is the prefab's.</summary>
+        static List<GameObject> Fill(Component main, int depth)
+        {
+            var parts = new List<GameObject>();
+            for (Type t = main.GetType(); t.IsSubclassOf(typeof(MonoBehaviour)) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (IsSerialized(f) && typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(main) == null)
+                    Type type = f.FieldType;
+                    if (!IsSerialized(f) || !typeof(Object).IsAssignableFrom(type) || f.GetValue(main) != null)
                     {
-                        var part = new GameObject(f.Name);
-                        part.transform.SetParent(prefab.transform, false);
-                        f.SetValue(main, part.AddComponent(f.FieldType));
+                        continue;
+                    }
+                    if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
+                    {
+                        if (type != typeof(Object) && type.Assembly == typeof(Object).Assembly)
+                        {
+                            f.SetValue(main, BlankAsset(type, f.Name));
+                        }
+                        continue;
+                    }
+                    if (type.IsAbstract)
+                    {
+                        continue;
+                    }
+                    var part = new GameObject(f.Name);
+                    part.placeholder = true;
+                    part.transform.SetParent(main.transform, false);
+                    parts.Add(part);
+                    if (type == typeof(GameObject))
+                    {
+                        f.SetValue(main, part);
+                        continue;
+                    }
+                    Component c = type.IsInstanceOfType(part.transform) ? part.transform : part.AddComponent(type);
+                    f.SetValue(main, c);
+                    if (depth < 2)
+                    {
+                        Fill(c, depth + 1);
                     }
                 }
             }
-            var parts = new HashSet<Object>(prefab.GetComponentsInChildren<Component>(true));
-            foreach (Component c in parts.ToArray())
-            {
-                parts.Add(c.gameObject);
-            }
-            EngineLoop.liveObjects.RemoveAll(parts.Contains);
-            prefab.SetActiveQuietly(true);
-            return main;
+            return parts;
         }
 
         static bool IsSerialized(FieldInfo f)

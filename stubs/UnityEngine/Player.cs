@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's device and input queries (Unity engine): a fixed screen, no input devices,
-// the machine's own system values.
+// Stand-in for the Unity engine's device and input queries (Unity engine): a fixed screen, the input that
+// EngineLoop feeds, the machine's own system values.
 using System;
 
 namespace UnityEngine
@@ -21,17 +21,28 @@ namespace UnityEngine
     public partial struct Touch
     {
         public TouchPhase phase { get; set; }
+        public Vector2 position { get; set; }
     }
 
-    /// <summary>No keyboard, mouse or touch input reaches this player.</summary>
+    /// <summary>Only what EngineLoop feeds reaches this player: a key press, or a tap (a touch and the left
+    /// mouse button), each down and up within the one frame it is held for.</summary>
     public static partial class Input
     {
-        public static int touchCount { get { return 0; } }
-        public static Touch[] touches { get { return new Touch[0]; } }
+        static KeyCode? key;
+        static Touch[] taps = new Touch[0];
 
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        internal static void Feed(KeyCode? pressed, Vector2? tapped)
+        {
+            key = pressed;
+            taps = tapped.HasValue ? new[] { new Touch { phase = TouchPhase.Ended, position = tapped.Value } } : new Touch[0];
+        }
+
+        public static int touchCount { get { return taps.Length; } }
+        public static Touch[] touches { get { return (Touch[])taps.Clone(); } }
+
+        public static bool GetKeyUp(KeyCode key) { return Input.key == key; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && taps.Length > 0; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && taps.Length > 0; }
     }
 
     public sealed partial class SleepTimeout

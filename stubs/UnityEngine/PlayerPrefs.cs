@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.PlayerPrefs (Unity engine): keyed ints, floats and strings kept in a file under
-// Application.persistentDataPath; Save writes the file.
+// Application.persistentDataPath; Save writes the file, as does the application's quit.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Resources (Unity engine): text assets load from the Resources folder beside the
 // program (a copy of the project's Resources). Prefabs, sprites, audio and other engine assets are not
-// part of this build and load as null; a prefab asked for by a project component is a blank placeholder, and
-// one asked for as a GameObject a blank sprite object.
+// part of this build: each loads as a blank placeholder of the asked type (see Instantiation.Asset).
 using System.IO;
 using System.Linq;
 
@@ -17,23 +16,15 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object
         {
-            if (typeof(Component).IsAssignableFrom(typeof(T)) && typeof(T).Assembly != typeof(Object).Assembly)
-            {
-                return (T)(Object)Instantiation.Placeholder(typeof(T), Path.GetFileName(path));
-            }
-            if (typeof(T) == typeof(GameObject))
-            {
-                return (T)(Object)Instantiation.Placeholder(typeof(SpriteRenderer), Path.GetFileName(path)).gameObject;
-            }
-            if (!typeof(T).IsAssignableFrom(typeof(TextAsset)))
-            {
-                return null;
-            }
             string folder = Path.Combine(System.AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path) ?? "");
-            string file = Directory.Exists(folder)
+            string file = typeof(T).IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(folder)
                 ? Directory.GetFiles(folder).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == Path.GetFileName(path))
                 : null;
-            return file == null ? null : (T)(Object)new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            if (file != null)
+            {
+                return (T)(Object)new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            }
+            return typeof(T) == typeof(TextAsset) ? null : Instantiation.Asset<T>(path);
         }
 
         public static ResourceRequest LoadAsync<T>(string path) where T : Object

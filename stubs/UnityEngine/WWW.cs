@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.WWW, AssetBundle and Caching (Unity engine): WWW downloads for real through
 // HttpClient. A bundle downloaded through LoadFromCacheOrDownload is kept in a cache folder under
 // persistentDataPath by URL and version; its assets are engine assets that this build cannot load, so the
-// bundle is a blank placeholder.
+// bundle is a blank placeholder and each of its assets a blank one of the asked type.
 using System.IO;
 using System.Collections.Generic;
 using System.Text;
@@ -68,7 +68,7 @@ namespace UnityEngine
 
     public partial class AssetBundle : Object
     {
-        public T LoadAsset<T>(string name) where T : Object { return null; }
+        public T LoadAsset<T>(string name) where T : Object { return Instantiation.Asset<T>(name); }
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 

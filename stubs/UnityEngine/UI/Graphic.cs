@@ -1,8 +1,10 @@
 // Stand-in for UnityEngine.UI graphics (Unity UI): Graphic, Image, RawImage and Text hold what is set; nothing is drawn.
+// A graphic brings a RectTransform, as Unity's do.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] private Color m_Color = Color.white;
