@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
 
@@ -10,18 +9,16 @@ namespace Zeus.Tests.Menus
 	public class OptionsTests : MenuHarness
 	{
 		[Fact]
-		public void SoundAndMusicGoIntoThePreferencesAndTheMixerAndNotificationsAreRegistered()
+		public void TheOptionsFromTheGlobalMenuPutSoundAndMusicIntoThePreferencesKeptOnQuitAndTheMixerAndRegisterNotifications()
 		{
 			LogIn();
-			var mixer = new AudioMixer();
-			var volumes = (Dictionary<string, float>)Get(mixer, "parameters");
-			var options = Build<OptionsUIPopupController>();
-			options.FacebookButton.gameObject.AddComponent<Button>();
-			Set(options, "audioMixer", mixer);
-			PopupManager.LaunchPopup(options);
+			Frontend.Build("NewStartupUI");
+			GlobalMenuController.Instance.OpenOptions();
+			var options = Assert.IsType<OptionsUIPopupController>(PopupManager.Instance.CurrentPopup);
+			var volumes = (Dictionary<string, float>)Get(Get(options, "audioMixer"), "parameters");
 			EngineLoop.RunFrame();
-			PlayerPrefs.SetInt("AudioPref", 1);
-			PlayerPrefs.SetInt("MusicPref", 1);
+			Assert.True(((GameObject)Get(options, "SoundEffectsBox")).activeSelf);
+			Assert.False(options.FacebookButton.GetComponent<Button>().interactable);
 
 			options.ToggleSoundEffects();
 			Assert.Equal(0, PlayerPrefs.GetInt("AudioPref", 1));
@@ -38,6 +35,11 @@ namespace Zeus.Tests.Menus
 			AwaitRequests();
 			Assert.Equal(1, Account().Profile.PushNotifs);
 			Assert.True(options.NotificationsBox.activeSelf);
+
+			Application.Quit();
+			EngineLoop.RunFrame();
+			EngineLoop.Reset();
+			Assert.Equal(0, PlayerPrefs.GetInt("MusicPref", 1));
 		}
 	}
 }

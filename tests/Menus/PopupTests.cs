@@ -12,7 +12,7 @@ namespace Zeus.Tests.Menus
 		{
 			ProfileManager profileManager = LogIn();
 			string name = profileManager.GetName();
-			var popup = Build<NameEntryPopup>();
+			NameEntryPopup popup = NameEntryPopup.Launch();
 			PopupManager.LaunchPopup(popup);
 			EngineLoop.RunFrame();
 
@@ -56,20 +56,19 @@ namespace Zeus.Tests.Menus
 		}
 
 		[Fact]
-		public void TheProfileShowsThePlayersDeckAndStatsAndTakesThePickedAvatar()
+		public void TheProfileOpensFromTheGlobalMenuWithThePlayersDeckAndStatsAndTakesThePickedAvatar()
 		{
 			ProfileManager profileManager = LogIn();
-			GameObject template = Build<global::UI.DeckCardController>().gameObject;
-			var profile = Build<PlayerProfileUIController>("DeckLinks");
-			profile.DeckLinks = Enumerable.Range(0, 8).Select(i => Build<EPS.PrefabLink>()).ToArray();
-			foreach (EPS.PrefabLink link in profile.DeckLinks.Concat(new[] { profile.HeroCardLink, profile.FrontTowerLink, profile.RearTowerLink }))
+			Frontend.Build("NewStartupUI");
+			// The prefab's eight deck slots: a placeholder can't know how many its array holds.
+			var prefab = Resources.Load<PlayerProfileUIController>("UIScreensTemp/Popup/PlayerProfilePopup");
+			prefab.DeckLinks = Enumerable.Range(0, 8).Select(i => new GameObject("Slot").AddComponent<EPS.PrefabLink>()).ToArray();
+			foreach (EPS.PrefabLink link in prefab.DeckLinks)
 			{
-				Set(link, "prefab", template);
-				link.transform.SetParent(profile.transform, false);
+				link.transform.SetParent(prefab.transform, false);
 			}
-			typeof(PlayerProfileUIController).GetMethod("LoadProfile", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-				.Invoke(profile, new object[] { true, null });
-			PopupManager.LaunchPopup(profile);
+			GlobalMenuController.Instance.OpenProfile();
+			var profile = Assert.IsType<PlayerProfileUIController>(PopupManager.Instance.CurrentPopup);
 
 			Assert.Equal(profileManager.GetName(), profile.PlayerName.text);
 			global::UI.DeckCardController[] shown = profile.transform.GetComponentsInChildren<global::UI.DeckCardController>();
