@@ -140,10 +140,12 @@ namespace UnityEngine
             assets.Clear();
         }
 
-        /// <summary>A blank prefab outside every scene; no message is sent before it is instantiated.</summary>
+        /// <summary>A blank prefab outside every scene; no message is sent before it is instantiated. Its transform,
+        /// like its parts', is a RectTransform, which serves as a plain transform too.</summary>
         internal static GameObject Placeholder(string name)
         {
             var prefab = new GameObject(name);
+            prefab.AddComponent<RectTransform>();
             prefab.placeholder = true;
             prefab.asset = true;
             EngineLoop.liveObjects.Remove(prefab);
@@ -228,6 +230,7 @@ namespace UnityEngine
                         continue;
                     }
                     var part = new GameObject(f.Name);
+                    part.AddComponent<RectTransform>();
                     part.placeholder = true;
                     part.transform.SetParent(main.transform, false);
                     parts.Add(part);

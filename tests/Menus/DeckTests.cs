@@ -18,6 +18,26 @@ namespace Zeus.Tests.Menus
 			return ((Component)content).GetComponentsInChildren<DeckCardController>().Select(c => c.cardReference.FID).ToArray();
 		}
 
+		/// <summary>
+		/// The Frontend scene's deck screen, shown; its cards come from its own card link.
+		/// </summary>
+		static DeckSelectionUI OpenDeckScreen()
+		{
+			DeckSelectionUI screen = Build<DeckSelectionUI>("currentDeckContent", "tabImages", "activeHeroCardLink");
+			screen.gameObject.AddComponent<Animator>();
+			Set(screen, "activeHeroCardLink", new GameObject("CardLink").AddComponent<PrefabLink>());
+			((Component)Get(screen, "activeHeroCardLink")).transform.SetParent(screen.transform, false);
+			Set(screen, "currentDeckContent", Get(screen, "deckRegularContent"));
+			Set(screen, "tabImages", Enumerable.Range(0, 3).Select(i => new GameObject("tab").AddComponent<Image>()).ToArray());
+			((Component)Get(screen, "scrollRect")).gameObject.AddComponent<CanvasGroup>();
+			var state = new UIState();
+			state.AddHandler(UIState.EventKeys.UpdateNavbar, new Action<string>(item => { }));
+			screen.SetupScreen(state);
+			screen.StartScreen();
+			EngineLoop.RunFrames(3);
+			return screen;
+		}
+
 		[Fact]
 		public void TheDeckScreenListsDeckCollectionAndTheRestSortsAndSavesASwap()
 		{
@@ -29,19 +49,7 @@ namespace Zeus.Tests.Menus
 			profileManager.RequestProfile(error => { });
 			AwaitRequests();
 
-			DeckCardController template = Build<DeckCardController>();
-			template.gameObject.AddComponent<RectTransform>();
-			DeckSelectionUI screen = Build<DeckSelectionUI>("currentDeckContent", "tabImages");
-			screen.gameObject.AddComponent<Animator>();
-			Set(Get(screen, "activeHeroCardLink"), "prefab", template.gameObject);
-			Set(screen, "currentDeckContent", Get(screen, "deckRegularContent"));
-			Set(screen, "tabImages", Enumerable.Range(0, 3).Select(i => new GameObject("tab").AddComponent<RectTransform>().gameObject.AddComponent<Image>()).ToArray());
-			((Component)Get(screen, "scrollRect")).gameObject.AddComponent<CanvasGroup>();
-			var state = new UIState();
-			state.AddHandler(UIState.EventKeys.UpdateNavbar, new Action<string>(item => { }));
-			screen.SetupScreen(state);
-			screen.StartScreen();
-			EngineLoop.RunFrames(3);
+			DeckSelectionUI screen = OpenDeckScreen();
 
 			Assert.Equal(profileManager.GetActiveRegularCards().Select(c => c.FID), FIDs(Get(screen, "deckRegularContent")));
 			Assert.Equal(new[] { profileManager.GetActiveRearTower().FID, profileManager.GetActiveFrontTower().FID }, FIDs(Get(screen, "deckTowerContent")));
@@ -74,12 +82,8 @@ namespace Zeus.Tests.Menus
 			gold.Value = 49;
 			profileManager.RequestProfile(error => { });
 			AwaitRequests();
-			DeckCardController template = Build<DeckCardController>();
-			var popup = Build<Deck_CardStatsPopup>();
-			Set(Get(popup, "cardControllerLink"), "prefab", template.gameObject);
 			MetaCard knight = profileManager.CardByFriendlyID("creep", "creepKnight_0");
-			typeof(Deck_CardStatsPopup).GetMethod("LoadCard", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-				.Invoke(popup, new object[] { new FrontendCardReference(knight), false });
+			var popup = Deck_CardStatsPopup.Create(new FrontendCardReference(knight), false);
 			PopupManager.LaunchPopup(popup);
 
 			popup.OnUpgradeButton();
@@ -98,6 +102,28 @@ namespace Zeus.Tests.Menus
 			Assert.Equal("creepKnight_1", profileManager.Card("creep", knight.IID).FID);
 			Assert.Equal(0, profileManager.Gold());
 			Assert.Null(PopupManager.Instance.CurrentPopup);
+		}
+
+		[Fact]
+		public void ATappedDeckCardOpensItsStatsPopupAndAnotherOpensOnceItIsClosed()
+		{
+			LogIn();
+			Frontend.Build("NewStartupUI");
+			DeckSelectionUI screen = OpenDeckScreen();
+			DeckCardController[] deck = ((Component)Get(screen, "deckRegularContent")).GetComponentsInChildren<DeckCardController>();
+			DeckCardController hero = ((Component)Get(screen, "deckHeroContent")).GetComponentInChildren<DeckCardController>();
+
+			foreach (DeckCardController card in new[] { deck[0], hero, deck[1] })
+			{
+				card.OnTap();
+				var popup = Assert.IsAssignableFrom<Deck_CardStatsPopup>(PopupManager.Instance.CurrentPopup);
+				Assert.Equal(card.cardType == DeckCardController.Type.Hero, popup is Deck_HeroStatsPopup);
+				DeckCardController shown = popup.GetComponentInChildren<DeckCardController>();
+				Assert.Equal(card.cardReference.FID, shown.cardReference.FID);
+				Assert.False(shown.Interactive);
+				popup.CloseButtonPressed();
+				Assert.Null(PopupManager.Instance.CurrentPopup);
+			}
 		}
 	}
 }
