@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using UI.Screens;
 using UnityEngine;
 using Xunit;
@@ -11,6 +12,36 @@ namespace Zeus.Tests.Menus
 	[Collection("Engine")]
 	public class ChestTests : MenuHarness
 	{
+		/// <summary>
+		/// The Frontend scene's start screen with its four chest slots, and its UI with the global menu.
+		/// </summary>
+		static StartupUI Home()
+		{
+			Frontend.Build();
+			StartupUI startup = Build<StartupUI>();
+			startup.RegularChests = Enumerable.Range(0, 4).Select(i => Build<RegularChestController>()).ToArray();
+			startup.SetupScreen(new UIState());
+			startup.UpdateBackendControlledData();
+			return startup;
+		}
+
+		/// <summary>
+		/// Taps the screen, a frame at a time, until done.
+		/// </summary>
+		static void TapUntil(Func<bool> done)
+		{
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				if (done())
+				{
+					return true;
+				}
+				EngineLoop.Tap(new Vector2(960, 540));
+				Thread.Sleep(10);
+				return false;
+			}, 500));
+		}
+
 		[Fact]
 		public void TheSlotsFollowTheProfileAndAReadyChestOpensWithItsRewardsListed()
 		{
@@ -23,11 +54,7 @@ namespace Zeus.Tests.Menus
 			profileManager.RequestProfile(error => { });
 			AwaitRequests();
 
-			Build<GlobalMenuController>("uiManager");
-			StartupUI startup = Build<StartupUI>();
-			startup.RegularChests = Enumerable.Range(0, 4).Select(i => Build<RegularChestController>()).ToArray();
-			startup.SetupScreen(new UIState());
-			startup.UpdateBackendControlledData();
+			StartupUI startup = Home();
 
 			Assert.Equal(ChestController.ChestState.Unlocked, startup.FreeChest.State);
 			Assert.Equal(ChestController.ChestState.Unlocking, startup.CastleChest.State);
@@ -43,6 +70,48 @@ namespace Zeus.Tests.Menus
 			string[] rewards = profileManager.VeryRawRewards.FriendlyIDs;
 			Assert.Equal(rewards.Select(r => r.Split(':')[0]), shown.Select(c => c.Card.FID));
 			Assert.Equal(rewards.Select(r => r.Contains(':') ? int.Parse(r.Split(':')[1]) : 1), shown.Select(c => c.Quantity));
+		}
+
+		[Fact]
+		public void ATappedChestUnlocksThroughItsPopupOpensEarlyAndItsRevealShowsEachCardOnTapsAndSoDoesTheNextChests()
+		{
+			ProfileManager profileManager = LogIn();
+			Account().Cards.Add(new MetaServer.Card { IID = "first", FID = "chestSilver_0" });
+			Account().Cards.Add(new MetaServer.Card { IID = "second", FID = "chestSilver_0" });
+			profileManager.RequestProfile(error => { });
+			AwaitRequests();
+			StartupUI startup = Home();
+			var viewer = (ChestViewerUI)Get(startup, "chestViewerUI");
+
+			// The opened chest leaves its slot, and the next one moves into the first.
+			RegularChestController chest = startup.RegularChests[0];
+			foreach (string iid in new[] { "first", "second" })
+			{
+				Assert.Equal(iid, chest.Chest.IID.ToString());
+				chest.OnPressed();
+				Assert.IsType<ChestPopupController>(PopupManager.Instance.CurrentPopup).OnBeginUnlockPressed();
+				AwaitRequests();
+				Assert.Equal(ChestController.ChestState.Unlocking, chest.State);
+				chest.OnPressed();
+				Assert.IsType<ChestPopupController>(PopupManager.Instance.CurrentPopup).OnUnlockEarlyPressed();
+				AwaitRequests();
+				Assert.Null(PopupManager.Instance.CurrentPopup);
+				Assert.True(viewer.gameObject.activeSelf);
+
+				var cards = (List<ChestViewerUI.CardCollection>)Get(viewer, "listOfCardsInChest");
+				Assert.NotEmpty(cards);
+				for (int i = 0; i < cards.Count; i++)
+				{
+					TapUntil(() => (int)Get(viewer, "currentCardIndex") == i + 1);
+					string name = LocalisationManager.Instance.LookupString(cards[i].Card.FriendlyName);
+					Assert.True(EngineLoop.RunUntil(() => ((TMPro.TextMeshProUGUI)Get(viewer, "cardNameLabel")).text == name, 100));
+					Assert.NotNull(cards[i].AssociatedSprite);
+				}
+				TapUntil(() => (bool)Get(viewer, "isSummaryVisible"));
+				TapUntil(() => !viewer.gameObject.activeSelf);
+				Assert.False((bool)Get(startup, "isGachaRewardScreenOpen"));
+			}
+			Assert.Empty(profileManager.GetCards("chest"));
 		}
 	}
 }
