@@ -59,5 +59,32 @@ namespace Zeus.Tests.Menus
 			EngineLoop.RunFrame();
 			Assert.True(probe.quit);
 		}
+
+		[Fact]
+		public void EscapeClosesTheOpenPopupElseGoesBackOneScreenAndOnTheStartScreenAsksToQuit()
+		{
+			LogIn();
+			UIManager uiManager = Frontend.Build("NewStartupUI", "GameplayUI");
+			uiManager.ShowNewScreen("GameplayUI");
+			EngineLoop.RunFrame();
+			GlobalMenuController.Instance.OpenOptions();
+			Assert.NotNull(PopupManager.Instance.CurrentPopup);
+
+			EngineLoop.PressKey(KeyCode.Escape);
+			EngineLoop.RunFrame();
+			Assert.Null(PopupManager.Instance.CurrentPopup);
+			Assert.Equal("GameplayUI", uiManager.currentScreen);
+
+			// The start screen left was destroyed; going back rebuilds it from its prefab, a blank one here.
+			EngineLoop.PressKey(KeyCode.Escape);
+			EngineLoop.RunFrames(2);
+			Assert.Equal("NewStartupUI", uiManager.currentScreen);
+			Assert.True(Child(uiManager.ScreenBase, "NewStartupUI(Clone)").gameObject.activeSelf);
+			Assert.False(Child(uiManager.ScreenBase, "GameplayUI").gameObject.activeSelf);
+
+			EngineLoop.PressKey(KeyCode.Escape);
+			EngineLoop.RunFrame();
+			Assert.IsType<GenericPopup>(PopupManager.Instance.CurrentPopup);
+		}
 	}
 }
