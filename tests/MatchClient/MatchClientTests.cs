@@ -132,6 +132,13 @@ namespace Zeus.Tests.MatchClient
 			Assert.False(MatchHarness.Read<bool>(results, "isWinner"));
 			Assert.False(MatchHarness.Read<bool>(results, "isDraw"));
 			Assert.Equal(5, MatchHarness.Read<int>(results, "p2Shields"));
+			// The towers the server spawned are in the client's state, and the opponent's, which all
+			// stand with its castle, leave the player no shields.
+			ClientState state = match.Manager.State;
+			Assert.Equal(match.Opponent.Heard.Of("OnSpawnedTower").Select(s => (int)s[2]).OrderBy(id => id), state.Towers.Select(t => t.Id).OrderBy(id => id));
+			int theirs = state.Towers.Count(t => t.faction != state.PlayersFaction);
+			Assert.True(theirs > 0);
+			Assert.Equal(5 - (theirs + 1), MatchHarness.Read<int>(results, "p1Shields"));
 			Assert.Equal(sent + 1, Amplitude.Instance.Events.Count(e => e.Key == "match_account"));
 		}
 	}
