@@ -6,6 +6,7 @@ using Tutorial;
 using Xunit;
 using Zeus.Gameplay;
 using Zeus.Simulation;
+using Zeus.Tests.Simulation;
 using Zeus.UI;
 using Faction = Zeus.Messaging.Faction;
 
@@ -140,6 +141,83 @@ namespace Zeus.Tests.MatchClient
 			Assert.True(theirs > 0);
 			Assert.Equal(5 - (theirs + 1), MatchHarness.Read<int>(results, "p1Shields"));
 			Assert.Equal(sent + 1, Amplitude.Instance.Events.Count(e => e.Key == "match_account"));
+		}
+
+		[Fact]
+		public void TheFirstTutorialBattleStepRunsToItsEndOnTheTapsItWaitsFor()
+		{
+			// The player's fireball is among the first four cards of its deck, and in this match's
+			// data it reaches the whole field and destroys what it hits.
+			string[] deck = match.Meta.FindAccount((string)match.Profile.GetUID()).Cards.First(c => c.FID == "deck_0").AssignedIIDs;
+			int fireball = Array.IndexOf(deck, match.Profile.CardByFriendlyID("creep", "creepFireball_0").IID.ToString());
+			(deck[3], deck[fireball]) = (deck[fireball], deck[3]);
+			bool refreshed = false;
+			match.Profile.RequestProfile(error => refreshed = true);
+			Assert.True(match.Run(() => refreshed));
+			var json = ShippedData.Json();
+			var comet = json.ToArray<WyrmTale.JSON>("spells")[0].ToArray<WyrmTale.JSON>("levels")[0].ToJSON("cometSpellData");
+			comet["rangeEllipse"] = "2000,2000";
+			comet["damage"] = 100000;
+			comet["projectileSpeed"] = 1000;
+			typeof(DataStore).GetProperty("GameData").SetValue(DataStore.Instance, ShippedData.Load(json));
+
+			// The step's asset, its prefabs the blank placeholders that stand for them, its objective
+			// markers the prefab's two; and the hand's three pointer markers.
+			var bot = new TutorialBotDescription();
+			bot.deck = new[] { 1, 2, 3, 4, 5 };
+			bot.cardLevels = new int[5];
+			bot.heroCardId = 101;
+			bot.frontTowerId = 10;
+			bot.backTowerId = 11;
+			bot.secondsBetweenCardPlays = 100;
+			var step = new TutorialStepGameplay1();
+			step.botDescripion = bot;
+			step.tutorialUIObject = Resources.Load<GameObject>("Tutorial/GameplayTutorialUI");
+			step.pointerPrefab = Resources.Load<TutorialPointer>("Tutorial/TutorialPointer");
+			step.cardDraggedMarkerPrefab = Resources.Load<GameObject>("Tutorial/CardDraggedMarker");
+			GameObject marker = Resources.Load<GameObject>("Tutorial/ObjectiveMarker");
+			MatchHarness.Wire(step.tutorialUIObject.GetComponent<GameplayTutorialUI>(), "markers",
+				new[] { marker, marker }.Select(m => UnityEngine.Object.Instantiate(m, step.tutorialUIObject.transform, false).transform).ToArray());
+			for (int i = 0; i < 3; i++)
+			{
+				new GameObject("CardMarker").AddComponent<TutorialPointerMarker>().transform.SetParent(match.GameplayUI.transform, false);
+			}
+			var holder = new GameObject("Tutorial");
+			holder.SetActive(false);
+			var tutorial = holder.AddComponent<TutorialController>();
+			tutorial.Steps = new TutorialStep[] { step };
+			holder.SetActive(true);
+			int before = Amplitude.Instance.Events.Count;
+			Func<FunnelEvents, bool> reached = e => Amplitude.Instance.Events.Skip(before)
+				.Any(s => s.Key == "tutorial_progress" && ((string)s.Value["step_name"]).EndsWith("_" + e));
+
+			match.Launcher.JoinTutorialGame();
+			Assert.True(match.Run(() => reached(FunnelEvents.PresentIntroduction)));
+			match.Run(() => false, 60);
+			Assert.False(reached(FunnelEvents.PlayerClearsIntroduction));
+			Assert.True(match.Run(() =>
+			{
+				EngineLoop.Tap(new Vector2(960, 540));
+				return reached(FunnelEvents.PlayerClearsIntroduction);
+			}, 10));
+
+			Assert.True(match.Run(() => reached(FunnelEvents.AnimateCardPlacement)));
+			Lane lane = MatchHarness.Read<Lane>(match.Manager.GetComponent<ViewManager>(), "inputLane");
+			lane.OnCardDragged(MapHelper.GridToWorldPosition(new GridVector(800, 240), false), 50, UnitSelectionButton.AbilityType.CardAbility);
+			Assert.True(match.Run(() => reached(FunnelEvents.GameOnePresentVictoryScreen)));
+			Assert.True(reached(FunnelEvents.GameOnePlayerDestroysTower));
+
+			// Once the step waits for it, the results screen drops the chest it has brought in (as its
+			// animation would), and the player goes on.
+			GameOverUIController results = match.GameplayUI.gameOverUi;
+			Assert.True(match.Run(() => MatchHarness.Read<Zeus.Views.ChestView>(results, "chestView") != null
+				&& MatchHarness.Read<string>(step, "waitForMessage") == "ChestPresented"));
+			results.DropChest();
+			Assert.True(match.Run(() => reached(FunnelEvents.GameOnePresentChest)));
+			results.ContinueButtonPressed();
+			Assert.True(match.Run(() => tutorial.CurrentStep == 9999));
+			Assert.True(reached(FunnelEvents.GameOnePlayerPressContinue));
+			Assert.Equal(TutorialController.StepResult.Completed, step.Result);
 		}
 	}
 }
