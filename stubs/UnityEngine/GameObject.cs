@@ -14,7 +14,7 @@ namespace UnityEngine
         internal string sceneName;
         /// <summary>A blank stand-in for an engine asset's object (a prefab or one of its parts, or an instance).</summary>
         internal bool placeholder;
-        /// <summary>A prefab: outside every scene.</summary>
+        /// <summary>A prefab: it and its children are outside every scene.</summary>
         internal bool asset;
 
         public GameObject() : this("New Game Object") { }

@@ -179,7 +179,7 @@ namespace UnityEngine
             Component main = go.AddComponent(type);
             List<GameObject> parts = Fill(main, 0);
             go.SetActiveQuietly(active);
-            if (go.asset)
+            if (go.transform.root.gameObject.asset)
             {
                 var all = new HashSet<Object>(go.GetComponentsInChildren<Component>(true));
                 foreach (Component c in all.ToArray())
