@@ -146,14 +146,11 @@ namespace Zeus.Tests.MatchClient
 		[Fact]
 		public void TheFirstTutorialBattleStepRunsToItsEndOnTheTapsItWaitsFor()
 		{
-			// The player's fireball is among the first four cards of its deck, and in this match's
-			// data it reaches the whole field and destroys what it hits.
-			string[] deck = match.Meta.FindAccount((string)match.Profile.GetUID()).Cards.First(c => c.FID == "deck_0").AssignedIIDs;
-			int fireball = Array.IndexOf(deck, match.Profile.CardByFriendlyID("creep", "creepFireball_0").IID.ToString());
-			(deck[3], deck[fireball]) = (deck[fireball], deck[3]);
-			bool refreshed = false;
-			match.Profile.RequestProfile(error => refreshed = true);
-			Assert.True(match.Run(() => refreshed));
+			// The player's fireball leads its hand, and in this match's data it reaches the whole field
+			// and destroys what it hits.
+			ProfileManager profile = match.Profile;
+			profile.UpdateActiveDeck(profile.GetActiveHeroCard(), profile.GetActiveFrontTower(), profile.GetActiveRearTower(),
+				profile.GetActiveRegularCards().OrderBy(c => c.FID != "creepFireball_0").ToArray());
 			var json = ShippedData.Json();
 			var comet = json.ToArray<WyrmTale.JSON>("spells")[0].ToArray<WyrmTale.JSON>("levels")[0].ToJSON("cometSpellData");
 			comet["rangeEllipse"] = "2000,2000";
