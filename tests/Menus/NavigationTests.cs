@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using UI.Screens;
 using UnityEngine;
 using Xunit;
 using Zeus.UI;
@@ -34,6 +35,13 @@ namespace Zeus.Tests.Menus
 			Transform screens = uiManager.ScreenBase;
 			Assert.Equal("NewStartupUI", uiManager.currentScreen);
 
+			// The home screen's deck button opens the deck screen.
+			StartupUI home = Build<StartupUI>();
+			home.SetupScreen(uiManager.state);
+			home.DeckButtonPressed();
+			EngineLoop.RunFrame();
+			Assert.Equal("Deck Selection UI", uiManager.currentScreen);
+
 			uiManager.ShowNewScreen("GameplayUI");
 			EngineLoop.RunFrame();
 			((Action<string, UIManager.OnScreenLoaded>)uiManager.state.FetchHandler(UIState.EventKeys.NavigateToScreen))("Store UI", null);
@@ -41,7 +49,7 @@ namespace Zeus.Tests.Menus
 			Assert.Equal("Store UI", uiManager.currentScreen);
 			Assert.Null(Child(screens, "NewStartupUI"));
 			Assert.False(Child(screens, "GameplayUI").gameObject.activeSelf);
-			Assert.Equal(new[] { "NewStartupUI", "GameplayUI" }, uiManager.ScreenHistory.Where(s => s != null));
+			Assert.Equal(new[] { "NewStartupUI", "Deck Selection UI", "GameplayUI" }, uiManager.ScreenHistory.Where(s => s != null));
 
 			bool loaded = false;
 			((Action<UIManager.OnScreenLoaded>)uiManager.state.FetchHandler(UIState.EventKeys.NavigateBack))(screen => loaded = true);

@@ -609,10 +609,10 @@ namespace UI.Screens
         [PublicAPI]
         public void DeckButtonPressed()
         {
-            Action<string> navigateToScreen = state.FetchHandler(UIState.EventKeys.NavigateToScreen) as Action<string>;
+            Action<string, UIManager.OnScreenLoaded> navigateToScreen = state.FetchHandler(UIState.EventKeys.NavigateToScreen) as Action<string, UIManager.OnScreenLoaded>;
             if (navigateToScreen != null)
             {
-                navigateToScreen("Deck Selection UI");
+                navigateToScreen("Deck Selection UI", null);
             }
         }
 
