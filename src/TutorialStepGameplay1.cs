@@ -221,8 +221,7 @@ public class TutorialStepGameplay1 : GameplayTutorialStep
         {
             Zeus.Simulation.ObstacleData.Type plotType = plot.Data.ObstacleType;
 
-            // Only Normal plots and the two front tower plots are highlighted; other enemy plots
-            // are left out.
+            // Only the front tower plots are highlighted; other enemy plots are left out.
             if (plotType == Zeus.Simulation.ObstacleData.Type.TowerPlotFront ||
                 plotType == Zeus.Simulation.ObstacleData.Type.TowerPlotFrontTop ||
                 plotType == Zeus.Simulation.ObstacleData.Type.TowerPlotFrontBottom)
