@@ -15,7 +15,8 @@ public static class EPSJson
     {
         if (lib == JsonLib.MiniJson)
         {
-            // The MiniJson form: objects as Dictionary<string, object>, arrays as List<object>, whole numbers as long.
+            // The MiniJson form: objects as Dictionary<string, object>, arrays as List<object>, whole numbers as long,
+            // numbers with a fraction as float, as the callers unbox them.
             return (T)Plain(JsonMapper.ToObject(json));
         }
         return JsonMapper.ToObject<T>(json);
@@ -38,7 +39,7 @@ public static class EPSJson
         }
         if (data.IsString) return (string)data;
         if (data.IsBoolean) return (bool)data;
-        if (data.IsDouble) return (double)data;
+        if (data.IsDouble) return (float)(double)data;
         if (data.IsInt) return (long)(int)data;
         return (long)data;
     }

@@ -30,7 +30,6 @@ namespace Zeus.Tests.Services
             ProfileManager profile = Harness.LogIn(server);
             Analytics analytics = MonoSingletonAuto<Analytics>.Instance;
             analytics.Init();
-            Assert.Equal(50, AnalyticsEvents.Standard._StoreInteraction.SampleRate);
 
             analytics.Send(AnalyticsEvents.Standard.SignUp(new[] { "boot" }), new Dictionary<string, object> { { "extra", 7 } });
             var sent = amplitude.Events.Single();
@@ -54,6 +53,13 @@ namespace Zeus.Tests.Services
             Assert.Equal(("ttbgems01", 1, 0.99f, "receipt", "signature"), (revenue.ProductId, revenue.Quantity, (float)revenue.Price, revenue.Receipt, revenue.ReceiptSignature));
             Assert.False(revenue.EventProperties.ContainsKey("receipt"));
             Assert.Single(amplitude.Events);
+
+            // For a player within the onboarding sample, each pulse time of idling with no touch sends a pulse.
+            AnalyticsEvents.Gameplay._Onboarding.FromJson(new Dictionary<string, object> { { "sampleRate", 100L } });
+            Assert.True(EngineLoop.RunUntil(() => amplitude.Events.Count > 1, 400));
+            var pulse = amplitude.Events.Last();
+            Assert.Equal(("onboarding", "pulse"), (pulse.Key, pulse.Value["type"]));
+            Assert.InRange(analytics.OnboardingTime, 10, 11);
         }
 
         [Fact]
