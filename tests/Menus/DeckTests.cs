@@ -69,7 +69,10 @@ namespace Zeus.Tests.Menus
 		public void TheCardPopupsUpgradeButtonRefusesWithoutTheGoldAndUpgradesWithIt()
 		{
 			ProfileManager profileManager = LogIn();
-			Frontend.Build("NewStartupUI");
+			CardUpgradeUI upgradeScreen = Build<CardUpgradeUI>();
+			upgradeScreen.LevelIndicatorRarities = new Sprite[4];
+			upgradeScreen.StatPanelItems = Enumerable.Range(0, 3).Select(i => Build<StatPanelItem>().gameObject.AddComponent<CanvasGroup>().GetComponent<StatPanelItem>()).ToArray();
+			UIManager uiManager = Frontend.Build("NewStartupUI", "CardUpgradeUI");
 			var gold = Account().Cards.First(c => c.FID == "commodityGold");
 			gold.Value = 49;
 			profileManager.RequestProfile(error => { });
@@ -98,6 +101,19 @@ namespace Zeus.Tests.Menus
 			Assert.Equal("creepKnight_1", profileManager.Card("creep", knight.IID).FID);
 			Assert.Equal(0, profileManager.Gold());
 			Assert.Null(PopupManager.Instance.CurrentPopup);
+
+			// The upgrade screen shows the card's stat rows at the level before, and ticks each up to the
+			// level after as its animation calls for it.
+			EngineLoop.RunFrame();
+			Assert.Equal("CardUpgradeUI", uiManager.currentScreen);
+			Func<string[]> rows = () => upgradeScreen.StatPanelItems.Select(p => p.Label.text + " " + p.Value.text).ToArray();
+			Assert.Equal(new[] { "hitpoints 300", "damage 60", "speed 4" }, rows());
+			for (int i = 0; i < 3; i++)
+			{
+				upgradeScreen.TickStat(i);
+			}
+			EngineLoop.RunFrames(20);
+			Assert.Equal(new[] { "hitpoints 330 <color=green>+30</color>", "damage 66 <color=green>+6</color>", "speed 4 <color=green>+0</color>" }, rows());
 		}
 	}
 }

@@ -9,7 +9,8 @@ namespace Zeus.Tests.Menus
 	static class Frontend
 	{
 		/// <summary>
-		/// The Frontend scene's UIManager with its navbar and the named screens under its screen root.
+		/// The Frontend scene's UIManager with its navbar and the named screens under its screen root: a
+		/// screen the test has built under that name as it is, else a blank object.
 		/// </summary>
 		internal static UIManager Build(params string[] screens)
 		{
@@ -32,7 +33,7 @@ namespace Zeus.Tests.Menus
 			MenuHarness.Build<GlobalMenuController>("uiManager").uiManager = uiManager;
 			foreach (string screen in screens)
 			{
-				new GameObject(screen).transform.SetParent(uiManager.ScreenBase, false);
+				(GameObject.Find(screen) ?? new GameObject(screen)).transform.SetParent(uiManager.ScreenBase, false);
 			}
 			var gameData = DataStore.Instance.GameData;
 			uiManager.Setup(gameData.AllCards, gameData.AllMaps, 0, gameData.AllGameConfigs, 0);
