@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UI.Screens;
 using UnityEngine;
 using Xunit;
@@ -35,6 +36,12 @@ namespace Zeus.Tests.Menus
 			ChestController.ChestState[] states = startup.RegularChests.Select(c => c.State).ToArray();
 			Assert.Equal(new[] { ChestController.ChestState.Locked, ChestController.ChestState.Unlocking, ChestController.ChestState.Unlocked, ChestController.ChestState.Empty }, states);
 			Assert.InRange((startup.RegularChests[1].UnlockTime - DateTime.UtcNow).TotalMinutes, 29, 31);
+
+			// With the English table the home screen shows its texts, no raw key.
+			string[] texts = new Component[] { startup }.Concat(startup.RegularChests)
+				.SelectMany(c => c.GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Concat(c.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text))).ToArray();
+			Assert.Contains("Arena 1", texts);
+			Assert.DoesNotContain(texts, t => Regex.IsMatch(t, @"^[A-Za-z]\w*(\.\w+)+$"));
 
 			startup.OpenRegularGacha(new MetaID("ready"), false);
 			AwaitRequests();

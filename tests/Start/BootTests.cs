@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using Boot;
 using LitJson;
 using TMPro;
@@ -123,8 +124,9 @@ namespace Zeus.Tests.Start
 			{
 				Assert.Equal(ServerDataManager.ServerErrorType.MultipleActiveLogIns, ServerDataManager.Instance.GetErrorType());
 				Assert.IsType<GenericPopup>(popup);
-				Assert.Contains(LocalisationManager.Instance.LookupString("error.multiplelogins.title"),
-					popup.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
+				string[] texts = popup.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).ToArray();
+				Assert.Contains("Signed in elsewhere", texts);
+				Assert.DoesNotContain(texts, t => Regex.IsMatch(t, @"^[A-Za-z]\w*(\.\w+)+$"));
 			}
 			else
 			{
