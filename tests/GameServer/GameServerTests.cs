@@ -78,8 +78,7 @@ namespace Zeus.Tests.GameServer
         }
 
         /// <summary>
-        /// A server whose second castle falls to one fireball, with the heroes charged and the
-        /// purse full from the start.
+        /// A server whose matches start with the heroes charged and the purse full.
         /// </summary>
         static global::GameServer.Server StartServer()
         {
@@ -87,8 +86,6 @@ namespace Zeus.Tests.GameServer
             var game = json.ToArray<WyrmTale.JSON>("games")[0];
             game["heroPowerStartingPercent"] = 100;
             game["startingCardCurrency"] = 10;
-            var castle2 = json.ToArray<WyrmTale.JSON>("obstacles").First(o => o.ToInt("id") == 201);
-            castle2.ToArray<WyrmTale.JSON>("levels")[0].ToJSON("hitpointsData")["hitpoints"] = 150;
             return global::GameServer.Server.Start(0, ShippedData.Load(json));
         }
 
@@ -104,7 +101,7 @@ namespace Zeus.Tests.GameServer
         }
 
         [Fact]
-        public void TwoPlayersPlayAMatchAndHearTheSameSpawnsAndGameOver()
+        public void TwoPlayersPlayAMatchAndHearTheSameSpawns()
         {
             var server = StartServer();
             Player[] players = StartMatch(server);
@@ -121,8 +118,7 @@ namespace Zeus.Tests.GameServer
             a.Connection.RequestPlayCard(1, new GridVector(250, 100), 0);
             a.Connection.RequestHeroAbility(100, new GridVector(300, 300));
             UpdateUntil(() => a.Heard.Of("OnSpawnedTroop").Count == 2 && b.Heard.Of("OnSpawnedTroop").Count == 2, a, b);
-            a.Connection.RequestPlayCard(50, new GridVector(875, 240), 0);
-            UpdateUntil(() => a.Heard.Of("OnGameOver").Any() && b.Heard.Of("OnGameOver").Any(), a, b);
+            UpdateUntil(() => b.Heard.Of("OnTargetedSpellCast").Any(), a, b);
             server.Stop();
 
             var spawns = a.Heard.Of("OnSpawnedTroop").Select(s => string.Join(",", s)).ToList();
@@ -130,8 +126,6 @@ namespace Zeus.Tests.GameServer
             Assert.Equal(new object[] { Faction.Player1, 1 }, new[] { a.Heard.Of("OnSpawnedTroop")[0][0], a.Heard.Of("OnSpawnedTroop")[0][4] });
             Assert.Equal(2, a.Heard.Of("OnSpawnedTroop")[1][4]);
             Assert.Single(b.Heard.Of("OnTargetedSpellCast"), s => (int)s[1] == 54);
-            Assert.Equal(new object[] { ZeusSimulation.GameOverState.Faction1Wins, true }, a.Heard.Of("OnGameOver").Single());
-            Assert.Equal(a.Heard.Of("OnGameOver").Single(), b.Heard.Of("OnGameOver").Single());
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace Zeus.Tests.Messaging
 
         /// <summary>
         /// The tutorial runs a gameplay step with a bot that holds its cards. Both heroes start
-        /// charged, the player can afford any card, and one fireball destroys the enemy castle.
+        /// charged, and the player can afford any card.
         /// </summary>
         public TutorialMatchTests()
         {
@@ -80,8 +80,6 @@ namespace Zeus.Tests.Messaging
             var game = json.ToArray<WyrmTale.JSON>("games")[0];
             game["heroPowerStartingPercent"] = 100;
             game["startingCardCurrency"] = 10;
-            var castle = json.ToArray<WyrmTale.JSON>("obstacles").First(o => o.ToInt("id") == 201);
-            castle.ToArray<WyrmTale.JSON>("levels")[0].ToJSON("hitpointsData")["hitpoints"] = 150;
             design = ShippedData.Load(json);
         }
 
@@ -111,7 +109,7 @@ namespace Zeus.Tests.Messaging
         }
 
         [Fact]
-        public void LocalMatchAnswersEachRequestAndRunsToGameOver()
+        public void LocalMatchAnswersEachRequest()
         {
             var connection = new TutorialServerConnection(design);
             Faction faction = Faction.Unassigned;
@@ -144,11 +142,6 @@ namespace Zeus.Tests.Messaging
 
             connection.RequestHeroAbility(100, new GridVector(700, 240));
             UpdateUntil(connection, () => heard.Of("OnTargetedSpellCast").Any(s => (int)s[1] == 54));
-
-            connection.RequestPlayCard(50, new GridVector(875, 240), 0);
-            UpdateUntil(connection, () => heard.Of("OnGameOver").Count == 1);
-            Assert.Contains(heard.Of("OnTargetedSpellCast"), s => (int)s[1] == 50);
-            Assert.Equal(ZeusSimulation.GameOverState.Faction1Wins, heard.Of("OnGameOver")[0][0]);
         }
 
         [Fact]

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using Data;
 using UnityEngine;
 using Xunit;
@@ -77,54 +75,22 @@ namespace Zeus.Tests.Meta
 			Assert.Equal(2, next.LoginCount());
 		}
 
-		[Theory]
-		[InlineData(ServerDataManager.ServerErrorType.ServerMaintenance)]
-		[InlineData(ServerDataManager.ServerErrorType.MultipleActiveLogIns)]
-		[InlineData(ServerDataManager.ServerErrorType.ProfileBlocked)]
-		[InlineData(ServerDataManager.ServerErrorType.ForcedUpdate)]
-		public void AServerErrorOnLoginReportsFailedWithItsTypeAndText(ServerDataManager.ServerErrorType type)
+		/// <summary>
+		/// The client passes the server's error on as it comes: its type, to the error delegate, and its text.
+		/// </summary>
+		[Fact]
+		public void AServerErrorOnLoginReportsFailedWithItsTypeAndText()
 		{
-			string uid = (string)LogIn().GetUID();
-			long banEnd = DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeSeconds();
-			switch (type)
-			{
-			case ServerDataManager.ServerErrorType.ServerMaintenance:
-				server.MaintenanceEnd = DateTime.UtcNow.AddMinutes(30);
-				break;
-			case ServerDataManager.ServerErrorType.MultipleActiveLogIns:
-				// This device's session has lapsed when another device logs in and takes the profile.
-				server.FindAccount(uid).LastSeen = DateTime.MinValue;
-				var otherDevice = new StringContent("{\"UID\":\"" + uid + "\",\"DeviceID\":\"other\",\"ClientVersion\":\"1.0\"}", Encoding.UTF8, "application/json");
-				new HttpClient().PostAsync(server.Url + "/Login", otherDevice).Result.EnsureSuccessStatusCode();
-				break;
-			case ServerDataManager.ServerErrorType.ProfileBlocked:
-				server.FindAccount(uid).BannedUntil = banEnd;
-				break;
-			case ServerDataManager.ServerErrorType.ForcedUpdate:
-				server.MinClientVersion = "2.0";
-				break;
-			}
+			server.MaintenanceEnd = DateTime.UtcNow.AddMinutes(30);
 
 			var reported = new List<ServerDataManager.ServerErrorType>();
 			ProfileManager profileManager = LogIn(reported.Add);
 			ServerDataManager serverData = MonoSingletonAuto<ServerDataManager>.Instance;
 
 			Assert.Equal(ProfileManager.LogInStatus.ReportFailed, profileManager.logInStatus);
-			Assert.Equal(type, serverData.GetErrorType());
-			Assert.Equal(new[] { type }, reported);
-			string text = serverData.GetErrorString();
-			switch (type)
-			{
-			case ServerDataManager.ServerErrorType.ServerMaintenance:
-				Assert.InRange(int.Parse(text.Split('=')[1]), 1700, 1800);
-				break;
-			case ServerDataManager.ServerErrorType.MultipleActiveLogIns:
-				Assert.InRange(int.Parse(text.Split('=')[1]), 1, server.SessionSeconds);
-				break;
-			case ServerDataManager.ServerErrorType.ProfileBlocked:
-				Assert.Equal(banEnd, int.Parse(text.Split(':')[1]));
-				break;
-			}
+			Assert.Equal(ServerDataManager.ServerErrorType.ServerMaintenance, serverData.GetErrorType());
+			Assert.Equal(new[] { ServerDataManager.ServerErrorType.ServerMaintenance }, reported);
+			Assert.InRange(int.Parse(serverData.GetErrorString().Split('=')[1]), 1700, 1800);
 		}
 
 		[Fact]

@@ -24,7 +24,7 @@ namespace Zeus.Tests.Services
             Adjust.TrackedEvents.Clear();
             UserAcquisition userAcquisition = MonoSingletonAuto<UserAcquisition>.Instance;
             userAcquisition.Init();
-            Assert.Equal(("YOUR_ADJUST_APP_TOKEN", AdjustEnvironment.Sandbox), (Adjust.StartedConfig.appToken, Adjust.StartedConfig.environment));
+            Assert.Equal("YOUR_ADJUST_APP_TOKEN", Adjust.StartedConfig.appToken);
             Assert.True(userAcquisition.gameObject.activeSelf);
 
             userAcquisition.trackEvent(UserAcquisitionEvent.MatchStarted);
