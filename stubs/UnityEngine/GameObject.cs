@@ -12,6 +12,9 @@ namespace UnityEngine
         internal Transform transformComponent;
         bool active = true;
         internal string sceneName;
+        /// <summary>The root of a prefab placeholder asked for as one of the project's components, or of an instance of
+        /// one: it stands for what the code finds on it, so asked for a component it lacks, it gains a blank one.</summary>
+        internal bool placeholder;
 
         public GameObject() : this("New Game Object") { }
 
@@ -137,7 +140,12 @@ namespace UnityEngine
 
         public T GetComponent<T>()
         {
-            return components.OfType<T>().FirstOrDefault();
+            T found = components.OfType<T>().FirstOrDefault();
+            if (found == null && placeholder && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract)
+            {
+                found = (T)(object)AddComponent(typeof(T));
+            }
+            return found;
         }
 
         internal Component GetComponent(Type type)

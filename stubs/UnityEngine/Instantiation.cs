@@ -19,6 +19,7 @@ namespace UnityEngine
         {
             var copy = new GameObject(source.name);
             copy.SetActiveQuietly(source.activeSelf);
+            copy.placeholder = source.placeholder;
             copy.tag = source.tag;
             map[source] = copy;
             if (source.transform is RectTransform)

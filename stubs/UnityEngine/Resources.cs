@@ -19,7 +19,9 @@ namespace UnityEngine
         {
             if (typeof(Component).IsAssignableFrom(typeof(T)) && typeof(T).Assembly != typeof(Object).Assembly)
             {
-                return (T)(Object)Instantiation.Placeholder(typeof(T), Path.GetFileName(path));
+                Component placeholder = Instantiation.Placeholder(typeof(T), Path.GetFileName(path));
+                placeholder.gameObject.placeholder = true;
+                return (T)(Object)placeholder;
             }
             if (typeof(T) == typeof(GameObject))
             {

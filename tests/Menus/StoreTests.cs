@@ -37,6 +37,21 @@ namespace Zeus.Tests.Menus
 			Assert.Equal("Coming Soon", ((TMPro.TextMeshProUGUI)Get(comingSoon, "titleText")).text);
 			Assert.Equal(0, MonoSingletonAuto<ServerDataManager>.Instance.RequestsInQueue());
 			Assert.Equal(40, profileManager.Gems());
+
+			// The black market shows the three offers of the day once the server has named them, one
+			// after another; buying one adds its cards.
+			AwaitRequests();
+			EngineLoop.RunFrames(40);
+			Transform[] offers = categories.First(c => c.Title.text == "Black Market").items.ToArray();
+			Assert.Equal(new[] { "Common card 100 x10", "Rare card 300 x3", "Epic card 40 x1" }, offers.Select(o => o.GetComponent<ItemRenderer>())
+				.Select(o => o.Title.text + " " + o.Cost.text + " " + o.Quantity.text.Replace("<size=26>x</size>", "x")));
+			Assert.All(offers, o => Assert.True(o.GetComponent<ItemRenderer>().Title.gameObject.activeInHierarchy));
+			string[] ofTheDay = Data.DataStore.Instance.BlackMarketRare.Split(':');
+			int held = profileManager.Cards("creep").Where(c => c.FID == ofTheDay[0]).Sum(c => (int)c.VS);
+			offers[1].GetComponent<ItemRenderer>().ItemPurchased();
+			AwaitRequests();
+			Assert.Equal(300, profileManager.Gold());
+			Assert.Equal(held + int.Parse(ofTheDay[1]), profileManager.Cards("creep").Where(c => c.FID == ofTheDay[0]).Sum(c => (int)c.VS));
 		}
 	}
 }
