@@ -55,8 +55,10 @@ namespace Zeus.Tests.Services
             Assert.Single(amplitude.Events);
 
             // For a player within the onboarding sample, each pulse time of idling with no touch sends a pulse.
+            long onboardingRate = AnalyticsEvents.Gameplay._Onboarding.SampleRate;
             AnalyticsEvents.Gameplay._Onboarding.FromJson(new Dictionary<string, object> { { "sampleRate", 100L } });
             Assert.True(EngineLoop.RunUntil(() => amplitude.Events.Count > 1, 400));
+            AnalyticsEvents.Gameplay._Onboarding.FromJson(new Dictionary<string, object> { { "sampleRate", onboardingRate } });
             var pulse = amplitude.Events.Last();
             Assert.Equal(("onboarding", "pulse"), (pulse.Key, pulse.Value["type"]));
             Assert.InRange(analytics.OnboardingTime, 10, 11);
