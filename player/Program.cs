@@ -42,6 +42,8 @@ namespace Player
 				if (next != null)
 				{
 					Console.WriteLine("Boot hands over to " + next + " (scene " + scene.name + "); scenes are not part of this build.");
+					// The run ends here; what the boot put in the preferences is kept, as a player's quit keeps it.
+					PlayerPrefs.Save();
 					Environment.Exit(0);
 				}
 			};
