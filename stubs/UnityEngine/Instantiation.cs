@@ -19,7 +19,6 @@ namespace UnityEngine
         {
             var copy = new GameObject(source.name);
             copy.SetActiveQuietly(source.activeSelf);
-            copy.placeholder = source.placeholder;
             copy.tag = source.tag;
             copy.placeholder = source.placeholder;
             map[source] = copy;

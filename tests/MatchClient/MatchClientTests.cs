@@ -46,8 +46,10 @@ namespace Zeus.Tests.MatchClient
 			Assert.True(match.Run(() => match.Profile.GetName() == "Renamed"));
 		}
 
-		[Fact]
-		public void TheTutorialLaunchConnectsLocallyAndPlaysTheProfileDeckAgainstTheStepsBot()
+		/// <summary>
+		/// A tutorial step's bot with the shipped deck, slow to play its cards.
+		/// </summary>
+		static TutorialBotDescription Bot()
 		{
 			var bot = new TutorialBotDescription();
 			bot.deck = new[] { 1, 2, 3, 4, 5 };
@@ -56,9 +58,15 @@ namespace Zeus.Tests.MatchClient
 			bot.frontTowerId = 10;
 			bot.backTowerId = 11;
 			bot.secondsBetweenCardPlays = 100;
+			return bot;
+		}
+
+		[Fact]
+		public void TheTutorialLaunchConnectsLocallyAndPlaysTheProfileDeckAgainstTheStepsBot()
+		{
 			var step = new TutorialStepGameplayStub();
 			step.StateFlags = TutorialController.StateFlags.PreventFrontendLoad;
-			step.botDescripion = bot;
+			step.botDescripion = Bot();
 			var holder = new GameObject("Tutorial");
 			holder.SetActive(false);
 			holder.AddComponent<TutorialController>().Steps = new TutorialStep[] { step };
@@ -243,15 +251,8 @@ namespace Zeus.Tests.MatchClient
 
 			// The step's asset, its prefabs the blank placeholders that stand for them, its objective
 			// markers the prefab's two; and the hand's three pointer markers.
-			var bot = new TutorialBotDescription();
-			bot.deck = new[] { 1, 2, 3, 4, 5 };
-			bot.cardLevels = new int[5];
-			bot.heroCardId = 101;
-			bot.frontTowerId = 10;
-			bot.backTowerId = 11;
-			bot.secondsBetweenCardPlays = 100;
 			var step = new TutorialStepGameplay1();
-			step.botDescripion = bot;
+			step.botDescripion = Bot();
 			step.tutorialUIObject = Resources.Load<GameObject>("Tutorial/GameplayTutorialUI");
 			step.pointerPrefab = Resources.Load<TutorialPointer>("Tutorial/TutorialPointer");
 			step.cardDraggedMarkerPrefab = Resources.Load<GameObject>("Tutorial/CardDraggedMarker");
