@@ -123,6 +123,9 @@ namespace Zeus.Tests.MatchClient
 			match.Run(() => false, 30);
 			spawns = OurSpawns();
 			Assert.Equal(spawns, state.Troops.Values.Count(t => t.faction == state.PlayersFaction));
+			// Each troop's view holds the model the match preloaded from the unit bundle, in our colour.
+			Assert.All(state.Troops.Values.Where(t => t.faction == state.PlayersFaction), t => Assert.StartsWith("Blue-" + t.unitData.ViewPrefab,
+				MatchHarness.Read<GameObject>(match.Manager.GetComponent<ViewManager>().GetView<SimTroopView>(t.Id), "attachedView").name));
 
 			lane.OnCardDragged(ownSide(200), hand.Last(c => c.data.Cost > state.GetCurrentCardCurrency()).Id, UnitSelectionButton.AbilityType.CardAbility);
 			match.Run(() => false, 30);

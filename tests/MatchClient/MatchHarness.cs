@@ -18,9 +18,9 @@ namespace Zeus.Tests.MatchClient
 	/// <summary>
 	/// Both servers on this machine, a logged-in player and another device's, and the objects the
 	/// Boot, Frontend, GameLauncher and Main scenes would hold: the EPS helpers, the global menu, the
-	/// launch controller, a canvas, the main camera and the GameManager with its gameplay UI, its card
-	/// template and the castle heroes the castle prefabs would carry. Prefabs and scenes are engine
-	/// assets, so each of these is a blank object with only the components the code reaches for.
+	/// launch controller, a canvas, the main camera and the GameManager with its gameplay UI and its card
+	/// template. Prefabs and scenes are engine assets, so each of these is a blank object with only the
+	/// components the code reaches for.
 	/// </summary>
 	public class MatchHarness : IDisposable
 	{
@@ -59,6 +59,9 @@ namespace Zeus.Tests.MatchClient
 			Profile.SetBootFileGroups(new List<string> { "Boot1" });
 			Profile.StartCoroutine(Profile.WaitForInit());
 			Assert.True(EngineLoop.RunUntil(() => Profile.logInStatus == ProfileManager.LogInStatus.Ended, 5000));
+			// The boot's download of the asset bundles, which the match's views are loaded from.
+			ZeusAssetManifestManager.Instance.StartDownloadingAssets();
+			Assert.True(EngineLoop.RunUntil(() => ZeusAssetManifestManager.Instance.CurrentState == ZeusAssetManifestManager.DownloadState.Complete, 1000));
 			opponentClient = new HttpClient();
 			OpponentUid = (string)OpponentPost("Login", "{\"DeviceID\":\"other\",\"ClientVersion\":\"1.0\"}")["UID"];
 
@@ -95,9 +98,9 @@ namespace Zeus.Tests.MatchClient
 			Manager = new GameObject("GameManager").AddComponent<GameManager>();
 			ViewManager views = Placeholders(Manager.GetComponent<ViewManager>());
 			Wire(views, "bridgeViewPrefab", Placeholders(new GameObject("Bridge").AddComponent<Zeus.Views.BridgeView>()).gameObject);
-			Wire(views, "friendlyCastleHero", Placeholders(new GameObject("Castle").AddComponent<SimCastleView>()));
-			Wire(views, "enemyCastleHero", Placeholders(new GameObject("Castle").AddComponent<SimCastleView>()));
 			Wire(Manager, "gameplayUI", GameplayUI);
+			// The enemy's castle prefab carries the second player's hero.
+			Wire(Resources.Load<SimCastleView>("LevelParts/Base - Enemy"), "isSecondPlayer", true);
 		}
 
 		public void Dispose()
@@ -115,8 +118,9 @@ namespace Zeus.Tests.MatchClient
 		}
 
 		/// <summary>
-		/// Gives each object or component field the scene left empty a blank object of its type. The
-		/// frontend's UIManager is found by type, so no placeholder stands in for it.
+		/// Gives each object or component field the scene left empty a blank object of its type, and a
+		/// component field that names a prefab the engine's placeholder prefab. The frontend's UIManager
+		/// is found by type, so no placeholder stands in for it.
 		/// </summary>
 		public static T Placeholders<T>(T component) where T : Component
 		{
@@ -128,6 +132,12 @@ namespace Zeus.Tests.MatchClient
 						&& field.FieldType != typeof(UIManager);
 					if (!isObject || field.GetValue(component) as UnityEngine.Object)
 					{
+						continue;
+					}
+					if (field.Name.EndsWith("Prefab") && field.FieldType != typeof(GameObject))
+					{
+						// A prefab the scene refers to, as the engine loads one: its parts are blank ones.
+						field.SetValue(component, typeof(Resources).GetMethods().Single(m => m.Name == "Load" && m.IsGenericMethod).MakeGenericMethod(field.FieldType).Invoke(null, new object[] { field.Name }));
 						continue;
 					}
 					var placeholder = new GameObject(field.Name);
