@@ -26,7 +26,7 @@ namespace UnityEngine
         static bool quitSent;
         static float fixedTime;
         static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
-        static readonly Queue<KeyValuePair<KeyCode?, Vector2?>> fed = new Queue<KeyValuePair<KeyCode?, Vector2?>>();
+        static readonly Queue<KeyValuePair<KeyCode?, bool>> fed = new Queue<KeyValuePair<KeyCode?, bool>>();
 
         internal class PendingInvoke
         {
@@ -47,7 +47,7 @@ namespace UnityEngine
             Time.frameDelta = FrameDeltaTime * Time.timeScale;
             Time.gameTime += Time.frameDelta;
             Time.unscaledGameTime += FrameDeltaTime;
-            KeyValuePair<KeyCode?, Vector2?> input = fed.Count > 0 ? fed.Dequeue() : default(KeyValuePair<KeyCode?, Vector2?>);
+            KeyValuePair<KeyCode?, bool> input = fed.Count > 0 ? fed.Dequeue() : default(KeyValuePair<KeyCode?, bool>);
             Input.Feed(input.Key, input.Value);
             foreach (AsyncOperation operation in operations.ToArray())
             {
@@ -104,14 +104,14 @@ namespace UnityEngine
         /// <summary>A key is pressed and let go: Input reports it on the next frame not taken by earlier input.</summary>
         public static void PressKey(KeyCode key)
         {
-            fed.Enqueue(new KeyValuePair<KeyCode?, Vector2?>(key, null));
+            fed.Enqueue(new KeyValuePair<KeyCode?, bool>(key, false));
         }
 
-        /// <summary>The screen is tapped at a position (in pixels): Input reports a touch and a left click on the
-        /// next frame not taken by earlier input.</summary>
-        public static void Tap(Vector2 position)
+        /// <summary>The screen is tapped: Input reports a touch and a left click on the next frame not taken by
+        /// earlier input.</summary>
+        public static void Tap()
         {
-            fed.Enqueue(new KeyValuePair<KeyCode?, Vector2?>(null, position));
+            fed.Enqueue(new KeyValuePair<KeyCode?, bool>(null, true));
         }
 
         /// <summary>The player's window gains or loses focus: each running behaviour gets OnApplicationFocus.</summary>
@@ -196,7 +196,7 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             Instantiation.ForgetAssets();
             fed.Clear();
-            Input.Feed(null, null);
+            Input.Feed(null, false);
         }
 
         static void SendToRunning(MonoBehaviour[] behaviours, string message)

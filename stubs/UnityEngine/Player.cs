@@ -21,7 +21,6 @@ namespace UnityEngine
     public partial struct Touch
     {
         public TouchPhase phase { get; set; }
-        public Vector2 position { get; set; }
     }
 
     /// <summary>Only what EngineLoop feeds reaches this player: a key press, or a tap (a touch and the left
@@ -31,10 +30,10 @@ namespace UnityEngine
         static KeyCode? key;
         static Touch[] taps = new Touch[0];
 
-        internal static void Feed(KeyCode? pressed, Vector2? tapped)
+        internal static void Feed(KeyCode? pressed, bool tapped)
         {
             key = pressed;
-            taps = tapped.HasValue ? new[] { new Touch { phase = TouchPhase.Ended, position = tapped.Value } } : new Touch[0];
+            taps = tapped ? new[] { new Touch { phase = TouchPhase.Ended } } : new Touch[0];
         }
 
         public static int touchCount { get { return taps.Length; } }

@@ -281,7 +281,7 @@ namespace Zeus.Tests.MatchClient
 			Assert.False(reached(FunnelEvents.PlayerClearsIntroduction));
 			Assert.True(match.Run(() =>
 			{
-				EngineLoop.Tap(new Vector2(960, 540));
+				EngineLoop.Tap();
 				return reached(FunnelEvents.PlayerClearsIntroduction);
 			}, 10));
 

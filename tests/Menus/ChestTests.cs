@@ -37,7 +37,7 @@ namespace Zeus.Tests.Menus
 				{
 					return true;
 				}
-				EngineLoop.Tap(new Vector2(960, 540));
+				EngineLoop.Tap();
 				Thread.Sleep(10);
 				return false;
 			}, 500));
