@@ -29,10 +29,6 @@ public class APIConnector
     public void Setup()
     {
         gobj = new GameObject("API Helper", typeof(APIHelper)).GetComponent<APIHelper>();
-        
-        // Temporary test code
-        APIHelper helper = new APIHelper();
-        helper.StartCoroutine(updateDeck(new int[0], new int[0], (WyrmTale.JSON s) => { Debug.Log("Finished Monobehaviour call"); }, null));
     }
     
     public void SetUser(string userid, string clientSecret) {
