@@ -135,7 +135,16 @@ public class Analytics : MonoSingletonAuto<Analytics>
             return false;
         }
 
-        result = (T)dict[key];
+        object value = dict[key];
+        if (value == null || value is T)
+        {
+            result = (T)value;
+        }
+        else
+        {
+            // JsonMapper maps only arrays and objects, so a single value is read as a one-item array.
+            result = LitJson.JsonMapper.ToObject<T[]>("[" + ((JsonData)value).ToJson() + "]")[0];
+        }
 
         return true;
     }
@@ -231,11 +240,11 @@ public class Analytics : MonoSingletonAuto<Analytics>
             object obj;
             if (envelope.TryGetValue("OnboardingPostIdleTime", out obj))
             {
-                this.OnboardingPostIdleTime = (float)obj;
+                this.OnboardingPostIdleTime = Convert.ToSingle(obj);
             }
             if (envelope.TryGetValue("OnboardingIdlePulseTime", out obj))
             {
-                this.OnboardingIdlePulseTime = (float)obj;
+                this.OnboardingIdlePulseTime = Convert.ToSingle(obj);
             }
 
             // Parse the standard event definitions
