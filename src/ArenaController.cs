@@ -42,6 +42,10 @@ public class ArenaController
 
     public ArenaDefinition[] GetArenas()
     {
+        if (this.ArenaDefinitions == null)
+        {
+            return new ArenaDefinition[0];
+        }
         int rank = MonoSingletonAuto<ProfileManager>.Instance.GetProfile().PlayerRank;
         // True when there is no tutorial controller or its HideNonTutorialArenas flag is clear.
         // Then every arena is visible; otherwise only tutorial arenas are.
@@ -90,6 +94,10 @@ public class ArenaController
     /// </summary>
     public ArenaDefinition GetArenaById(int wagerLevel)
     {
+        if (this.ArenaDefinitions == null)
+        {
+            return null;
+        }
         foreach (ArenaDefinition def in this.ArenaDefinitions)
         {
             if (def.index == wagerLevel)
