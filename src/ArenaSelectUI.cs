@@ -152,6 +152,7 @@ public class ArenaSelectUI : ScreenBase
         var launcher = FindObjectOfType<GameLaunchFlowController>();
 
         isJoiningGame = false;
+        buttonAlreadyPressed = false;
 
         if (launcher != null)
         {
@@ -161,8 +162,8 @@ public class ArenaSelectUI : ScreenBase
 
     void ArenaJoinButtonPressed(ArenaDefinition arena)
     {
-        // buttonAlreadyPressed is never reset here, so only the first join or tutorial press on
-        // this screen ever acts.
+        // buttonAlreadyPressed is reset only by cancel, so further join or tutorial presses on
+        // this screen are ignored until then.
         if(!buttonAlreadyPressed)
         {
             buttonAlreadyPressed = true;
