@@ -912,6 +912,11 @@ namespace Boot
             yield return FillProfile();
             // The LoadingUI from the DLC loading scene is reused to report game-launch progress.
             var loadingScreenController = FindObjectOfType<LoadingUI>();
+            if (loadingScreenController == null)
+            {
+                yield return SceneManager.LoadSceneAsync(DLCLoadingScreenSceneName, LoadSceneMode.Additive);
+                loadingScreenController = FindObjectOfType<LoadingUI>();
+            }
 
             loadingProgress = 0.1f;
             loadingMessage = "Loading First Game";
@@ -950,6 +955,11 @@ namespace Boot
             yield return FillProfile();
 
             var loadingScreenController = FindObjectOfType<LoadingUI>();
+            if (loadingScreenController == null)
+            {
+                yield return SceneManager.LoadSceneAsync(DLCLoadingScreenSceneName, LoadSceneMode.Additive);
+                loadingScreenController = FindObjectOfType<LoadingUI>();
+            }
 
             loadingProgress = 0.1f;
             loadingMessage = "Loading Game";
@@ -981,7 +991,8 @@ namespace Boot
         {
             Logger.Info("Removing DLC Load Screen");
 
-            yield return SceneManager.UnloadSceneAsync(DLCLoadingScreenSceneName);
+            if (SceneManager.GetSceneByName(DLCLoadingScreenSceneName).isLoaded)
+                yield return SceneManager.UnloadSceneAsync(DLCLoadingScreenSceneName);
             // Frontend is loaded additively before the index 0 scene is unloaded, so a scene stays
             // loaded throughout.
             yield return SceneManager.LoadSceneAsync(InitialSceneName, LoadSceneMode.Additive);
