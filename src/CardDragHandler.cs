@@ -37,6 +37,7 @@ public class CardDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
     private readonly List<GameObject> markers = new List<GameObject>();
     private readonly List<Vector3> markerOffsets = new List<Vector3>();
     private bool isUsingReticule;
+    private bool isDragActive;
 
     /// <summary>
     /// Must be called before any drag. ClearMarkers uses gameplayUI, and UpdateShowingMarkers uses
@@ -68,6 +69,7 @@ public class CardDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 
         // Pointer positions are projected onto this canvas rect during the drag.
         plane = canvas.transform as RectTransform;
+        isDragActive = true;
 
         if (labelPrefab != null)
         {
@@ -114,6 +116,7 @@ public class CardDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
     private void ResetDragState()
     {
         isUsingReticule = false;
+        isDragActive = false;
         if (icon != null)
         {
             Destroy(icon);
@@ -166,6 +169,10 @@ public class CardDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 
     public void OnDrag(PointerEventData eventData)
     {
+        if (!isDragActive)
+        {
+            return;
+        }
         SetDraggedPosition(eventData);
     }
 
@@ -178,6 +185,11 @@ public class CardDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 
     public void OnEndDrag(PointerEventData eventData)
     {
+        if (!isDragActive)
+        {
+            return;
+        }
+        isDragActive = false;
         if (icon != null)
         {
             // Only a non-troop card that built a reticle leaves a temporary reticle. It is placed
@@ -475,8 +487,8 @@ public class CardDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
         }
 
         var qualitySubfolder = Dravetor.Patterns.UnitySingleton<Zeus.QualityManager>.Instance.IsHD ? "HD" : "SD";
-        // Path is SpawnPreviews\HD\<troopId> or SpawnPreviews\SD\<troopId>, depending on quality.
-        Sprite unitSprite = Resources.Load<Sprite>("SpawnPreviews\\" + qualitySubfolder + "\\" + troopId);
+        // Path is SpawnPreviews/HD/<troopId> or SpawnPreviews/SD/<troopId>, depending on quality.
+        Sprite unitSprite = Resources.Load<Sprite>("SpawnPreviews/" + qualitySubfolder + "/" + troopId);
 
         if (unitSprite == null)
         {
