@@ -67,20 +67,21 @@ public class CardUpgradeUI : ScreenBase
             Logger.ErrorFormat("Level {0} and {1} of Card {2} have a different primary, secondary or tertiary stat", beforeLevelData, afterLevelData, data.Id);
         }
         // Counts the stats that are both named and present in the before-level visuals. The panels
-        // are filled in order, so a missing primary shifts the secondary into panel 0's count but
-        // not its data.
+        // are filled in order with the stats found, so a missing primary moves the secondary into
+        // panel 0.
         var totalStats = 0;
+        var statNames = new string[3];
         if (!string.IsNullOrEmpty(beforeLevelData.StatVisualsPrimary) && beforeLevelData.StatVisuals.ContainsKey(beforeLevelData.StatVisualsPrimary))
         {
-            totalStats++;
+            statNames[totalStats++] = beforeLevelData.StatVisualsPrimary;
         }
         if (!string.IsNullOrEmpty(beforeLevelData.StatVisualsSecondary) && beforeLevelData.StatVisuals.ContainsKey(beforeLevelData.StatVisualsSecondary))
         {
-            totalStats++;
+            statNames[totalStats++] = beforeLevelData.StatVisualsSecondary;
         }
         if (!string.IsNullOrEmpty(beforeLevelData.StatVisualsTertiary) && beforeLevelData.StatVisuals.ContainsKey(beforeLevelData.StatVisualsTertiary))
         {
-            totalStats++;
+            statNames[totalStats++] = beforeLevelData.StatVisualsTertiary;
         }
         
         // Every panel starts hidden; the animator is expected to reveal as many as StatCount
@@ -91,21 +92,21 @@ public class CardUpgradeUI : ScreenBase
         }
         if(totalStats > 0)
         {
-            stat[0] = StatValueTicker.FindStatValueTickerForValue(beforeLevelData.StatVisuals[beforeLevelData.StatVisualsPrimary],
-                afterLevelData.StatVisuals[afterLevelData.StatVisualsPrimary]);
-            RenderStat(beforeLevelData.StatVisualsPrimary, stat[0].GetValue(0f), StatPanelItems[0]);
+            stat[0] = StatValueTicker.FindStatValueTickerForValue(beforeLevelData.StatVisuals[statNames[0]],
+                afterLevelData.StatVisuals[statNames[0]]);
+            RenderStat(statNames[0], stat[0].GetValue(0f), StatPanelItems[0]);
         }
         if (totalStats > 1)
         {
-            stat[1] = StatValueTicker.FindStatValueTickerForValue(beforeLevelData.StatVisuals[beforeLevelData.StatVisualsSecondary],
-                afterLevelData.StatVisuals[afterLevelData.StatVisualsSecondary]);
-            RenderStat(beforeLevelData.StatVisualsSecondary, stat[1].GetValue(0f), StatPanelItems[1]);
+            stat[1] = StatValueTicker.FindStatValueTickerForValue(beforeLevelData.StatVisuals[statNames[1]],
+                afterLevelData.StatVisuals[statNames[1]]);
+            RenderStat(statNames[1], stat[1].GetValue(0f), StatPanelItems[1]);
         }
         if (totalStats > 2)
         {
-            stat[2] = StatValueTicker.FindStatValueTickerForValue(beforeLevelData.StatVisuals[beforeLevelData.StatVisualsTertiary],
-                afterLevelData.StatVisuals[afterLevelData.StatVisualsTertiary]);
-            RenderStat(beforeLevelData.StatVisualsTertiary, stat[2].GetValue(0f), StatPanelItems[2]);
+            stat[2] = StatValueTicker.FindStatValueTickerForValue(beforeLevelData.StatVisuals[statNames[2]],
+                afterLevelData.StatVisuals[statNames[2]]);
+            RenderStat(statNames[2], stat[2].GetValue(0f), StatPanelItems[2]);
         }
         
         animator.SetInteger("StatCount", totalStats);
