@@ -126,16 +126,16 @@ public class Carousel : UIBehaviour, IInitializePotentialDragHandler, IBeginDrag
         float relativeX = Mathf.Abs(rectTransform.anchoredPosition.x - RectChildren[index].anchoredPosition.x);
         if (_selectedIndex == 0)
         {
-            relativeX *= 5;
+            relativeX /= 5;
         }
         for (int i = 1; i < RectChildren.Count; i++)
         {
             float sampleRelativeX = Mathf.Abs(rectTransform.anchoredPosition.x - RectChildren[i].anchoredPosition.x);
             if (i == _selectedIndex)
             {
-                // Multiplying the selected card's distance by 5 makes the loop test below against
-                // a larger value, so another card must be well closer to win the snap.
-                sampleRelativeX *= 5;
+                // Dividing the selected card's distance by 5 makes it a smaller value in the test
+                // below, so another card must be well closer to win the snap.
+                sampleRelativeX /= 5;
             }
             if (relativeX > sampleRelativeX)
             {
