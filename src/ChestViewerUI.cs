@@ -241,6 +241,9 @@ public class ChestViewerUI : MonoBehaviour
             // This is a fixed presentation angle for the chest model.
             chestView.transform.eulerAngles = new Vector3(10.0f, 155.0f, -5.0f);
 
+            // Taps are held off until the automatic first tap stamps the time.
+            lastTapTime = float.MaxValue;
+
             // Bring the chest in
             chestView.BringIn(true);
 
@@ -583,7 +586,7 @@ public class ChestViewerUI : MonoBehaviour
 
         // The glow is shown only for exact "Epic" or "Mythic". This comparison is case-sensitive,
         // unlike the effect and sound lookups.
-        bool showGlow = card.Card.Rarity.Equals("Epic") || card.Card.Rarity.Equals("Mythic");
+        bool showGlow = card.Card.Rarity == "Epic" || card.Card.Rarity == "Mythic";
         cardRarityGlow.gameObject.SetActive(showGlow);
         switch(card.Card.Rarity)
         {
@@ -625,7 +628,7 @@ public class ChestViewerUI : MonoBehaviour
         {
             upgradeReadyEffectInstance.gameObject.SetActive(readyToUpgrade);
 
-            switch (card.Card.Rarity.ToLower())
+            switch ((card.Card.Rarity ?? string.Empty).ToLower())
             {
                 case "common":
                     if (itemCommonEffectInstance != null) { itemCommonEffectInstance.gameObject.SetActive(true); }
@@ -645,7 +648,7 @@ public class ChestViewerUI : MonoBehaviour
 
     private void PlayCardSound(CardCollection card)
     {
-        switch (card.Card.Rarity.ToLower())
+        switch ((card.Card.Rarity ?? string.Empty).ToLower())
         {
             case "common":  PlaySound(commonCardRevealedSoundId); break;
             case "rare":    PlaySound(rareCardRevealedSoundId);   break;
