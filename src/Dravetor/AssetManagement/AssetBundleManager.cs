@@ -263,7 +263,7 @@ public class AssetBundleManager : UnitySingleton<AssetBundleManager>{
 		}
 
 		foreach (var bndle in loadedBundles) {
-			bndle.Value.Unload(false);
+			if (bndle.Value != null) bndle.Value.Unload(false);
 		}
 		status.NotifyOnSuccess(loadedAssets);
 	}
