@@ -233,6 +233,7 @@ namespace Dravetor.Pathfinding
                         }
                         child.g = score;
                         child.f = child.h + score;// recalculate f with new parent
+                        this._openHeap.Update(child);
                     }
                 }
                 else
