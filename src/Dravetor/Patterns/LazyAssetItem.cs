@@ -16,7 +16,7 @@ namespace Dravetor.Patterns
 
         void OnLevelWasLoaded()
         {
-            if(UnitySingleton<LazyAssetPoolManager>.Instance.IsInstanceInPool(this.gameObject))
+            if(!UnitySingleton<LazyAssetPoolManager>.Instance.IsInstanceInPool(this.gameObject))
             {
                 UnitySingleton<LazyAssetPoolManager>.Instance.Destroy(this.gameObject);
             }
