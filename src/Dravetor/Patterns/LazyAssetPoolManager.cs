@@ -62,6 +62,8 @@ namespace Dravetor.Patterns {
 				// Taking the last entry avoids shifting the list.
 				instance = assetList[assetList.Count - 1];
 				assetList.RemoveAt(assetList.Count - 1);
+				// Drop timed destroys queued during the instance's previous use.
+				timedDestroys.RemoveAll(t => t.gameObject == instance);
 				instance.transform.position = position;
 				instance.transform.rotation = rotation;
 				// A reused instance keeps any other state from its last use. Only position,
