@@ -8,6 +8,7 @@ public class FadingImageOnCurve : MonoBehaviour
     private Image[] images;
 
     private Color intendedColour;
+    private Color[] intendedColours;
     private float timer;
 
     /// <summary>
@@ -21,6 +22,7 @@ public class FadingImageOnCurve : MonoBehaviour
         if (images == null)
         {
             images = GetComponentsInChildren<Image>();
+            intendedColours = new Color[images.Length];
         }
 
         timer = 0f;
@@ -28,11 +30,12 @@ public class FadingImageOnCurve : MonoBehaviour
         // index throw.
         duration = alphaOverTime.keys[alphaOverTime.keys.Length - 1].time;
 
-        foreach (var image in images)
+        for (int i = 0; i < images.Length; i++)
         {
-            // Each pass overwrites intendedColour, so only the last image's colour survives.
-            // Update later paints every image with that one colour.
+            var image = images[i];
+            // Each image keeps its own colour, which Update later fades.
             this.intendedColour = image.color;
+            intendedColours[i] = intendedColour;
             Color colour = intendedColour;
             colour.a = alphaOverTime.Evaluate(0f);
             image.color = colour;
@@ -45,9 +48,11 @@ public class FadingImageOnCurve : MonoBehaviour
         this.animating = true;
         this.timer = 0f;
 
-        foreach (var image in images)
+        for (int i = 0; i < images.Length; i++)
         {
+            var image = images[i];
             this.intendedColour = image.color;
+            intendedColours[i] = intendedColour;
             Color colour = intendedColour;
             colour.a = alphaOverTime.Evaluate(0f);
             image.color = colour;
@@ -69,12 +74,13 @@ public class FadingImageOnCurve : MonoBehaviour
             }
             else
             {
-                Color colour = intendedColour;
-                colour.a = Mathf.Clamp01(alphaOverTime.Evaluate(timer));
+                float alpha = Mathf.Clamp01(alphaOverTime.Evaluate(timer));
 
-                foreach(var image in images)
+                for (int i = 0; i < images.Length; i++)
                 {
-                    image.color = colour;
+                    Color colour = intendedColours[i];
+                    colour.a = alpha;
+                    images[i].color = colour;
                 }
             }
         }
