@@ -247,8 +247,8 @@ public class FrontendCardReference {
     /// <param name="card">Card.</param>
     void BuildCommodityCard(CommodityCardDefinition definition, MetaCard card) {
         Level = -1;
-        // Commodity cards need a non-null card, and Qty comes from Value rather than VS.
-        Qty = card.Value;
+        // Qty comes from Value rather than VS, and is 0 when there is no card.
+        Qty = card != null ? card.Value : 0;
 
         switch (definition.friendlyID) {
             case "commodityGem":
