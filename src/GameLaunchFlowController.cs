@@ -512,6 +512,11 @@ public class GameLaunchFlowController : MonoBehaviour
         {
             yield return new WaitForEndOfFrame();
 
+            if (results.wasFatalError)
+            {
+                yield break;
+            }
+
 	        // After 120 seconds the search is treated like a user cancel, so it ends quietly with
 	        // no crash report.
 	        if (Time.time - startTime > 120f)
