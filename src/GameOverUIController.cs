@@ -481,7 +481,7 @@ public class GameOverUIController : MonoBehaviour
     animCoin.transform.localScale = Vector3.one;
     animCoin.AnimateTo(from, to, coinFlyTime, delay, .5f, height, onStart, () => {
       animator.SetTrigger(CoinFlyFinishedTrigger);
-      Destroy(coin);
+      Destroy(coin.gameObject);
 
       // The checks are written in this order so a single landing lowers activePotStage by one step
       // only.
@@ -842,7 +842,7 @@ public class GameOverUIController : MonoBehaviour
     animCoin.transform.localScale = Vector3.one;
     animCoin.AnimateTo(from, to, coinFlyTime, delay, .5f, height, onStart, () => {
       animator.SetTrigger(TrophyFlyFinishedTrigger);
-      Destroy(trophy);
+      Destroy(trophy.gameObject);
     });
   }
 
