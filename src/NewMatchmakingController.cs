@@ -166,14 +166,16 @@ public class NewMatchmakingController : MonoBehaviour
 			if (percentageComplete >= 0.75f && this.activePotStage < 3)
 			{
 				// 75% level
-                this.GoldPotStages[this.activePotStage - 1].gameObject.SetActive(false);
+                if (this.activePotStage > 0)
+                    this.GoldPotStages[this.activePotStage - 1].gameObject.SetActive(false);
                 this.GoldPotStages[this.activePotStage].gameObject.SetActive(true);
 				this.activePotStage += 1;
             }
 			else if (percentageComplete >= 0.5f && this.activePotStage < 2)
 			{
 				// 50% level
-                this.GoldPotStages[this.activePotStage - 1].gameObject.SetActive(false);
+                if (this.activePotStage > 0)
+                    this.GoldPotStages[this.activePotStage - 1].gameObject.SetActive(false);
                 this.GoldPotStages[this.activePotStage].gameObject.SetActive(true);
 				this.activePotStage += 1;
             }
