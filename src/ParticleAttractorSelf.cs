@@ -15,9 +15,9 @@ public class ParticleAttractorSelf : MonoBehaviour
 	}
 	void Update()
 	{
-		// Sized to maxParticles, so index i + 1 below stays inside the array while fewer particles
-		// are alive.
-		m_Particles = new ParticleSystem.Particle[ps.main.maxParticles];
+		// Sized one past maxParticles, so index i + 1 below stays inside the array even when
+		// every particle is alive.
+		m_Particles = new ParticleSystem.Particle[ps.main.maxParticles + 1];
 		numParticlesAlive = ps.GetParticles(m_Particles);
 		float step = speed * Time.deltaTime;
 		
