@@ -105,9 +105,19 @@ public class ServerConnection : ServerMessageHandler
         logger.Info("Try Soft Reconnect");
         if (clientSocket != null)
         {
-            clientSocket.Shutdown(SocketShutdown.Both);
+            try
+            {
+                clientSocket.Shutdown(SocketShutdown.Both);
+            }
+            catch (Exception ex)
+            {
+                logger.Warn("Socket shutdown failed", ex);
+            }
+
             clientSocket.Close();
         }
+
+        ResetReadState();
 
         this.clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         try
@@ -152,6 +162,8 @@ public class ServerConnection : ServerMessageHandler
         {
             clientSocket.Close();
         }
+
+        ResetReadState();
 
         this.clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         try
@@ -312,6 +324,17 @@ public class ServerConnection : ServerMessageHandler
     {
         // Header-only message with a zero-length payload.
         TrySend(46, ServerConnection.EMPTY);
+    }
+
+    private void ResetReadState()
+    {
+        lock (this.pendingMessages)
+        {
+            this.pendingMessages.Clear();
+        }
+
+        this.payloadStream = null;
+        this.headerStream.Position = 0;
     }
 
     protected void JoinGameSuccess()
