@@ -87,6 +87,8 @@ namespace Tutorial
 			StartupUI startupScreen = null;
 			bool isOpened = false;
 			bool mayOpenEarly = false;
+			ChestPopupController lastFunnelPopup = null;
+			RegularChestController subscribedChest = null;
 			// Each pass re-checks the screen, any open popup and the chests, since the player can
 			// leave or close popups at any point.
 			while (!isOpened)
@@ -108,7 +110,11 @@ namespace Tutorial
 				ChestPopupController upgradePopup = currentPopup as ChestPopupController;
 				if (null != upgradePopup)
 				{
-					MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(OpenPopupEvent));
+					if (upgradePopup != lastFunnelPopup)
+					{
+						lastFunnelPopup = upgradePopup;
+						MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(OpenPopupEvent));
+					}
 					if (!mayOpenEarly)
 					{
 						Button upgradeButton = Helper.FindInChildren<Image>(upgradePopup, "StartUnlockPanel").GetComponentInChildren<Button>();
@@ -188,12 +194,16 @@ namespace Tutorial
 				{
 					// An early open keeps the loop running so the popup's open-now path can
 					// complete it; a normal open completes at once.
-					activeChest.OnChestOpen += delegate(MetaID id, bool openEarly)
+					if (activeChest != subscribedChest)
 					{
-						isOpened = !openEarly;
-						mayOpenEarly = openEarly;
-						MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(OpenEvent));
-					};
+						subscribedChest = activeChest;
+						activeChest.OnChestOpen += delegate(MetaID id, bool openEarly)
+						{
+							isOpened = !openEarly;
+							mayOpenEarly = openEarly;
+							MonoSingletonAuto<Analytics>.Instance.SendFunnelEvent(AnalyticsEvents.Funnel.FunnelTrigger(OpenEvent));
+						};
+					}
 					// Starting from Empty means the first real state always fires its prompt and
 					// pointer.
 					ChestController.ChestState lastState = ChestController.ChestState.Empty;
