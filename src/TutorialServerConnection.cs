@@ -173,9 +173,8 @@ public class TutorialServerConnection : ServerConnection
     protected override void TryReadPayload(MemoryStream bufferStream)
     {
         var count = (int)Math.Min(bufferStream.Capacity - bufferStream.Position, payloadStream.Capacity - payloadStream.Position);
-        // Copies from a fixed offset of 4 in the full array rather than from the current position.
-        // This lines up with a single frame sitting at the start of the buffer.
-        payloadStream.Write(bufferStream.ToArray(), 4, count);
+        // Copies from the current position in the full array.
+        payloadStream.Write(bufferStream.ToArray(), (int)bufferStream.Position, count);
         bufferStream.Position += count;
 
         // A message is handled only once its payload stream is full. The stream is then cleared so
