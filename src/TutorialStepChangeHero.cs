@@ -44,10 +44,13 @@ public class TutorialStepChangeHero : Tutorial.FrontendTutorialStep
 
         // Only chests that hold a chest are made non-interactable, so the player cannot open one
         // while the hero swap is pending.
+        var disabledChestButtons = new List<UnityEngine.UI.Button>();
         foreach (RegularChestController chestController in FindObjectsOfType<RegularChestController>())
         {
             if (chestController.Chest == null) continue;
-            chestController.GetComponent <UnityEngine.UI.Button>().interactable = false;
+            var chestButton = chestController.GetComponent <UnityEngine.UI.Button>();
+            chestButton.interactable = false;
+            disabledChestButtons.Add(chestButton);
         }
 
         bool changed = false;
@@ -224,5 +227,9 @@ public class TutorialStepChangeHero : Tutorial.FrontendTutorialStep
         //clean up
         pointerInstance.State = TutorialPointer.States.None;
         pointerInstance.StopAllCoroutines();
+        foreach (var chestButton in disabledChestButtons)
+        {
+            if (chestButton != null) chestButton.interactable = true;
+        }
     }
 }
