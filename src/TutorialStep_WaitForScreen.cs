@@ -11,7 +11,7 @@ public class TutorialStep_WaitForScreen : FrontendTutorialStep
 
 	public override string StepName
 	{
-		get { return "PresentFrontendText"; }
+		get { return "WaitForScreen"; }
 	}
 
 	public override IEnumerator Execute(System.Action earlyComplete)
