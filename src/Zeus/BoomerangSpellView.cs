@@ -78,16 +78,19 @@ namespace Zeus
 
             CountDuration();
 
-            if (this.ThrowEffectPrefab != null && this.ellapsedDuration > this.ChargeDuration && !this.playedThrowEffect)
+            if (this.ellapsedDuration > this.ChargeDuration && !this.playedThrowEffect)
             {
                 this.playedThrowEffect = true;
 
                 // The elapsed time is reset, so both flight legs are measured from the moment of
                 // the throw rather than from the start of the charge.
                 this.ellapsedDuration = 0;
-                GameObject effectGameObject = GameObject.Instantiate(this.ThrowEffectPrefab);
-                effectGameObject.transform.SetParent(this.transform);
-                effectGameObject.transform.position = Weapon.transform.position;
+                if (this.ThrowEffectPrefab != null)
+                {
+                    GameObject effectGameObject = GameObject.Instantiate(this.ThrowEffectPrefab);
+                    effectGameObject.transform.SetParent(this.transform);
+                    effectGameObject.transform.position = Weapon.transform.position;
+                }
 
                 ToggleChildParticles(this.boomerang.trail.gameObject, true);
             }
