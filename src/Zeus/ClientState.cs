@@ -407,8 +407,12 @@ namespace Zeus
 
         public void RemoveObstacle(int obstacleId)
         {
-            // Removes only from Castles and leaves its collision entry in place; unknown ids are
-            // ignored.
+            // Removes from Castles and drops its collision entry; unknown ids are ignored.
+            SimObstacleLite castle;
+            if (Castles.TryGetValue(obstacleId, out castle))
+            {
+                RemoveSolidBodyCombatant(castle);
+            }
             Castles.Remove(obstacleId);
         }
 
