@@ -186,7 +186,7 @@ namespace Zeus {
 
             // Critical is never handled by the switch above; it is only reached because the
             // handlers copy whatever ClientState reports, and it immediately ends gameplay.
-            if (currentConnectionState == QualityType.Critical) {
+            if (currentConnectionState == QualityType.Critical && currentFlowState != FlowState.Disconnected) {
                 LeaveGameplay();
                 return;
             }
