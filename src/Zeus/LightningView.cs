@@ -30,7 +30,7 @@ namespace Zeus
     {
         /// <summary>
         /// A point on the bolt that drifts from its position toward a destination. Progress is
-        /// tracked as squared distance, so no square root is needed.
+        /// tracked as squared distance.
         /// </summary>
         public class ControlPoint
         {
@@ -305,7 +305,7 @@ namespace Zeus
 
                 var movedDistSq = (mx * mx) + (my * my) + (mz * mz);
 
-                cp.movedDistSq += movedDistSq;
+                cp.movedDistSq += movedDistSq + (2 * Mathf.Sqrt(cp.movedDistSq * movedDistSq));
                 cp.position.x += mx;
                 cp.position.y += my;
                 cp.position.z += mz;
