@@ -247,11 +247,12 @@ namespace Zeus
 			// leads back to an earlier troop never ends.
 			if (unitData[level].DeathAction == typeof(DeathActionSpawnTroop))
 			{
-				var troopID = unitData[level].DeathActionSpawnTroop.TroopId;
 				if (unitData[level].DeathActionSpawnTroop == null)
 				{
-					logger.ErrorFormat("Failed to load troop data for ID {0} because no death Action data is set", troopID);
+					logger.ErrorFormat("Failed to load troop data for ID {0} because no death Action data is set", unitData.Id);
+					return;
 				}
+				var troopID = unitData[level].DeathActionSpawnTroop.TroopId;
 				var spawnedTroopData = designData.GetDatabaseEntry<UnitData>(troopID);
 				if (spawnedTroopData == null)
 				{
