@@ -96,6 +96,15 @@ namespace Zeus.Simulation {
       affectedLastTick = affectedThisTick;
 
       EffectTicksLeft--;
+      if (EffectTicksLeft <= 0) {
+        foreach (var stillAffected in affectedLastTick) {
+          var combatant = state.getCombatantByID(stillAffected);
+          if (combatant != null) {
+            UpdateValue(listener, combatant, 0, 0);
+          }
+        }
+        affectedLastTick.Clear();
+      }
       return EffectTicksLeft <= 0;
     }
 
