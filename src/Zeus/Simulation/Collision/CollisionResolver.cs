@@ -56,8 +56,11 @@ namespace Zeus.Simulation.Collision {
           for (var j = i + 1; j < movableCount; ++j) {
             var combatantToCheckAgainst = state.MovableCollisionCombatants[j];
             foreach (var combatantToCheckAgainstCollider in combatantToCheckAgainst.Collision.Colliders) {
-              // Only the first collider's IsEnabled is checked; the second is tested either way.
+              // Disabled colliders on either side are skipped.
               var collider2 = combatantToCheckAgainstCollider.Value;
+              if (!collider2.IsEnabled) {
+                continue;
+              }
 
               CollisionSolver.CollisionInfo collision;
               if (Collides(collider1, collider2, out collision)) {
