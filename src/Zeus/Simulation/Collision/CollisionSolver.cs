@@ -148,8 +148,9 @@ namespace Zeus.Simulation.Collision {
       var t1 = (scaledDot + sqrtDisc) / (twoLineDist);
       var t2 = (scaledDot - sqrtDisc) / (twoLineDist);
 
-      // Only roots with t in [0, 1] lie on the segment itself, not past its ends.
-      var t1Hit = t1 >= 0 && t1 <= 1;
+      // Only roots with t in [0, 1] lie on the segment itself, not past its ends; roots on both
+      // sides of it mean the whole segment lies inside the circle.
+      var t1Hit = (t1 >= 0 && t1 <= 1) || (t2 < 0 && t1 > 1);
       var t2Hit = t2 >= 0 && t2 <= 1;
 
       //normal is ccw90 rotation of the line
@@ -245,10 +246,18 @@ namespace Zeus.Simulation.Collision {
 
       //if none of the lines intersect then we check if the circle is inside of the rectangle
       if (r.Contains(c.Centre())) {
-        collision.Normal = c.Centre() - r.Centre();
+        var offset = c.Centre() - r.Centre();
         // Edges are tested in order and the first hit is returned, so a circle across a corner
         // gets only one edge's push.
-        collision.Overlap = 1;
+        var overlapX = r.HalfExtents.x - Math.Abs(offset.x) + c.Radius;
+        var overlapY = r.HalfExtents.y - Math.Abs(offset.y) + c.Radius;
+        if (overlapX < overlapY) {
+          collision.Normal = (offset.x < 0) ? GridVector.left : GridVector.right;
+          collision.Overlap = overlapX;
+        } else {
+          collision.Normal = (offset.y < 0) ? GridVector.down : GridVector.up;
+          collision.Overlap = overlapY;
+        }
         return true;
       }
 
