@@ -56,7 +56,8 @@ namespace Zeus.Simulation
 
         /// <summary>
         /// squareRadius is half the side length. The first four tests reject any circle lying more
-        /// than circleRadius outside an edge's half-plane. After that, the result depends only on
+        /// than circleRadius outside an edge's half-plane. After that, a circle whose centre lies
+        /// within the square's span on either axis collides; otherwise the result depends on
         /// whether a corner lies within circleRadius of the circle centre.
         /// </summary>
         public static bool AxisAlignedSquareCircleCollision(GridVector squareCentre, int squareRadius, GridVector circleCentre, int circleRadius)
@@ -87,6 +88,14 @@ namespace Zeus.Simulation
             if (!LineAreaCircleCollision(pointOnLine, GridVector.up, circleCentre, circleRadius))
             {
                 return false;
+            }
+
+            // Centre within the square's span on an axis
+            float offsetX = GridVector.Dot(GridVector.right, circleCentre - squareCentre);
+            float offsetY = GridVector.Dot(GridVector.up, circleCentre - squareCentre);
+            if ((offsetX >= -squareRadius && offsetX <= squareRadius) || (offsetY >= -squareRadius && offsetY <= squareRadius))
+            {
+                return true;
             }
 
             // Perimeter points
