@@ -146,17 +146,17 @@ namespace Zeus.Simulation {
     }
 
     /// <summary>
-    /// A blocked step is kept when it has a y part; only a purely horizontal blocked step is
-    /// retried along the fallback.
+    /// A blocked step from a free cell is retried along its y part, or along the fallback when it
+    /// has none; from a blocked cell it is kept, so the unit can leave.
     /// </summary>
     private static GridVector GetSafePosition(GridVector direction, float speed, GridVector initialPosition, NavigationMap navMap) {
       var movementVector = direction * speed / direction.Magnitude();
       var newPosition = initialPosition + movementVector;
       if (navMap.IsBlocked(newPosition)) {
-        if (direction.y != 0) {
+        if (direction.y != 0 && navMap.IsBlocked(initialPosition)) {
           return newPosition;
         }
-        direction = FallbackDirection;
+        direction = direction.y != 0 ? new GridVector(0, direction.y) : FallbackDirection;
         movementVector = direction * speed / direction.Magnitude();
         newPosition = initialPosition + movementVector;
         return navMap.IsBlocked(newPosition) ? initialPosition : newPosition;
