@@ -126,7 +126,8 @@ namespace Zeus.Simulation.Navigation
 
             try
             {
-                heatMap[index] += heatChange;
+                if (heatMap[index] != Blocked)
+                    heatMap[index] += heatChange;
             }
             catch(IndexOutOfRangeException e)
             {
@@ -143,6 +144,7 @@ namespace Zeus.Simulation.Navigation
         {
             try
             {
+                if (!Contains(position)) return true;
                 var cell = new GridVector() { x = width * position.x / mappingScale, y = height * position.y / mappingScale };
                 return heatMap[GridVectorToMapIndex(cell)] == Blocked;
             }
@@ -162,6 +164,7 @@ namespace Zeus.Simulation.Navigation
         {
             try
             {
+                if (!Contains(x, y)) return true;
                 return heatMap[CoordsToMapIndex(x, y)] == Blocked;
             }
             catch (IndexOutOfRangeException)
@@ -461,6 +464,7 @@ namespace Zeus.Simulation.Navigation
                 for (var i = 0; i < heat.Length; ++i)
                 {
                     var cellIndex = index + deltas[i];
+                    if (heatMap[cellIndex] == Blocked) continue;
                     heatMap[cellIndex] += heat[i];
                 }
             }
@@ -480,6 +484,7 @@ namespace Zeus.Simulation.Navigation
                 for (var i = 0; i < heat.Length; ++i)
                 {
                     var cellIndex = index + deltas[i];
+                    if (heatMap[cellIndex] == Blocked) continue;
                     heatMap[cellIndex] -= heat[i];
                 }
             }
