@@ -78,9 +78,6 @@ namespace Zeus.Simulation
 
                 SpawnDependantUnit(simulation, listener);
 
-                // The listener is called without a null check here, unlike in ResolveSpellDamage.
-                listener.OnTargetedSpellApplied(ID);
-
                 //Always true, since it is one-tick.
                 return true;
             }
