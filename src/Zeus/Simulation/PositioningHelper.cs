@@ -99,13 +99,13 @@ namespace Zeus.Simulation
                     // foreach throw.
                     GridVector[] positions = GenerateWindingPositions(centre, quantity, map);
                     // maxY starts at 0, so the info position is never placed below centre.y + 40
-                    // even if every unit is below zero.
+                    // even if every unit is below the centre.
                     float maxY = 0;
                     foreach (GridVector position in positions)
-                        if (position.y > maxY)
-                            maxY = position.y;
-                    // maxY comes from absolute positions but is added to centre, so the info
-                    // offset grows with the centre's y as well as the spread.
+                        if (position.y - centre.y > maxY)
+                            maxY = position.y - centre.y;
+                    // maxY is measured relative to centre, so the info offset follows only the
+                    // spread of the units.
                     return new StandardPositions { unitPositions = positions, infoPosition = centre + new GridVector(0, maxY + 40) };
             }
         }
