@@ -44,7 +44,7 @@ namespace Zeus.Simulation{
 				}
 			}
 			
-			if(propertyType.Equals(typeof(System.Enum))){
+			if(propertyType.Equals(typeof(System.Enum)) || (propertyType.IsEnum && propertyType.IsInstanceOfType(defaultValue))){
 				return defaultValue;
 			}
 			
