@@ -168,7 +168,7 @@ namespace Zeus.Simulation
 
         public override string ToString()
         {
-            return string.Format("{{id: {0}; position: {1}; playerId: {2}; currentHealth: {3}}}", this.id, this.position, this.faction, this.Hitpoints.GetCurrentHealth());
+            return string.Format("{{id: {0}; position: {1}; playerId: {2}; currentHealth: {3}}}", this.id, this.position, this.faction, this.Hitpoints != null ? (object)this.Hitpoints.GetCurrentHealth() : "none");
         }
 
         /// <summary>
