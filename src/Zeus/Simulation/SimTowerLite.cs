@@ -99,7 +99,7 @@ namespace Zeus.Simulation
 
             // Awareness circles appear only when the level has targeting and a movement filter.
             // The combat range appears only when there is a ranged filter.
-            if (towerData.LevelData[level].Targeting != null)
+            if (towerData.LevelData[level].TargetingData != null)
             {
                 if (towerData.LevelData[level].TargetingData.MovementFilter != Targeting.TargetingFilterType.None)
                 {
