@@ -31,7 +31,7 @@ namespace Zeus.Simulation {
 
 		public object Clone()
 		{
-			return this;
+			return MemberwiseClone();
 		}
 
 		public bool Equals (ISpell other) {
