@@ -826,11 +826,11 @@ namespace Zeus.Simulation
             }
             if (levelData.Type == typeof(HealSpell))
             {
-                return new HealSpell(cardID, levelData.HealSpellData, faction, targetPosition, sourceId, cardID);
+                return new HealSpell(state.IssueID(), levelData.HealSpellData, faction, targetPosition, sourceId, cardID);
             }
             if (levelData.Type == typeof(FreezeSpell))
             {
-                return new FreezeSpell(cardID, levelData.FreezeSpellData, faction, GetSpellOriginPosition(faction, sourceId), targetPosition, sourceId, cardID);
+                return new FreezeSpell(state.IssueID(), levelData.FreezeSpellData, faction, GetSpellOriginPosition(faction, sourceId), targetPosition, sourceId, cardID);
             }
             if (levelData.Type == typeof(SummonSpell))
             {
