@@ -74,6 +74,7 @@ namespace Zeus.UI
 			{
 				ReadyToExit = false;
 				animatingOut = true;
+				exitAnimationFinished = false;
 				animator.SetTrigger("Exit");
 				StartCoroutine(WaitForExitAnimation());
 			}
