@@ -143,7 +143,7 @@ namespace Zeus.UI
             set
             {
                 networkState = value;
-                OnPropertyChanged("networkState");
+                OnPropertyChanged("NetworkState");
             }
         }
 
