@@ -208,11 +208,14 @@ namespace Zeus
 		public void SetupBackground(int leftHeroId, int rightHeroId, bool isRejoining)
 		{
 			// Destroying the old root also destroys the left and right layers parented under it.
-			// Those references then compare equal to null in Unity and are recreated below.
+			// Destroy is deferred to the end of the frame, so those references are cleared here
+			// and recreated below.
 			if (rootLayer != null)
 			{
 				Destroy(rootLayer.gameObject);
 				rootLayer = null;
+				leftLayer = null;
+				rightLayer = null;
 			}
 
 			if (rootLayer == null)
