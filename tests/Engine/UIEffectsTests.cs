@@ -131,6 +131,7 @@ namespace Zeus.Tests.Engine
             EngineLoop.RunFrames(20);
             Assert.Equal(1, completed);
             Assert.Equal(10f, coin.transform.position.x, 3);
+            Assert.Equal(1f, coin.transform.localScale.x, 3);
             Assert.Equal(0f, coin.transform.position.y, 3);
             EngineLoop.RunFrames(5);
             Assert.Equal(1, started);

@@ -36,6 +36,7 @@ namespace Zeus.Views
 
 			gameObject.SetActive(false);
 			float scaleTime = duration * 0.1f;
+			rectTransform.DOScale(Vector3.one, scaleTime).SetDelay(delay);
 			DOTween.To(() => tweenPositionTime, x => 
 				{
 					tweenPositionTime = x;
