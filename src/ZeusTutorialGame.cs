@@ -121,7 +121,7 @@ public class ZeusTutorialGame : AZeusGame
         // Copies no more than the bytes left in either the input or the current payload.
         var bytesToWrite = (int)Math.Min(bufferStream.Capacity - bufferStream.Position, payloadStream.Capacity - payloadStream.Position);
         {
-            payloadStream.Write(bufferStream.ToArray(), sizeof(ushort) + sizeof(ushort), bytesToWrite);
+            payloadStream.Write(bufferStream.ToArray(), (int)bufferStream.Position, bytesToWrite);
             bufferStream.Position += bytesToWrite;
         }
 
