@@ -19,7 +19,7 @@ public class CardSummaryItemUI : MonoBehaviour
     private Sprite cardRarityGlowMythic;
     
 	/// <summary>
-	/// cardRarity must not be null. The glow appears only for the exact strings "Epic" and
+	/// cardRarity may be null. The glow appears only for the exact strings "Epic" and
 	/// "Mythic". Quantity 3 shows as "x3", with the x at 70% size.
 	/// </summary>
 	public void init(int quantity, Sprite cardImage, string cardRarity, bool isNew)
@@ -27,7 +27,7 @@ public class CardSummaryItemUI : MonoBehaviour
         cardsCountLabel.text = "<size=70%>x<size=100%>" + quantity;
         cardFront.sprite = cardImage;
 
-        cardRarityGlow.gameObject.SetActive(cardRarity.Equals("Epic") || cardRarity.Equals("Mythic"));
+        cardRarityGlow.gameObject.SetActive(cardRarity == "Epic" || cardRarity == "Mythic");
         switch (cardRarity)
         {
             case "Epic":
