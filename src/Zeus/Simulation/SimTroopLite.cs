@@ -338,7 +338,7 @@ namespace Zeus.Simulation
             var unitX = unitData.Radius.x;
             var unitY = unitData.Radius.y;
 
-            var targeting = unitData.LevelData[level].Targeting;
+            var targeting = unitData.LevelData[level].TargetingData;
             if (targeting != null)
             {
                 if (unitData.LevelData[level].TargetingData.MovementFilter != Targeting.TargetingFilterType.None)
