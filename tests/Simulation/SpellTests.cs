@@ -89,5 +89,34 @@ namespace Zeus.Tests.Simulation
             // The boosted knight has walked out of the area and lost the boost.
             Assert.Equal(0f, boosted.Combat.DamageBonus.GetBonusValue(BonusValue.BonusValueSlot.BoostSpell));
         }
+
+        [Fact]
+        public void ARageThatEndsTakesItsBoostFromUnitsStillInside()
+        {
+            var match = QuietMatch(1000);
+            SimTroop held = match.Spawn(Faction.Player1, 1, 200, 300);
+            held.Movement.StopForTicks(1000);
+            Cast(match, Faction.Player1, 57, 200, 300);
+
+            match.Run(10);
+            Assert.Equal(50f, held.Combat.DamageBonus.GetBonusValue(BonusValue.BonusValueSlot.BoostSpell));
+            match.Run(70);
+            Assert.Equal(0f, held.Movement.SpeedBonus.GetBonusValue(BonusValue.BonusValueSlot.BoostSpell));
+            Assert.Equal(0f, held.Combat.DamageBonus.GetBonusValue(BonusValue.BonusValueSlot.BoostSpell));
+        }
+
+        [Fact]
+        public void APayloadIsAppliedOnceAndTwoHealsKeepTheirOwnEntries()
+        {
+            var match = QuietMatch(1000);
+            Cast(match, Faction.Player1, 54, 250, 60);
+            match.Run(20);
+            Assert.Single(match.Messages, code => code == EventCode.TargetedSpellApplied);
+
+            Cast(match, Faction.Player1, 51, 300, 60);
+            Cast(match, Faction.Player2, 51, 600, 400);
+            match.Run(1);
+            Assert.Equal(2, match.State.AllTargetedSpells.Count);
+        }
     }
 }
