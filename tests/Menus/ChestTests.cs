@@ -120,5 +120,22 @@ namespace Zeus.Tests.Menus
 			}
 			Assert.Empty(profileManager.GetCards("chest"));
 		}
+
+		[Fact]
+		public void ATapWhileTheChestIsBroughtInDrawsNoCardAheadOfTheFirst()
+		{
+			ProfileManager profileManager = LogIn();
+			Account().Cards.Add(new MetaServer.Card { IID = "ready", FID = "chestSilver_0", LevelUpTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1 });
+			profileManager.RequestProfile(error => { });
+			AwaitRequests();
+			StartupUI startup = Home();
+			var viewer = (ChestViewerUI)Get(startup, "chestViewerUI");
+
+			startup.OpenRegularGacha(new MetaID("ready"), false);
+			AwaitRequests();
+			EngineLoop.Tap();
+			EngineLoop.RunFrames(45);
+			Assert.Equal(1, (int)Get(viewer, "currentCardIndex"));
+		}
 	}
 }
