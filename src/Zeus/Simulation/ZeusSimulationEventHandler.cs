@@ -99,7 +99,7 @@ namespace Zeus.Simulation
                         // SizedByteArray returns only the bytes actually used, not the builder's
                         // whole backing buffer.
                         byte[] data = fbb.SizedByteArray();
-                        if (onSerialisedData != null) onSerialisedData(9, data);
+                        if (onSerialisedData != null) onSerialisedData(EventCode.HealthChanged, data);
 
                     }
                 }
@@ -134,7 +134,7 @@ namespace Zeus.Simulation
                 );
                 CardCurrencyChanged.FinishCardCurrencyChangedBuffer(fbb, offset);
                 byte[] data = fbb.SizedByteArray();
-                if (onSerialisedData != null) onSerialisedData(17, data);
+                if (onSerialisedData != null) onSerialisedData(EventCode.CardCurrencyChanged, data);
             }
             
         }
@@ -163,7 +163,7 @@ namespace Zeus.Simulation
             CombatantAttack.FinishCombatantAttackBuffer(builder, offset);
             byte[] data = builder.SizedByteArray();
 
-            if (onSerialisedData != null) onSerialisedData(41, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.UpdateCombatantAttack, data);
         }
 
         public void OnCombatantUpdateTarget(int id, GridVector currentPosition, int victimId)
@@ -179,7 +179,7 @@ namespace Zeus.Simulation
             UpdateTargetCombatant.FinishUpdateTargetCombatantBuffer(builder, offset);
             byte[] data = builder.SizedByteArray();
 
-            if (onSerialisedData != null) onSerialisedData(38, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.UpdateTargetCombatant, data);
         }
 
         public void OnFactionWallHealthChanged(int damage, Faction faction, int health)
@@ -197,7 +197,7 @@ namespace Zeus.Simulation
             UpdatePlayerHealth.FinishUpdatePlayerHealthBuffer(builder, offset);
             byte[] data = builder.SizedByteArray();
 
-            if (onSerialisedData != null) onSerialisedData(11, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.UpdatePlayerHealth, data);
         }
 
         /// <summary>
@@ -206,13 +206,13 @@ namespace Zeus.Simulation
         /// </summary>
         public void OnInteractiveCardChargeUpdate(int spellChargeAccumlated, int maxSpellCharge, Faction faction)
         {
-            if (onSerialisedData != null) onSerialisedData(30, ZeusMessageSerializer.GetUpdateHeroPowerChargeMessage(spellChargeAccumlated, maxSpellCharge, faction));
+            if (onSerialisedData != null) onSerialisedData(EventCode.UpdateHeroPowerCharge, ZeusMessageSerializer.GetUpdateHeroPowerChargeMessage(spellChargeAccumlated, maxSpellCharge, faction));
         }
 
         public void OnInteractiveCardSpawned(Faction combatantFaction, int targetedSpellCardDataId, int level)
         {
             byte[] data = ZeusMessageSerializer.GetSpawnHeroPowerMessage(combatantFaction, targetedSpellCardDataId, level);
-            if (onSerialisedData != null) onSerialisedData(31, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.SpawnHeroPower, data);
         }
 
         public void OnMissilePrelaunch(int combatantId, GridVector initialPosition, GridVector targetPosition, int targetId)
@@ -227,12 +227,12 @@ namespace Zeus.Simulation
             MissilePrelaunch.FinishMissilePrelaunchBuffer(fbuilder, offset);
             byte[] data = fbuilder.SizedByteArray();
 			
-            if (onSerialisedData != null) onSerialisedData(37, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.MissilePrelaunch, data);
         }
 
         public void OnMissileLaunched(AMissile missile, SimCombatant combatant)
         {
-            if (onSerialisedData != null) onSerialisedData(12, ZeusMessageSerializer.GetMissileLaunchedMessage(missile, combatant));
+            if (onSerialisedData != null) onSerialisedData(EventCode.MissileLaunched, ZeusMessageSerializer.GetMissileLaunchedMessage(missile, combatant));
         }
 
         public void OnObstacleDestroyed(int obstacleId)
@@ -241,7 +241,7 @@ namespace Zeus.Simulation
             var offset = ObstacleDestroyed.CreateObstacleDestroyed(fbb, obstacleId);
             ObstacleDestroyed.FinishObstacleDestroyedBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();		
-            if (onSerialisedData != null) onSerialisedData(29, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.ObstacleDestroyed, data);
         }
 
         public void OnTowerDeath(SimTower tower, SimPlot plot)
@@ -250,7 +250,7 @@ namespace Zeus.Simulation
             var offset = TowerDeath.CreateTowerDeath(fbb, tower.id, plot.id);
             TowerDeath.FinishTowerDeathBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();		
-            if (onSerialisedData != null) onSerialisedData(21, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.TowerDeath, data);
         }
 
         public void OnTroopAttackEnded(int troopId)
@@ -259,7 +259,7 @@ namespace Zeus.Simulation
             var offset = TroopAttackEnded.CreateTroopAttackEnded(fbb, troopId);
             TroopAttackEnded.FinishTroopAttackEndedBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();		
-            if (onSerialisedData != null) onSerialisedData(32, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.TroopAttackEnded, data);
         }
 
         public void OnTroopAttackStarted(int troopId, int victimID)
@@ -268,7 +268,7 @@ namespace Zeus.Simulation
             var offset = TroopAttackStarted.CreateTroopAttackStarted(fbb, troopId, victimID);
             TroopAttackStarted.FinishTroopAttackStartedBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();		
-            if (onSerialisedData != null) onSerialisedData(16, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.TroopAttackStarted, data);
         }
         
         public void OnBonusUpdated(int combatantId, BonusType bonusType, float value)
@@ -282,12 +282,12 @@ namespace Zeus.Simulation
             BonusUpdate.FinishBonusUpdateBuffer(fbuilder, offset);
             byte[] data = fbuilder.SizedByteArray();
 			
-            if (onSerialisedData != null) onSerialisedData(52, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.BonusUpdate, data);
         }
 
         public void OnTroopDeath(int troopId)
         {
-            OnCombatantDeath(10, troopId);
+            OnCombatantDeath(EventCode.TroopDeath, troopId);
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace Zeus.Simulation
             Zeus.Messaging.ShowGroundEffect.FinishShowGroundEffectBuffer(fbuilder, offset);
             byte[] data = fbuilder.SizedByteArray();
 			
-            if (onSerialisedData != null) onSerialisedData(13, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.ShowGroundEffect, data);
         }
 
         public void OnTargetedSpellApplied(int spellId)
@@ -335,7 +335,7 @@ namespace Zeus.Simulation
             TargetedSpellApplied.FinishTargetedSpellAppliedBuffer(fb, offset);
             
             byte[] data = fb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(15, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.TargetedSpellApplied, data);
         }
 
         /// <summary>
@@ -369,7 +369,7 @@ namespace Zeus.Simulation
             FreezeSpellMessage.FinishFreezeSpellMessageBuffer(fbb, offset);
             
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(33, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.FreezeSpellMessage, data);
         }
 
         public void ShowHealSpell(int[] victimIds, GridVector origin, GridVector radius)
@@ -390,12 +390,12 @@ namespace Zeus.Simulation
             HealSpellMessage.FinishHealSpellMessageBuffer(fbb, offset);
             
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(39, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.HealSpellMessage, data);
         }
 
         public void OnSpawnedTroop(SimTroop troop, int sourceId)
         {
-            if (onSerialisedData != null) onSerialisedData(2, ZeusMessageSerializer.GetSpawnTroopMessage(troop, sourceId));
+            if (onSerialisedData != null) onSerialisedData(EventCode.SpawnTroop, ZeusMessageSerializer.GetSpawnTroopMessage(troop, sourceId));
         }
 
         /// <summary>
@@ -416,7 +416,7 @@ namespace Zeus.Simulation
             GameOver.FinishGameOverBuffer(fbb, offset);
 
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData  != null) onSerialisedData(20, data);
+            if (onSerialisedData  != null) onSerialisedData(EventCode.GameOver, data);
         }
 
         public void OnDrawnCard(CardData nextCard, Faction faction, int cardLevel)
@@ -425,12 +425,12 @@ namespace Zeus.Simulation
             var offset = DrawCard.CreateDrawCard(fbb, nextCard.Id, cardLevel, faction);
             DrawCard.FinishDrawCardBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(19, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.DrawCard, data);
         }
         
         public void OnCastTargetedSpell(ISpellProjectile spell)
         {
-            if (onSerialisedData != null) onSerialisedData(23, ZeusMessageSerializer.GetTargetedSpellCastMessage(spell));
+            if (onSerialisedData != null) onSerialisedData(EventCode.TargetedSpellCast, ZeusMessageSerializer.GetTargetedSpellCastMessage(spell));
         }
 
         /// <summary>
@@ -477,7 +477,7 @@ namespace Zeus.Simulation
                 CombatantsMoved.FinishCombatantsMovedBuffer(fbb, offset);
                 
                 byte[] data = fbb.SizedByteArray();
-                if (onSerialisedData != null) onSerialisedData(8, data);
+                if (onSerialisedData != null) onSerialisedData(EventCode.CombatantsMoved, data);
             }
         }
 
@@ -505,7 +505,7 @@ namespace Zeus.Simulation
             var offset = BeginChargeBeam.EndBeginChargeBeam(fbb);
             BeginChargeBeam.FinishBeginChargeBeamBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(35, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.BeginChargeBeam, data);
         }
 
         public void ShowDrainBeamEffect(int originID, int destinationID)
@@ -517,7 +517,7 @@ namespace Zeus.Simulation
             var offset = BeginDrainBeam.EndBeginDrainBeam(fbb);
             BeginDrainBeam.FinishBeginDrainBeamBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(50, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.BeginDrainBeam, data);
         }
 
         public void ShowFreezeCast(int combatantID, int castTime)
@@ -529,7 +529,7 @@ namespace Zeus.Simulation
             var offset = FreezeSpellCast.EndFreezeSpellCast(fbb);
             FreezeSpellCast.FinishFreezeSpellCastBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(48, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.FreezeSpellCast, data);
             
         }
 
@@ -541,7 +541,7 @@ namespace Zeus.Simulation
             var offset = EndChargeBeam.EndEndChargeBeam(fbb);
             EndChargeBeam.FinishEndChargeBeamBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(36, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.EndChargeBeam, data);
         }
 
         public void StopDrainBeamEffect(int originID)
@@ -552,12 +552,12 @@ namespace Zeus.Simulation
             var offset = EndDrainBeam.EndEndDrainBeam(fbb);
             EndDrainBeam.FinishEndDrainBeamBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(51, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.EndDrainBeam, data);
         }
 
         public void OnSpawnedTower(SimTower spawnedTower)
         {
-            if (onSerialisedData != null) onSerialisedData(5, ZeusMessageSerializer.GetSpawnTowerMessage(spawnedTower));
+            if (onSerialisedData != null) onSerialisedData(EventCode.SpawnTower, ZeusMessageSerializer.GetSpawnTowerMessage(spawnedTower));
         }
 
         public void OnShowCountdownClock(Faction faction, GridVector position, int ticks, int elixerCost)
@@ -571,7 +571,7 @@ namespace Zeus.Simulation
             var offset = ShowCountdownClock.EndShowCountdownClock(fbb);
             ShowCountdownClock.FinishShowCountdownClockBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(49, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.ShowCountdownClock, data);
         }
 
         public void NotifyAmmoAmountChanged(SimCombatant combatant, int current, int max)
@@ -584,12 +584,12 @@ namespace Zeus.Simulation
         public void OnSpawnedPlot(SimPlot plot)
         {
             logger.Info("Spawning plot: " + plot);
-            if (onSerialisedData != null) onSerialisedData(26, ZeusMessageSerializer.GetSpawnPlotMessage(plot));
+            if (onSerialisedData != null) onSerialisedData(EventCode.SpawnPlot, ZeusMessageSerializer.GetSpawnPlotMessage(plot));
         }
 
         public void OnSpawnBaseItem(SimObstacle baseItem)
         {
-            if (onSerialisedData != null) onSerialisedData(27, ZeusMessageSerializer.GetSpawnBaseItemMessage(baseItem));
+            if (onSerialisedData != null) onSerialisedData(EventCode.SpawnBaseItem, ZeusMessageSerializer.GetSpawnBaseItemMessage(baseItem));
         }
 
         /// <summary>
@@ -609,7 +609,7 @@ namespace Zeus.Simulation
             var offset = TowerSpawnedTroops.EndTowerSpawnedTroops(fbb);
             TowerSpawnedTroops.FinishTowerSpawnedTroopsBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(57, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.TowerSpawnedTroops, data);
         }
 
         public void OnShowHeroAnimation(Faction faction, string name)
@@ -627,7 +627,7 @@ namespace Zeus.Simulation
 
             PlayHeroAnimation.FinishPlayHeroAnimationBuffer(fbb, offset);
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(59, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.ShowHeroAnimation, data);
         }
 
         public void OnCastSummonSpell(int id, Faction faction, int ticks, GridVector position)
@@ -645,7 +645,7 @@ namespace Zeus.Simulation
             SummonSpellCast.FinishSummonSpellCastBuffer(fbb, offset);
             
             byte[] data = fbb.SizedByteArray();
-            if (onSerialisedData != null) onSerialisedData(60, data);
+            if (onSerialisedData != null) onSerialisedData(EventCode.SummonSpellCast, data);
         }
 
         /// <summary>
@@ -654,7 +654,7 @@ namespace Zeus.Simulation
         /// </summary>
         public void UpdateTicksPassed(int ticksElapsed)
         {
-            if (onSerialisedData != null) onSerialisedData(14, ZeusMessageSerializer.GetUpdateTicksPassedMessage(ticksElapsed));
+            if (onSerialisedData != null) onSerialisedData(EventCode.UpdateTicksPassed, ZeusMessageSerializer.GetUpdateTicksPassedMessage(ticksElapsed));
         }
     }
 }
