@@ -147,25 +147,25 @@ public class ZeusTutorialGame : AZeusGame
 
             switch (messageID)
             {
-                case 1:
+                case EventCode.AssignPlayer:
                     HandleAssignPlayer(buffer);
                     break;
-                case 45:
+                case EventCode.PlayCard:
                     HandlePlayCard(buffer);
                     break;
-                case 46:
+                case EventCode.PreLoadComplete:
                     HandlePreloadComplete();
                     break;
-                case 43:
+                case EventCode.RequestHeroPower:
                     HandleRequestHeroPower(buffer);
                     break;
-                case 62:
+                case EventCode.TutorialFullyChargeHeroPower:
                     HandleTutorialFullyChargeHeroPower();
                     break;
-                case 63:
+                case EventCode.TutorialStartTimer:
                     HandleTutorialStartTimer();
                     break;
-                case 65:
+                case EventCode.TutorialBotUsesHeroPower:
                     HandleTutorialBotUsesHeroPower();
                     break;
                 default:
@@ -185,7 +185,7 @@ public class ZeusTutorialGame : AZeusGame
     {
         this.EnableTimeLimit();
         // Echoes the start-timer id back to the client once the limit is on.
-        TrySend(63, new byte[] { });
+        TrySend(EventCode.TutorialStartTimer, new byte[] { });
     }
 
     private void HandleTutorialBotUsesHeroPower()
@@ -219,7 +219,7 @@ public class ZeusTutorialGame : AZeusGame
         base.SyncAndStart();
 
         // Tells the client the game has started, then notifies the tutorial steps.
-        TrySend(25, new byte[] { });
+        TrySend(EventCode.SyncAndStart, new byte[] { });
         Tutorial.TutorialController.Instance.MessageStep("GameStarted");
     }
 
@@ -254,7 +254,7 @@ public class ZeusTutorialGame : AZeusGame
             SetPlayerDeck(tutorialFaction, cards, cardslevels, heroID, heroLevel, frontID, frontlevel, backID,
                 backlevel);
             var payload = CreatePreloadMessagePayload(false);
-            this.TrySend(3, payload);
+            this.TrySend(EventCode.PreloadData, payload);
         }
     }
 
@@ -286,7 +286,7 @@ public class ZeusTutorialGame : AZeusGame
             {
                 // A refused hero power is reported to the client with message 64 instead of
                 // advancing the tutorial.
-                TrySend(64, new byte[] { });
+                TrySend(EventCode.InvalidHeroPowerRequest, new byte[] { });
             }
         }
     }
@@ -301,7 +301,7 @@ public class ZeusTutorialGame : AZeusGame
         var offset = AssignPlayerResponse.EndAssignPlayerResponse(fbb);
         AssignPlayerResponse.FinishAssignPlayerResponseBuffer(fbb, offset);
         var payload = fbb.SizedByteArray();
-        TrySend(1, payload);
+        TrySend(EventCode.AssignPlayer, payload);
     }
 
     public override void UpdatePlayerDeck(Zeus.Messaging.Faction faction)
@@ -333,7 +333,7 @@ public class ZeusTutorialGame : AZeusGame
             var offset = Zeus.Messaging.UpdatePlayerDeck.EndUpdatePlayerDeck(fbb);
             Zeus.Messaging.UpdatePlayerDeck.FinishUpdatePlayerDeckBuffer(fbb, offset);
             var payload = fbb.SizedByteArray();
-            this.TrySend(40, payload);
+            this.TrySend(EventCode.UpdatePlayerDeck, payload);
 
         }
     }
