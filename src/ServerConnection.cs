@@ -323,7 +323,7 @@ public class ServerConnection : ServerMessageHandler
     public override void InformPreloadComplete()
     {
         // Header-only message with a zero-length payload.
-        TrySend(46, ServerConnection.EMPTY);
+        TrySend(Zeus.Simulation.EventCode.PreLoadComplete, ServerConnection.EMPTY);
     }
 
     private void ResetReadState()
@@ -347,16 +347,16 @@ public class ServerConnection : ServerMessageHandler
 
     public void TutorialFullyChargeHeroPower()
     {
-        TrySend(62, ServerConnection.EMPTY);
+        TrySend(Zeus.Simulation.EventCode.TutorialFullyChargeHeroPower, ServerConnection.EMPTY);
     }
 
     public void TutorialStartTimer()
     {
-        TrySend(63, ServerConnection.EMPTY);
+        TrySend(Zeus.Simulation.EventCode.TutorialStartTimer, ServerConnection.EMPTY);
     }
 
     public void TutorialBotUsesHeroPower()
     {
-        TrySend(65, ServerConnection.EMPTY);
+        TrySend(Zeus.Simulation.EventCode.TutorialBotUsesHeroPower, ServerConnection.EMPTY);
     }
 }

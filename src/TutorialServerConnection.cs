@@ -50,7 +50,7 @@ public class TutorialServerConnection : ServerConnection
 
         // Message 21 is passed on to the tutorial as a tower-destroyed step event after the normal
         // handling has run.
-        if (messageID == 21)
+        if (messageID == EventCode.TowerDeath)
         {
             TutorialController.Instance.MessageStep("TowerDestroyed");
         }
