@@ -52,7 +52,7 @@ namespace Zeus.Tests.Messaging
             AssignPlayerResponse.AddServerTimeTicks(builder, DateTime.UtcNow.Ticks + TimeSpan.TicksPerHour);
             AssignPlayerResponse.AddPlayerID(builder, 2);
             AssignPlayerResponse.FinishAssignPlayerResponseBuffer(builder, AssignPlayerResponse.EndAssignPlayerResponse(builder));
-            var assign = Frame(1, builder.SizedByteArray());
+            var assign = Frame(Zeus.Simulation.EventCode.AssignPlayer, builder.SizedByteArray());
 
             // The header arrives split across two reads.
             server.Send(assign, 0, 3, SocketFlags.None);
@@ -68,9 +68,9 @@ namespace Zeus.Tests.Messaging
             builder = new FlatBufferBuilder(1);
             ConnectionQualityResponse.FinishConnectionQualityResponseBuffer(builder, ConnectionQualityResponse.CreateConnectionQualityResponse(builder, 1234, 5678));
             var stream = new MemoryStream();
-            stream.Write(Frame(1, new byte[] { 9, 9 }));
-            stream.Write(Frame(56, builder.SizedByteArray()));
-            stream.Write(Frame(25, new byte[0]));
+            stream.Write(Frame(Zeus.Simulation.EventCode.AssignPlayer, new byte[] { 9, 9 }));
+            stream.Write(Frame(Zeus.Simulation.EventCode.ConnectionQualityResponse, builder.SizedByteArray()));
+            stream.Write(Frame(Zeus.Simulation.EventCode.SyncAndStart, new byte[0]));
             server.Send(stream.ToArray());
             UpdateUntil(connection, () => synchronised == 1);
             Assert.Equal(1234, requestTicks);
@@ -90,7 +90,7 @@ namespace Zeus.Tests.Messaging
             {
                 read += server.Receive(payload, read, payload.Length - read, SocketFlags.None);
             }
-            Assert.Equal(45, BitConverter.ToUInt16(header, 2));
+            Assert.Equal(Zeus.Simulation.EventCode.PlayCard, BitConverter.ToUInt16(header, 2));
             var buffer = new ByteBuffer(payload);
             Assert.True(PlayCard.PlayCardBufferHasIdentifier(buffer));
             var playCard = PlayCard.GetRootAsPlayCard(buffer);
