@@ -355,7 +355,7 @@ namespace Zeus.Simulation{
 			
 			newCommand.sourceId = (sbyte) faction;
 			newCommand.commandCode = (int) CommandCode.TargetedSpell; 
-			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {3, cardData.Id}, {4, position.x}, {5, position.y}, {7, (drawCard ? 1 : 0)}, {8, level}};
+			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {(byte)ZeusSimulation.CastTargetedSpellParameter.CardId, cardData.Id}, {(byte)ZeusSimulation.CastTargetedSpellParameter.PositionX, position.x}, {(byte)ZeusSimulation.CastTargetedSpellParameter.PositionY, position.y}, {(byte)ZeusSimulation.CastTargetedSpellParameter.DrawCard, (drawCard ? 1 : 0)}, {(byte)ZeusSimulation.CastTargetedSpellParameter.SpellLevel, level}};
 			
 			AddActionCommand(newCommand);
 		}
@@ -366,7 +366,7 @@ namespace Zeus.Simulation{
 			
 			newCommand.sourceId = (sbyte) faction;
 			newCommand.commandCode = (int) CommandCode.Troop; 
-			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {3, cardData.Id}, {4, cardData.SpawnAmount}, {5, position.x}, {6, position.y}, {7, (int) 1}, {8, cardData.CardId}};
+			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {(byte)ZeusSimulation.SpawnTroopParameter.CardId, cardData.Id}, {(byte)ZeusSimulation.SpawnTroopParameter.Quantity, cardData.SpawnAmount}, {(byte)ZeusSimulation.SpawnTroopParameter.PositionX, position.x}, {(byte)ZeusSimulation.SpawnTroopParameter.PositionY, position.y}, {(byte)ZeusSimulation.SpawnTroopParameter.DrawCardOnSpawn, (int) 1}, {(byte)ZeusSimulation.SpawnTroopParameter.TroopId, cardData.CardId}};
 			
 			AddActionCommand(newCommand);
 		}
@@ -377,7 +377,7 @@ namespace Zeus.Simulation{
 			
 			newCommand.sourceId = (sbyte) faction;
 			newCommand.commandCode = (int) CommandCode.Tower; 
-			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {3, cardData.CardId}, {4, position.x}, {5, position.y}, {6, plotId} };
+			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {(byte)ZeusSimulation.SpawnTowerParameter.towerId, cardData.CardId}, {(byte)ZeusSimulation.SpawnTowerParameter.PositionX, position.x}, {(byte)ZeusSimulation.SpawnTowerParameter.PositionY, position.y}, {(byte)ZeusSimulation.SpawnTowerParameter.PlotId, plotId} };
 			
 			AddActionCommand(newCommand);
 		}
@@ -387,7 +387,7 @@ namespace Zeus.Simulation{
 			
 			newCommand.sourceId = (sbyte) faction;
 			newCommand.commandCode = (int) CommandCode.ReturnCard; 
-			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {3, cardId} };
+			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {(byte)ZeusSimulation.ReturnCardToDeckParameter.CardId, cardId} };
 			
 			AddActionCommand(newCommand);
 		}
