@@ -89,18 +89,18 @@ namespace Zeus.Simulation{
 				var cardId = (byte)player1Deck[i];
 				var cardLevel = (byte)player1DeckLevels[i];
 
-				Zeus.Messaging.CardData.CreateCardData(builder, (int)cardId, (int)cardLevel);
+				Zeus.Messaging.CardData.CreateCardData(builder, cardId, cardLevel);
 			}
 
 			log.Debug ("Finished Creating card Data player1");
 
 			int frontTowerId = matchProperties.getFrontTowerID(Faction.Player1);
 			int frontTowerLevel = matchProperties.getFrontTowerLevel(Faction.Player1);
-			Zeus.Messaging.CardData.CreateCardData(builder, (int)frontTowerId, (int)frontTowerLevel);
+			Zeus.Messaging.CardData.CreateCardData(builder, frontTowerId, frontTowerLevel);
 
 			int backTowerId = matchProperties.getBackTowerID(Faction.Player1);
 			int backTowerLevel = matchProperties.getBackTowerLevel(Faction.Player1);
-			Zeus.Messaging.CardData.CreateCardData(builder, (int)backTowerId, (int)backTowerLevel);
+			Zeus.Messaging.CardData.CreateCardData(builder, backTowerId, backTowerLevel);
 			
 			var player1CardOffset = builder.EndVector();
 			
@@ -121,18 +121,18 @@ namespace Zeus.Simulation{
 				var cardId = (byte)player1Deck[i];
 				var cardLevel = (byte)player1DeckLevels[i];
 
-				Zeus.Messaging.CardData.CreateCardData(builder, (int)cardId, (int)cardLevel);
+				Zeus.Messaging.CardData.CreateCardData(builder, cardId, cardLevel);
 			}
 
 			log.Debug ("Finished Creating card Data player2");
 
 			frontTowerId = matchProperties.getFrontTowerID(Faction.Player2);
 			frontTowerLevel = matchProperties.getFrontTowerLevel(Faction.Player2);
-			Zeus.Messaging.CardData.CreateCardData(builder, (int)frontTowerId, (int)frontTowerLevel);
+			Zeus.Messaging.CardData.CreateCardData(builder, frontTowerId, frontTowerLevel);
 			
 			backTowerId = matchProperties.getBackTowerID(Faction.Player2);
 			backTowerLevel = matchProperties.getBackTowerLevel(Faction.Player2);
-			Zeus.Messaging.CardData.CreateCardData(builder, (int)backTowerId, (int)backTowerLevel);
+			Zeus.Messaging.CardData.CreateCardData(builder, backTowerId, backTowerLevel);
 			
 			var player2CardOffset = builder.EndVector();
 			
@@ -366,7 +366,7 @@ namespace Zeus.Simulation{
 			
 			newCommand.sourceId = (sbyte) faction;
 			newCommand.commandCode = (int) CommandCode.Troop; 
-			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {(byte)ZeusSimulation.SpawnTroopParameter.CardId, cardData.Id}, {(byte)ZeusSimulation.SpawnTroopParameter.Quantity, cardData.SpawnAmount}, {(byte)ZeusSimulation.SpawnTroopParameter.PositionX, position.x}, {(byte)ZeusSimulation.SpawnTroopParameter.PositionY, position.y}, {(byte)ZeusSimulation.SpawnTroopParameter.DrawCardOnSpawn, (int) 1}, {(byte)ZeusSimulation.SpawnTroopParameter.TroopId, cardData.CardId}};
+			newCommand.parameters = new System.Collections.Generic.Dictionary<byte, object>() { {(byte)ZeusSimulation.SpawnTroopParameter.CardId, cardData.Id}, {(byte)ZeusSimulation.SpawnTroopParameter.Quantity, cardData.SpawnAmount}, {(byte)ZeusSimulation.SpawnTroopParameter.PositionX, position.x}, {(byte)ZeusSimulation.SpawnTroopParameter.PositionY, position.y}, {(byte)ZeusSimulation.SpawnTroopParameter.DrawCardOnSpawn, 1}, {(byte)ZeusSimulation.SpawnTroopParameter.TroopId, cardData.CardId}};
 			
 			AddActionCommand(newCommand);
 		}
