@@ -306,7 +306,7 @@ namespace Zeus.Simulation
 
             int cardId = parameters.ContainsKey((byte)ReturnCardToDeckParameter.CardId) ?
                (int)parameters[(byte)ReturnCardToDeckParameter.CardId] :
-               (int)-1;
+               -1;
 
             ReturnCardToDeck(PlayerIdToFaction(command.sourceId), cardId);
         }
@@ -319,19 +319,19 @@ namespace Zeus.Simulation
 
             int cardId = parameters.ContainsKey((byte)CastTargetedSpellParameter.CardId) ?
                 (int)parameters[(byte)CastTargetedSpellParameter.CardId] :
-                (int)-1;
+                -1;
 
             float castPositionX = parameters.ContainsKey((byte)CastTargetedSpellParameter.PositionX) ?
                 (float)parameters[(byte)CastTargetedSpellParameter.PositionX] :
-                (float)0;
+                0f;
 
             float castPositionY = parameters.ContainsKey((byte)CastTargetedSpellParameter.PositionY) ?
                 (float)parameters[(byte)CastTargetedSpellParameter.PositionY] :
-                (float)0;
+                0f;
 
             int sourceId = parameters.ContainsKey((byte)CastTargetedSpellParameter.SourceId) ?
                  (int)parameters[(byte)CastTargetedSpellParameter.SourceId] :
-                 (int)-1;
+                 -1;
 
             bool drawCard = parameters.ContainsKey((byte)CastTargetedSpellParameter.DrawCard) &&
                             (int)parameters[(byte)CastTargetedSpellParameter.DrawCard] == 1;
@@ -356,20 +356,20 @@ namespace Zeus.Simulation
 
             int cardId = command.parameters.ContainsKey((byte)ZeusSimulation.SpawnTroopParameter.CardId) ?
                          (int)command.parameters[(byte)ZeusSimulation.SpawnTroopParameter.CardId] :
-                         (int)-1;
+                         -1;
 
             int unitCount = command.parameters.ContainsKey((byte)ZeusSimulation.SpawnTroopParameter.Quantity) ?
                        (int)command.parameters[(byte)ZeusSimulation.SpawnTroopParameter.Quantity] :
-                       (int)1;
+                       1;
 
             int defaultSpawnX = faction == Faction.Player1 ? 0 : playingFieldSize - 1;
             float itemPositionX = command.parameters.ContainsKey((byte)ZeusSimulation.SpawnTroopParameter.PositionX) ?
                                (float)command.parameters[(byte)ZeusSimulation.SpawnTroopParameter.PositionX] :
-                               (float)defaultSpawnX;
+                               defaultSpawnX;
 
             float itemPositionY = command.parameters.ContainsKey((byte)ZeusSimulation.SpawnTroopParameter.PositionY) ?
                                (float)command.parameters[(byte)ZeusSimulation.SpawnTroopParameter.PositionY] :
-                               (float)100;
+                               100f;
 
             GridVector position = new GridVector(itemPositionX, itemPositionY);
 
