@@ -19,16 +19,16 @@ namespace Zeus.Simulation
 		}
 
 		protected readonly SimCombatant combatant;
-		protected readonly HitpointsData bumpkin;
+		protected readonly HitpointsData hitpointsData;
 		protected int currentHP;
 		public bool IsDead { get; private set; }
-		protected bool noChangeHandled;
+		protected bool changePending;
 		protected int messageFlags;
 
 		public Hitpoints(SimCombatant combatant, HitpointsData data)
 		{
 			this.combatant = combatant;
-			this.bumpkin = data;
+			this.hitpointsData = data;
 			currentHP = data.Hitpoints;
 		}
 
@@ -39,7 +39,7 @@ namespace Zeus.Simulation
 
 		public int GetMaxHealth()
 		{
-			return bumpkin.Hitpoints;
+			return hitpointsData.Hitpoints;
 		}
 
 		public int TakeDamage(ZeusGameState state, ICombatEventListener listener, int damage)
@@ -60,9 +60,9 @@ namespace Zeus.Simulation
 				Kill(state, listener);
 			}
 
-			if (currentHP > bumpkin.Hitpoints)
+			if (currentHP > hitpointsData.Hitpoints)
 			{
-				currentHP = bumpkin.Hitpoints;
+				currentHP = hitpointsData.Hitpoints;
 			}
 
 			int hitPointsDiff = before - currentHP;
@@ -79,8 +79,8 @@ namespace Zeus.Simulation
 
 		protected virtual void RegisterChange(DamageContext context)
 		{
-			// Despite its name, true means a change is pending for GetMessage.
-			noChangeHandled = true;
+			// True means a change is pending for GetMessage.
+			changePending = true;
 			messageFlags |= (int)context;
 		}
 
@@ -92,12 +92,12 @@ namespace Zeus.Simulation
 		/// <summary>
 		/// Adds hitpoints bonus.
 		/// healAdd - plus this amount of hitpoints.
-		/// healMul - plus this percentage of bumpkin hit points.
+		/// healMul - plus this percentage of maximum hit points.
 		/// both can be added.
 		/// </summary>
 		/// <param name="healAdd"> Plus this amount of hitpoints. Can be applied with health mul at the same time.</param>
-		/// <param name="healMul"> Plus this amount of percents from bumpkin hit points. Can be applied with health add at the same time.</param>
-		/// <returns>Bumpkin hit points difference.</returns>
+		/// <param name="healMul"> Plus this amount of percents from maximum hit points. Can be applied with health add at the same time.</param>
+		/// <returns>Hit points difference.</returns>
 		public int Heal(ZeusGameState state, ICombatEventListener listener, int healAdd, int healMul)
 		{
 			if (IsDead)
@@ -117,9 +117,9 @@ namespace Zeus.Simulation
 				Kill(state, listener);
 			}
 
-			if (currentHP > bumpkin.Hitpoints)
+			if (currentHP > hitpointsData.Hitpoints)
 			{
-				currentHP = bumpkin.Hitpoints;
+				currentHP = hitpointsData.Hitpoints;
 			}
 
 			int hitPointsDiff = currentHP - before;
@@ -180,11 +180,11 @@ namespace Zeus.Simulation
 		/// </summary>
 		public HitpointsChangedMessage? GetMessage()
 		{
-			if (noChangeHandled)
+			if (changePending)
 			{
 				int flags = messageFlags;
 				messageFlags = 0;
-				noChangeHandled = false;
+				changePending = false;
 				return new HitpointsChangedMessage
 				{
 					currentHealth = GetCurrentHealth(),
