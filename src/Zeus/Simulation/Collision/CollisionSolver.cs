@@ -48,9 +48,8 @@ namespace Zeus.Simulation.Collision {
       //http://www.java-gaming.org/index.php?topic=24294.0
 
       var dist = b.Centre() - a.Centre();
-      // Despite its name this is the distance itself, not its inverse.
-      var invDist = dist.Magnitude();
-      var distDir = (invDist < Epsilon) ? GridVector.up : (dist / invDist);
+      var distance = dist.Magnitude();
+      var distDir = (distance < Epsilon) ? GridVector.up : (dist / distance);
       // Multiplying the unit direction by the radii per axis approximates each ellipse's reach
       // towards the other; the test is not exact for ellipses.
       var r1 = (distDir * a.Radius).Magnitude();
@@ -58,9 +57,9 @@ namespace Zeus.Simulation.Collision {
       var combinedDist = r1 + r2;
       collision = new CollisionInfo();
 
-      if (combinedDist >= invDist) {
+      if (combinedDist >= distance) {
         collision.Normal = -distDir;
-        collision.Overlap = combinedDist - invDist;
+        collision.Overlap = combinedDist - distance;
         return true;
       }
       return false;
@@ -281,30 +280,30 @@ namespace Zeus.Simulation.Collision {
     /// </summary>
     public static bool IsEllipseInBounds(Ellipse e, GridVector bottomLeft, GridVector topRight, out CollisionInfo collision) {
       // bottom
-      var yTopDist = e.Centre().y - e.Radius.y;
-      if (yTopDist < bottomLeft.y) {
-        collision = new CollisionInfo {Normal = GridVector.up, Overlap = bottomLeft.y - yTopDist};
-        return false;
-      }
-
-      //right
-      var xDist = e.Centre().x - e.Radius.x;
-      if (xDist < bottomLeft.x) {
-        collision = new CollisionInfo {Normal = GridVector.right, Overlap = bottomLeft.x - xDist};
-        return false;
-      }
-
-      //top
-      var yBottomDist = e.Centre().y + e.Radius.y;
-      if (yBottomDist > topRight.y) {
-        collision = new CollisionInfo {Normal = GridVector.down, Overlap = yBottomDist - topRight.y};
+      var ellipseBottom = e.Centre().y - e.Radius.y;
+      if (ellipseBottom < bottomLeft.y) {
+        collision = new CollisionInfo {Normal = GridVector.up, Overlap = bottomLeft.y - ellipseBottom};
         return false;
       }
 
       //left
-      var xXDist = e.Centre().x + e.Radius.x;
-      if (xXDist > topRight.x) {
-        collision = new CollisionInfo {Normal = GridVector.left, Overlap = xXDist - topRight.x};
+      var ellipseLeft = e.Centre().x - e.Radius.x;
+      if (ellipseLeft < bottomLeft.x) {
+        collision = new CollisionInfo {Normal = GridVector.right, Overlap = bottomLeft.x - ellipseLeft};
+        return false;
+      }
+
+      //top
+      var ellipseTop = e.Centre().y + e.Radius.y;
+      if (ellipseTop > topRight.y) {
+        collision = new CollisionInfo {Normal = GridVector.down, Overlap = ellipseTop - topRight.y};
+        return false;
+      }
+
+      //right
+      var ellipseRight = e.Centre().x + e.Radius.x;
+      if (ellipseRight > topRight.x) {
+        collision = new CollisionInfo {Normal = GridVector.left, Overlap = ellipseRight - topRight.x};
         return false;
       }
 
