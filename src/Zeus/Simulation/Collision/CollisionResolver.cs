@@ -160,9 +160,9 @@ namespace Zeus.Simulation.Collision {
         var totalDisplacement = GridVector.zero;
         var colliderBody = combatant.Collision.GetColliderBody(currentSolidColliderId);
         var mass = combatant.Mass;
-        // Holds mass cubed, despite the name. The share applied is m·o²/(m³ + o²); with both
+        // The share applied is m·o²/(m³ + o²); with both
         // masses 1 each body moves half the overlap.
-        var massSquaredCubed = mass * mass * mass;                                      // avoids calculating this internally each iteration
+        var massCubed = mass * mass * mass;                                      // avoids calculating this internally each iteration
         foreach (var hitResult in colliderBody.HitResults) {
           //prioritises just the solid body collisions against other combatant solid bodies
           if (hitResult.ColliderId == hitResult.Combatant.Collision.SolidBodyId &&
@@ -170,7 +170,7 @@ namespace Zeus.Simulation.Collision {
             var otherMass = hitResult.Combatant.Mass;
             var otherMassSquared = otherMass * otherMass;
             // based on relative impulse/force-magnitude that the *other* combatant is experiencing
-            totalDisplacement += hitResult.CollisionResult.Normal * hitResult.CollisionResult.Overlap * (mass * otherMassSquared / (massSquaredCubed + otherMassSquared));
+            totalDisplacement += hitResult.CollisionResult.Normal * hitResult.CollisionResult.Overlap * (mass * otherMassSquared / (massCubed + otherMassSquared));
           }
         }
 
