@@ -119,8 +119,7 @@ namespace Zeus.Simulation
             // Gives a point one direction-step ahead of the troop; it is used only for drawing and
             // facing.
             var targetPos = cachePos + cacheDirection; // normalized
-            var target = MapHelper.GridToWorldPosition(targetPos, state.PlayersFaction == Faction.Player2);
-            return target;
+            return MapHelper.GridToWorldPosition(targetPos, state.PlayersFaction == Faction.Player2);
         }
         
         public bool IsStillBeingSpawned
@@ -442,12 +441,12 @@ namespace Zeus.Simulation
             GridVector newDirection = CollisionResolver.CorrectToAvoidDeadlock(cachePos - positionAtStartOfTick, currentDirection);
 
             // Normalise the inputs
-            float sqrMagnitude = newDirection.Magnitude();
-            if (sqrMagnitude > CollisionSolver.Epsilon)
+            float magnitude = newDirection.Magnitude();
+            if (magnitude > CollisionSolver.Epsilon)
             {
-                // Despite its name, sqrMagnitude holds the plain magnitude. Dividing by it gives a
-                // unit vector, so the step length equals GetSpeed().
-                cachePos = positionAtStartOfTick + GetSpeed() * newDirection / sqrMagnitude;
+                // Dividing by the magnitude gives a unit vector, so the step length equals
+                // GetSpeed().
+                cachePos = positionAtStartOfTick + GetSpeed() * newDirection / magnitude;
             }
         }
 
