@@ -60,8 +60,7 @@ namespace Zeus.Simulation.Navigation
             var nearestNonBlockedCell = GetNearestNonBlockedCell(cell);
             // Returns the offset in cells scaled by 1000, not a unit-length vector. A neighbour
             // one cell to the left gives (-1000, 0).
-            var normalized = (nearestNonBlockedCell - cell) * 1000;
-            return normalized;
+            return (nearestNonBlockedCell - cell) * 1000;
         }
 
         public void Reset(ClearType clearType)
@@ -196,7 +195,7 @@ namespace Zeus.Simulation.Navigation
             // A negative position truncates toward zero, so small negative coordinates land in the
             // first cell instead of failing.
             var cell = new GridVector() { x = (int)(this.width * position.x / mappingScale), y = (int)(this.height * position.y / mappingScale) };
-            var index = (int)GridVectorToMapIndex(cell);
+            var index = GridVectorToMapIndex(cell);
 
             // Unlike CalculateVector, this returns 0 on an axis as soon as either side is blocked,
             // so a unit is never pointed into a wall.
@@ -209,7 +208,7 @@ namespace Zeus.Simulation.Navigation
         public GridVector CalculateVector(GridVector position)
         {
             var cell = new GridVector() { x = this.width * position.x / mappingScale, y = this.height * position.y / mappingScale };
-            var index = (int)GridVectorToMapIndex(cell);
+            var index = GridVectorToMapIndex(cell);
 
             // A unit standing inside a blocker gets no direction here, and callers need
             // GetDirectionToNearestNonBlockedPosition to steer it out.
@@ -257,9 +256,7 @@ namespace Zeus.Simulation.Navigation
             var h = heatMap[newIndex];
             // A blocked neighbour is replaced by this cell's own heat, so the blocker adds no
             // slope rather than a large negative pull.
-            var n = (h == Blocked) ? heatMap[index] : h;
-
-            return n;
+            return (h == Blocked) ? heatMap[index] : h;
         }
 
         int EstimateDerivative(int value, int index, int indexDelta, int upperBound)
