@@ -93,17 +93,17 @@ namespace Zeus
 		/// </summary>
 		protected virtual float GetLerpValue(SpellViewTarget t)
 		{
-			float num = Mathf.Max(0f, ellapsedDuration - ChargeDuration) * 1000f;
+			float flightMillisElapsed = Mathf.Max(0f, ellapsedDuration - ChargeDuration) * 1000f;
 			// Example: TimeToImpactMillis 1500 with ChargeDuration 0.5 gives a 1000 ms flight, so
 			// 1.0 s elapsed yields 0.5.
-			float num2 = (float)TimeToImpactMillis - ChargeDuration * 1000f;
-			if (num2 <= 0f)
+			float flightMillisTotal = (float)TimeToImpactMillis - ChargeDuration * 1000f;
+			if (flightMillisTotal <= 0f)
 			{
 				// A flight time of zero or less would divide by zero or go negative; 1 ms makes
 				// the projectile reach the target at once.
-				num2 = 1f;
+				flightMillisTotal = 1f;
 			}
-			return Mathf.Clamp01(num / num2 + t.positionOffset);
+			return Mathf.Clamp01(flightMillisElapsed / flightMillisTotal + t.positionOffset);
 		}
 
 		protected void CountDuration()
