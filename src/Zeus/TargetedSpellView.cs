@@ -96,7 +96,7 @@ namespace Zeus
 			float flightMillisElapsed = Mathf.Max(0f, ellapsedDuration - ChargeDuration) * 1000f;
 			// Example: TimeToImpactMillis 1500 with ChargeDuration 0.5 gives a 1000 ms flight, so
 			// 1.0 s elapsed yields 0.5.
-			float flightMillisTotal = (float)TimeToImpactMillis - ChargeDuration * 1000f;
+			float flightMillisTotal = TimeToImpactMillis - ChargeDuration * 1000f;
 			if (flightMillisTotal <= 0f)
 			{
 				// A flight time of zero or less would divide by zero or go negative; 1 ms makes
