@@ -191,9 +191,9 @@ public class LocalisationManager
             // If we are on release build and have reached this point, we have missing localisation for the current language.
             // Fall back to the base language
             
-            var fiEn = this.baseStrings.ContainsKey(key);
+            var inBaseStrings = this.baseStrings.ContainsKey(key);
             
-            if (fiEn)
+            if (inBaseStrings)
             {
                 return this.FormatFromDictionary(this.baseStrings, key, parameters);
             }
