@@ -81,8 +81,8 @@ public class GameplayTutorialUI : MonoBehaviour
     {
         foreach (var marker in markers)
         {
-            var marcomp = marker.GetComponent<FadingImageOnCurve>();
-            marcomp.Play();
+            var fade = marker.GetComponent<FadingImageOnCurve>();
+            fade.Play();
         }
     }
 
