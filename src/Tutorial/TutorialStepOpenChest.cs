@@ -243,16 +243,16 @@ namespace Tutorial
 			// Reported as finished before the ceremony, so the tutorial can move on while the
 			// gacha events are still tracked.
 			earlyComplete();
-			RegularChestController[] array = UnityEngine.Object.FindObjectsOfType<RegularChestController>();
+			RegularChestController[] allChests = UnityEngine.Object.FindObjectsOfType<RegularChestController>();
 			// Chests disabled earlier become usable again; empty slots are left as they are.
-			foreach (RegularChestController chest2 in array)
+			foreach (RegularChestController slot in allChests)
 			{
-				if (null == chest2.Chest)
+				if (null == slot.Chest)
 				{
 					continue;
 				}
-				Button button2 = chest2.GetComponent<Button>();
-				button2.interactable = true;
+				Button slotButton = slot.GetComponent<Button>();
+				slotButton.interactable = true;
 			}
 			ChestViewerUI gachaCeremony = null;
 			while (null == gachaCeremony)
