@@ -128,8 +128,7 @@ public class TutorialStepGameplay2 : GameplayTutorialStep
 				if (!disableCards && uiManager.currentScreen == "New Deck Selection UI 1")
 				{
 					UI.DeckCardController[] deckCards = UnityEngine.Object.FindObjectsOfType<UI.DeckCardController>();
-					UI.DeckCardController[] array = deckCards;
-					foreach (UI.DeckCardController cardController in array)
+					foreach (UI.DeckCardController cardController in deckCards)
 					{
 						if (!(null == cardController.cardReference))
 						{
