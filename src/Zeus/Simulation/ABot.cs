@@ -56,8 +56,7 @@ namespace Zeus.Simulation {
     protected float getXSpawn(ZeusGameState state) {
       var own = state.GetFactionCastle(faction);
       var enemy = state.GetFactionCastle(faction.Enemy());
-      var xSpawn = own.position.Lerp(0.3f, enemy.position).x;
-      return xSpawn;
+      return own.position.Lerp(0.3f, enemy.position).x;
     }
 
     /// <summary>
@@ -100,19 +99,19 @@ namespace Zeus.Simulation {
     }
 
     protected int CountFactionTowers(ZeusGameState state, Faction searchFaction) {
-      var num = 0;
+      var towerCount = 0;
       try {
         foreach (SimTower t in state.AllTowers.Values) {
           if (t.faction != searchFaction) {
             continue;
           }
-          num += 1;
+          towerCount += 1;
         }
       } catch (Exception e) {
         logger.Error("Bot failed to count towers", e);
         return 5;
       }
-      return num;
+      return towerCount;
     }
 
     /// <summary>
