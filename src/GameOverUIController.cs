@@ -526,7 +526,7 @@ public class GameOverUIController : MonoBehaviour
     }
     // Spaces the coins evenly and splits each reward into equal integer steps. Example: duration
     // 2, totalCoins 20 and reward 100 give a coin every 0.1 s worth 5 gold.
-    float duration2 = duration / (float) totalCoins;
+    float coinInterval = duration / (float) totalCoins;
     int p1CoinSegment = player1Reward / totalCoins;
     int p2CoinSegment = player2Reward / totalCoins;
 
@@ -550,7 +550,7 @@ public class GameOverUIController : MonoBehaviour
       float percentageComplete = i / (float) totalCoins;
       if( player1Reward > 0 )
       {
-        SpawnCoin(percentageComplete,  i*duration2, (Transform) PlayerCoinStartPoint, (Transform) PlayerCoinEndPoint, UnityEngine.Random.Range( coinHeightFrom, coinHeightTo ),
+        SpawnCoin(percentageComplete,  i*coinInterval, (Transform) PlayerCoinStartPoint, (Transform) PlayerCoinEndPoint, UnityEngine.Random.Range( coinHeightFrom, coinHeightTo ),
           () => {
             float goldPotTxt = arenaDefinition.reward - (arenaDefinition.reward * percentageComplete);
             // The label only ever goes down, so a stale callback cannot raise it. The parse relies
@@ -584,7 +584,7 @@ public class GameOverUIController : MonoBehaviour
 
       if( player2Reward > 0 )
       {
-        SpawnCoin(percentageComplete, i * duration2, (Transform) OpponentCoinStartPoint, (Transform) OpponentCoinEndPoint, UnityEngine.Random.Range( coinHeightFrom, coinHeightTo ),
+        SpawnCoin(percentageComplete, i * coinInterval, (Transform) OpponentCoinStartPoint, (Transform) OpponentCoinEndPoint, UnityEngine.Random.Range( coinHeightFrom, coinHeightTo ),
           () => {
             float goldPotTxt = arenaDefinition.reward - (arenaDefinition.reward * percentageComplete);
             if (goldPotTxt < float.Parse(GoldPotLabel.text))
@@ -743,15 +743,15 @@ public class GameOverUIController : MonoBehaviour
               foreach(var rawRewardID in rawRewardIDs)
               {
                 // Reward IDs have the form "cardID" or "cardID:count". If the count fails to
-                // parse, num ends up 0.
+                // parse, quantity ends up 0.
                 var rewardComponents = rawRewardID.Split(':');
                 if(rewardComponents.Length > 0)
                 {
                   var cardID = rewardComponents[ 0 ];
-                  var num = 1;
+                  var quantity = 1;
                   if(rewardComponents.Length == 2)
                   {
-                    int.TryParse(rewardComponents[ 1 ], out num);
+                    int.TryParse(rewardComponents[ 1 ], out quantity);
                   }
 
                   // Fetch card definition
