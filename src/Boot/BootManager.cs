@@ -238,12 +238,12 @@ namespace Boot
             bootComplete = true;
 
             //Wait for singletons to settle
-            int c2 = 0;
+            int framesWaited = 0;
             // Waits two end-of-frame points before the final breadcrumb is left.
-            while (c2 < 2)
+            while (framesWaited < 2)
             {
                 yield return waitForEndOfFrame;
-                c2++;
+                framesWaited++;
             }
 
             MonoSingletonAuto<CrashLog>.Instance.LeaveBreadcrumb("Ending Boot Process");
