@@ -36,7 +36,7 @@ namespace Zeus.Gameplay
         public static Vector3 GridToWorldPosition(GridVector gridPosition, bool isSecondPlayer)
 		{
 			//we are 10.4 * 2 wide
-			float xNorm = (float)gridPosition.x / (ZeusSimulation.playingFieldSize-1);
+			float xNorm = gridPosition.x / (ZeusSimulation.playingFieldSize-1);
 			// The second player's X is mirrored, so each player's own side lies at friendlyX.
 			if (isSecondPlayer) xNorm = 1.0f - xNorm;
 			float yNorm = gridPosition.y / (float)(ZeusSimulation.playingFieldSize-1);
@@ -127,8 +127,8 @@ namespace Zeus.Gameplay
             // truncate toward zero.
             GridVector coarse = new GridVector((int)(gridPosition.x / 25f), (int)(gridPosition.y / 20f));
             GridVector squaredUp = new GridVector((int)(coarse.x * 25f), (int)(coarse.y * 20f));
-            GridVector halfUniterized = squaredUp + new GridVector(12f, 10f);
-            return MapHelper.GridToWorldPosition(halfUniterized, isSecondPlayer);
+            GridVector cellCentre = squaredUp + new GridVector(12f, 10f);
+            return MapHelper.GridToWorldPosition(cellCentre, isSecondPlayer);
         }
 	}
 }
