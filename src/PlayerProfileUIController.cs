@@ -80,8 +80,8 @@ public class PlayerProfileUIController : AbstractPopupController
             ArenaNumber.text = string.Format("Arena {0}", profile.PlayerRank);
             TrophyCount.text = profile.TrophyCount.ToString("G");
 
-            bool gotfront = false;
-            int crd = 0;
+            bool frontTowerShown = false;
+            int deckSlot = 0;
             foreach (string card in profile.Cards)
             {
                 // Unknown or non-game card IDs are skipped.
@@ -95,10 +95,10 @@ public class PlayerProfileUIController : AbstractPopupController
                     case "tower":
                         // The first tower card in the list becomes the front tower and any later
                         // one the rear.
-                        if (!gotfront)
+                        if (!frontTowerShown)
                         {
                             FrontTower.RenderTower(new FrontendCardReference(gameCard, false), true);
-                            gotfront = true;
+                            frontTowerShown = true;
                         }
                         else
                         {
@@ -108,8 +108,8 @@ public class PlayerProfileUIController : AbstractPopupController
                     case "creep":
                         // Regular cards fill the deck slots in order; more creeps than DeckLinks
                         // would go past the end of Deck.
-                        Deck[crd].RenderRegularCard(new FrontendCardReference(gameCard, false), true);
-                        crd += 1;
+                        Deck[deckSlot].RenderRegularCard(new FrontendCardReference(gameCard, false), true);
+                        deckSlot += 1;
                         break;
                 }
             }
