@@ -32,15 +32,15 @@ namespace Zeus.Simulation
         {
             var estimate = x / guess;
 
-            var tryMe = (estimate + guess) / 2;
+            var nextGuess = (estimate + guess) / 2;
 
-            if (tryMe > bestGuess)
+            if (nextGuess > bestGuess)
             {
                 return bestGuess;
             }
             else
             {
-                return tryMe;
+                return nextGuess;
             }
         }
     }
