@@ -344,7 +344,7 @@ namespace Zeus
 
       if (spriteRenderer != null)
       {
-        spriteRenderer.sortingOrder = (int)sortOrder;
+        spriteRenderer.sortingOrder = sortOrder;
       }
 
       if (shadowSpriteRenderer != null)

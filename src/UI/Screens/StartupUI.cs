@@ -297,8 +297,8 @@ namespace UI.Screens
                         {
                             RegularChests[j].State = ChestController.ChestState.Locked;
                             ChestCardDefinition cardDef = CardDefinitionManager.Instance.CardDefinition<ChestCardDefinition>(thisChest.FID);
-                            // The definition's duration is truncated to whole seconds.
-                            RegularChests[j].UnlockDuration = new TimeSpan(0,0,(int)cardDef.levelUpTime);
+                            // The definition's duration is in whole seconds.
+                            RegularChests[j].UnlockDuration = new TimeSpan(0,0,cardDef.levelUpTime);
                         }
                         RegularChests[j].UpdateView();
                         // A chest may start unlocking only while no chest in the list has a

@@ -87,7 +87,7 @@ namespace Zeus.Simulation {
         x => x.GetCombatantData().Tags.Match(data.Whitelist, data.Blacklist) && x.Hitpoints != null
       );
       foreach (var victim in eligibleVictims) {
-        victim.Hitpoints.TakeDamage(state, listener, (int)data.EffectDamage);
+        victim.Hitpoints.TakeDamage(state, listener, data.EffectDamage);
       }
     }
 

@@ -333,7 +333,7 @@ namespace Zeus.Simulation
             GridVector closestMeInWorld = pointA + radiusA * directionToTarget;
             GridVector closestTargetInWorld = pointB - radiusB * directionToTarget;
             float targetDistSquared = (closestTargetInWorld - closestMeInWorld).SquareMagnitude();
-            distance = (float)Math.Sqrt((double)targetDistSquared);
+            distance = (float)Math.Sqrt(targetDistSquared);
 
             // True only when the edge gap is strictly inside the range ellipse. With a range of
             // (3,3) along the x axis, a gap of 2 is in range and a gap of 3 is not.

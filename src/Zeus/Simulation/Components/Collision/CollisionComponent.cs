@@ -47,7 +47,7 @@ namespace Zeus.Simulation.Components.Collision
 
         public CollisionLayer CollisionLayer
         {
-            get { return (CollisionLayer)(this.solidBodyData == null ? 0 : (int)this.solidBodyData.CollisionLayer); }
+            get { return this.solidBodyData == null ? default(CollisionLayer) : this.solidBodyData.CollisionLayer; }
         }
 
 
