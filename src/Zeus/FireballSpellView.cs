@@ -3,6 +3,7 @@ using log4net;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
+using Zeus.Gameplay;
 
 namespace Zeus
 {
@@ -162,7 +163,7 @@ namespace Zeus
             foreach (var render in renderers)
             {
                 // Sorts the ground effect behind the other renderers that share its sorting layer.
-                render.sortingOrder = -32099;
+                render.sortingOrder = MapHelper.GROUND_FX_SORTING_ORDER;
             }
             // Runs one frame at once so the trail is placed in the same frame as the setup.
             Update(); // avoid initiation delay

@@ -351,7 +351,7 @@ namespace Zeus
       {
         // The shadow is always given a fixed order far below any height-based order, so it draws
         // under every unit.
-        shadowSpriteRenderer.sortingOrder = -32100;
+        shadowSpriteRenderer.sortingOrder = MapHelper.SHADOW_LAYER_SORTING_ORDER;
       }
     }
 

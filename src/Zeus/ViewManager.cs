@@ -253,10 +253,10 @@ namespace Zeus
 			SpriteRenderer leftSprite = leftBG.GetComponentInChildren<SpriteRenderer>();
 			// This fixed low order keeps both backgrounds behind every unit and effect. Ground
 			// effects use -32099 so they draw just above it.
-			leftSprite.sortingOrder = -32102;
+			leftSprite.sortingOrder = MapHelper.BACKGROUND_LAYER_SORTING_ORDER;
 
 			SpriteRenderer rightSprite = rightBG.GetComponentInChildren<SpriteRenderer>();
-			rightSprite.sortingOrder = -32102;
+			rightSprite.sortingOrder = MapHelper.BACKGROUND_LAYER_SORTING_ORDER;
 
 			leftBG.transform.SetParent(leftLayer);
 			rightBG.transform.SetParent(rightLayer);
@@ -1083,7 +1083,7 @@ namespace Zeus
 					radiusScale);
 				// The sorting order sits just above the backgrounds at -32102, so the ground
 				// effect draws over the arena but under units.
-				instance.SetSortingOrder(-32099);
+				instance.SetSortingOrder(MapHelper.GROUND_FX_SORTING_ORDER);
 				// The particle group is stopped after the effect's tick duration converted to
 				// seconds, matching the debug circle's lifetime.
 				instance.Stop((float)effectDuration * Dravetor.Simulation.Simulation.TimeDeltaMillis / 1000, true);

@@ -27,7 +27,7 @@ namespace Zeus.UI
         /// ScreenHistory keeps at most MaxScreenHistory entries, dropping the oldest. screenStack
         /// has no bound and is the one Back uses.
         /// </summary>
-        public readonly Queue<string> ScreenHistory = new Queue<string>(10);
+        public readonly Queue<string> ScreenHistory = new Queue<string>(MaxScreenHistory);
 
         public DebugUI debugUI;
 
