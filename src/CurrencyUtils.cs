@@ -6,7 +6,6 @@ public static class CurrencyUtils
 	{
 		// Any part minute group rounds up: with 10 minutes per gem, 21 minutes costs 3 gems and
 		// zero time costs none.
-		int gemCost = UnityEngine.Mathf.CeilToInt((float)(remainingTime.TotalMinutes / MetaConstsManager.metaConsts.minutesPerGemConversion));
-		return gemCost;
+		return UnityEngine.Mathf.CeilToInt((float)(remainingTime.TotalMinutes / MetaConstsManager.metaConsts.minutesPerGemConversion));
 	}
 }

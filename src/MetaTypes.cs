@@ -414,8 +414,7 @@ public static class MetaConstsManager
 	/// </summary>
 	public static int EnumerateData()
 	{
-		int	numTasks	= 1;
-		return numTasks;
+		return 1;
 	}
 	
 	public static void LoadData()
@@ -493,8 +492,7 @@ public static class MetaConstsManager
 	{
 		float diff = valMax - valMin;
 		float result = ((value - valMin) / diff);
-		float calc = ((numMax - numMin) * result) + numMin;        
-		return calc;
+		return ((numMax - numMin) * result) + numMin;
 	}
 
 	/// <summary>

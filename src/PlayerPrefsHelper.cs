@@ -82,8 +82,7 @@ public static class PlayerPrefsHelper
 	public static string ReadString(string key, string fallback)
 	{
 		string storageKey = GenerateStorageKey(key);
-		string val = PlayerPrefs.GetString(storageKey, fallback);
-		return val;
+		return PlayerPrefs.GetString(storageKey, fallback);
 	}
 
 	public static void WriteFloat(string key, float val)
@@ -95,8 +94,7 @@ public static class PlayerPrefsHelper
 	public static float ReadFloat(string key, float fallback)
 	{
 		string storageKey = GenerateStorageKey(key);
-		float val = PlayerPrefs.GetFloat(storageKey, fallback);
-		return val;
+		return PlayerPrefs.GetFloat(storageKey, fallback);
 	}
 
 	/// <summary>
@@ -105,8 +103,6 @@ public static class PlayerPrefsHelper
 	/// </summary>
 	private static string GenerateStorageKey(string suffix)
 	{
-		string storageKey = (string)MonoSingletonAuto<ProfileManager>.Instance.GetUID() + "_" + suffix;
-
-		return storageKey;
+		return (string)MonoSingletonAuto<ProfileManager>.Instance.GetUID() + "_" + suffix;
 	}
 }

@@ -30,8 +30,7 @@ public class TagSet {
   }
 
   private bool match(TagSet other) {
-    var collision = (other.tags & this.tags) != 0;
-    return collision;
+    return (other.tags & this.tags) != 0;
   }
 
   /// <summary>
