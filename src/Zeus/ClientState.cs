@@ -256,8 +256,7 @@ namespace Zeus
             var timeDelta = (float)tickSpan.TotalMilliseconds / Dravetor.Simulation.Simulation.TimeDeltaMillis;
             var scoreDelta = GetCurrentElixirRate() * timeDelta;
             var currentValue = serverCardCurrency + scoreDelta;
-            var elixerAmount = Mathf.Clamp(currentValue, 0, GameSetup.MaxCardCurrency);
-            return elixerAmount;
+            return Mathf.Clamp(currentValue, 0, GameSetup.MaxCardCurrency);
         }
 
         public float GetMaxCardCurrency()
@@ -273,8 +272,7 @@ namespace Zeus
             var tickSpan = GetServerNow() - lastHeroAbilityUpdate;
             var timeDelta = (float)tickSpan.TotalMilliseconds / Dravetor.Simulation.Simulation.TimeDeltaMillis;
             var currentValue = heroAbilityCharge + timeDelta;
-            var amountCharged = Mathf.Clamp(currentValue, 0, GetMaxHeroCharge());
-            return amountCharged;
+            return Mathf.Clamp(currentValue, 0, GetMaxHeroCharge());
         }
 
         public void SetHeroChargeToMax()

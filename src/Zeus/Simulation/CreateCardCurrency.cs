@@ -30,8 +30,7 @@ namespace Zeus.Simulation {
 
     public object Clone() {
       // The clone starts with its counter at zero and pays on its first tick.
-      var clone = new CreateCardCurrency(combatant, data);
-      return clone;
+      return new CreateCardCurrency(combatant, data);
     }
 
   }

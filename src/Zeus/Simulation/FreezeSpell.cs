@@ -23,8 +23,7 @@ namespace Zeus.Simulation {
     public int SourceCombatantID { get; private set; }
 
     public object Clone() {
-      var clone = new FreezeSpell(ID, spellData, Faction, @from, to, SourceCombatantID, CardId);
-      return clone;
+      return new FreezeSpell(ID, spellData, Faction, @from, to, SourceCombatantID, CardId);
     }
 
     /// <summary>

@@ -193,8 +193,7 @@ namespace Zeus.Simulation {
       if (direction == GridVector.zero) {
         direction = FallbackDirection;
       }
-      var newPosition = TestNextStepPosition(direction, speed, combatantPosition, navMap);
-      return newPosition;
+      return TestNextStepPosition(direction, speed, combatantPosition, navMap);
     }
 
     private void UpdatePosition(GridVector newPosition) {

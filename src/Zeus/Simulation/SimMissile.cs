@@ -39,8 +39,7 @@ namespace Zeus.Simulation
 
         public object Clone()
         {
-            SimMissile result = new SimMissile(this.Id, InitialPosition, Speed, Damage, Faction, Position, FirerId, TargetPosition);
-            return result;
+            return new SimMissile(this.Id, InitialPosition, Speed, Damage, Faction, Position, FirerId, TargetPosition);
         }
     }
 }
