@@ -310,9 +310,7 @@ public class SimMissileView : MonoBehaviour {
 
         Vector3 source = origin;
         Vector3 target = targetPosition();
-        Vector3 pos = Vector3.Lerp(source, target, normalized);
-
-        return pos;
+        return Vector3.Lerp(source, target, normalized);
     }
 
     private void PlayHitEffect()
@@ -344,7 +342,6 @@ public class SimMissileView : MonoBehaviour {
     private float getTravelTimeNormalized()
     {
         // A zero impactMillis gives NaN or infinity here; Clamp then bounds the result.
-        float normalized = Mathf.Clamp(travelMillisPassed / impactMillis, 0, 1);
-        return normalized;
+        return Mathf.Clamp(travelMillisPassed / impactMillis, 0, 1);
     }
 }

@@ -196,8 +196,7 @@ namespace Zeus
             Vector3 y1 = 2 * stepR * (1 - stepR) * origin;
             Vector3 y2 = stepR * stepR * config.destination;
 
-            Vector3 output = y0 + y1 + y2;
-            return output;
+            return y0 + y1 + y2;
         }
 
         Vector3 GetPerfectPositionForControlPoint(int index)

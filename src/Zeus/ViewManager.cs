@@ -1641,8 +1641,7 @@ namespace Zeus
 
 		Vector3 GetDefaultUnitFacingTarget(int y, bool isSecondPlayer, int enemyWallPosition)
 		{
-			Vector3 targetWorldPosition = MapHelper.GridToWorldPosition(new GridVector(enemyWallPosition, y), isSecondPlayer);
-			return targetWorldPosition;
+			return MapHelper.GridToWorldPosition(new GridVector(enemyWallPosition, y), isSecondPlayer);
 		}
 
 		IEnumerator DestroyView(TargetedSpellView view, float waitTimeSeconds)
@@ -1751,9 +1750,7 @@ namespace Zeus
 			}
 
 			GameObject instance = Instantiate(missilePrefab);
-			SimMissileView view = instance.GetComponent<SimMissileView>();
-
-			return view;
+			return instance.GetComponent<SimMissileView>();
 		}
 	}
 }
