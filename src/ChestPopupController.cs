@@ -108,9 +108,7 @@ public class ChestPopupController : AbstractPopupController
 	/// </summary>
 	private static ChestPopupController Launch()
 	{
-		ChestPopupController instance = Instantiate(Resources.Load<ChestPopupController>(prefabPath));
-
-		return instance;
+		return Instantiate(Resources.Load<ChestPopupController>(prefabPath));
 	}
 
 

@@ -17,8 +17,7 @@ public class GameCenterAlertPopup : AbstractPopupController
 
     public static GameCenterAlertPopup Launch()
     {
-        GameCenterAlertPopup instance = Instantiate(Resources.Load<GameCenterAlertPopup>(prefabPath));
-        return instance;
+        return Instantiate(Resources.Load<GameCenterAlertPopup>(prefabPath));
     }
 
     void Start()

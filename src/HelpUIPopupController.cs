@@ -7,9 +7,7 @@ public class HelpUIPopupController : AbstractPopupController {
     public static HelpUIPopupController LaunchPopup() {
         // Resources.Load returns null if no prefab exists at this path under a Resources folder,
         // and Instantiate then throws.
-        HelpUIPopupController popup = Instantiate(Resources.Load<HelpUIPopupController>(prefabPath));
-
-        return popup;
+        return Instantiate(Resources.Load<HelpUIPopupController>(prefabPath));
     }
 
     public void ForumButtonPressed() {

@@ -16,8 +16,7 @@ public class NameEntryPopup : AbstractPopupController
 
     public static NameEntryPopup Launch()
     {
-        NameEntryPopup popup = Instantiate(Resources.Load<NameEntryPopup>(prefabPath));
-        return popup;
+        return Instantiate(Resources.Load<NameEntryPopup>(prefabPath));
     }
 
     public void Start()

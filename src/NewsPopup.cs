@@ -63,9 +63,7 @@ public class NewsPopup : AbstractPopupController
 
     public static NewsPopup Launch()
     {
-        NewsPopup popup = Instantiate(Resources.Load<NewsPopup>(prefabPath));
-
-        return popup;
+        return Instantiate(Resources.Load<NewsPopup>(prefabPath));
     }
 
     public void OnButtonPressed()

@@ -49,8 +49,7 @@ public class OptionsUIPopupController : AbstractPopupController
     /// </summary>
     public static OptionsUIPopupController Create()
     {
-        OptionsUIPopupController optionsUIPopupController = Instantiate(Resources.Load<OptionsUIPopupController>(prefabPath));
-        return optionsUIPopupController;
+        return Instantiate(Resources.Load<OptionsUIPopupController>(prefabPath));
     }
 
     public override void Close()
