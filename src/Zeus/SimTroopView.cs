@@ -344,14 +344,14 @@ namespace Zeus
 
       if (spriteRenderer != null)
       {
-        spriteRenderer.sortingOrder = (int)sortOrder;
+        spriteRenderer.sortingOrder = sortOrder;
       }
 
       if (shadowSpriteRenderer != null)
       {
         // The shadow is always given a fixed order far below any height-based order, so it draws
         // under every unit.
-        shadowSpriteRenderer.sortingOrder = -32100;
+        shadowSpriteRenderer.sortingOrder = MapHelper.SHADOW_LAYER_SORTING_ORDER;
       }
     }
 
