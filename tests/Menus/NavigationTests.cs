@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UI.Screens;
 using UnityEngine;
@@ -93,6 +94,37 @@ namespace Zeus.Tests.Menus
 			EngineLoop.PressKey(KeyCode.Escape);
 			EngineLoop.RunFrame();
 			Assert.IsType<GenericPopup>(PopupManager.Instance.CurrentPopup);
+		}
+
+		[Fact]
+		public void TheStartScreenChecksTheInboxOnceTheStoredMinuteHasPassedInAnyCulture()
+		{
+			LogIn();
+			UIManager uiManager = Frontend.Build("NewStartupUI");
+			var homeButton = Child(uiManager.Navbar.transform, "Home").GetComponent<UnityEngine.UI.Button>();
+			homeButton.image = homeButton.gameObject.AddComponent<UnityEngine.UI.Image>();
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				// A check time stored as the screen stores it, long past.
+				PlayerPrefsHelper.WriteString("last_mail_check_time", new DateTime(2020, 1, 25, 10, 0, 0).ToString(CultureInfo.InvariantCulture));
+				foreach (bool checks in new[] { true, false })
+				{
+					StartupUI home = Build<StartupUI>();
+					Set(home, "Dioramas", Enumerable.Range(0, 4).Select(i => new GameObject("Diorama")).ToArray());
+					home.SetupScreen(uiManager.state);
+					home.StartScreen();
+					Assert.Equal(checks, MonoSingletonAuto<ServerDataManager>.Instance.RequestsInQueue() > 0);
+					DateTime next = DateTime.Parse(PlayerPrefsHelper.ReadString("last_mail_check_time", ""), CultureInfo.InvariantCulture);
+					Assert.InRange((next - DateTime.Now).TotalSeconds, 50, 61);
+					AwaitRequests();
+				}
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }

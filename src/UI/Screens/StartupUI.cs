@@ -381,14 +381,14 @@ namespace UI.Screens
             //We could check for "No new messages" compared to the last time we checked given that it requires us
             //to request the entire post box. Instead do one we check (on login) set an internal state that locally disables while true
             bool inboxCheckAllowed = true;
-            // No stored time means the inbox is checked. A stored time later than now also allows
-            // the check and moves the stored time to one minute from now. A stored time at or
-            // before now skips the check.
+            // No stored time means the inbox is checked. A stored time at or before now also allows
+            // the check and moves the stored time to one minute from now. A stored time later than
+            // now skips the check.
             string lastCheckTimeString = PlayerPrefsHelper.ReadString("last_mail_check_time", string.Empty);
             if (!string.IsNullOrEmpty(lastCheckTimeString))
             {
-                DateTime lastCheckTime = DateTime.Parse(lastCheckTimeString);
-                if ( lastCheckTime > DateTime.Now)
+                DateTime lastCheckTime = DateTime.Parse(lastCheckTimeString, CultureInfo.InvariantCulture);
+                if ( lastCheckTime <= DateTime.Now)
                 {
                     //Add a minute just to be safe
                     PlayerPrefsHelper.WriteString("last_mail_check_time",
