@@ -736,8 +736,8 @@ namespace UI.Screens
         }
         private void DisplayGatcha(String type, String chestview, string[] rewardAndQuantityCards)
         {
-            // Only one reward screen at a time. DismissGacha clears this flag.
-            if (isGachaRewardScreenOpen) return;
+            // Only one reward screen at a time, and none without rewards. DismissGacha clears this flag.
+            if (isGachaRewardScreenOpen || rewardAndQuantityCards == null) return;
             isGachaRewardScreenOpen = true;
             List<ChestViewerUI.CardCollection> cards = new List<ChestViewerUI.CardCollection>();
 
