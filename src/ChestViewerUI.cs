@@ -230,8 +230,8 @@ public class ChestViewerUI : MonoBehaviour
         ResetInfoBox();
 
         GameObject chestPrefab = Resources.Load<GameObject>("Chests/Prefabs/" + chestName);
-        // If no prefab exists for chestName, chestView stays null and no first card is drawn
-        // automatically.
+        // If no prefab exists for chestName, chestView stays null, no first card is drawn
+        // automatically, and the taps draw the cards from the chest node without a chest.
         if (chestPrefab != null) {
             GameObject instance = Instantiate(chestPrefab);
             chestView = instance.GetComponent<ChestView>();
@@ -325,7 +325,7 @@ public class ChestViewerUI : MonoBehaviour
         // The count is lowered before the sprite loads, so it already shows the cards left after
         // this one. With one card left, the chest is told this is the last open.
         cardsRemaining -= 1;
-        chestView.Open(cardsRemaining == 0);
+        if (chestView != null) { chestView.Open(cardsRemaining == 0); }
 
         // currentCardIndex advances only inside this callback, after the sprite has loaded. If
         // CardSetup returns early on an empty ImagePath, the callback never runs and the index
@@ -525,7 +525,7 @@ public class ChestViewerUI : MonoBehaviour
 
         ResetInfoBox();
 
-        Vector3 origin = chestView.InitialCardLocation;
+        Vector3 origin = chestView != null ? chestView.InitialCardLocation : chestNode.position;
 
         cardRevealedContainer.transform.position = origin;
         cardRevealedContainer.transform.localScale = Vector3.zero;
@@ -773,7 +773,7 @@ public class ChestViewerUI : MonoBehaviour
     private void ShowSummary()
     {
         isSummaryVisible = true;
-        chestView.Dismiss();
+        if (chestView != null) { chestView.Dismiss(); }
         SetChestSummaryMode(true);
         // Hide the box
         cardInfoBoxCanvasGroup.gameObject.SetActive(false);
@@ -850,12 +850,12 @@ public class ChestViewerUI : MonoBehaviour
     private void CleanUp()
     {
         // Release all VFX
-        chestView.ReleaseVFX();
+        if (chestView != null) { chestView.ReleaseVFX(); }
 
         SetChestSummaryMode(false);
 
         // Remove
-        Destroy(chestView.gameObject);
+        if (chestView != null) { Destroy(chestView.gameObject); }
   
         foreach(GameObject o in summaryItems)
         {
