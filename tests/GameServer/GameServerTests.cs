@@ -91,7 +91,9 @@ namespace Zeus.Tests.GameServer
 
         static Player[] StartMatch(global::GameServer.Server server)
         {
+            // Seats go by arrival: the first player is seated before the second connects.
             var a = new Player(server.Port, "key-a", 100);
+            UpdateUntil(() => a.Faction != Faction.Unassigned, a);
             var b = new Player(server.Port, "key-b", 101);
             UpdateUntil(() => a.Preload != null && b.Preload != null, a, b);
             a.Connection.InformPreloadComplete();
